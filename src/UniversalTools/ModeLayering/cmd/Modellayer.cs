@@ -1,0 +1,23 @@
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using ObnoRex.Common.Bim.Revit;
+using ObnoRex.Common.Bim.RevitTools;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UniversalTools.ModeLayering.cmd
+{
+    [Transaction(Autodesk.Revit.Attributes.TransactionMode.Manual)]
+    public class Modellayer : YjBaseCommand
+    {
+        public override Result DoWork(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            Type[] types = new Type[] { typeof(Level) };
+            // Levels are collected but not used yet; the command changes nothing.
+            List<Level> levels = JtFilter.GetFilter(Doc, types).Select(x => x as Level).ToList();
+            return Result.Succeeded;
+        }
+    }
+}
