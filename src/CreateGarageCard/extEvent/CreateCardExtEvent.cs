@@ -1,5 +1,4 @@
-using ObnoRex.Common.Bim.Data;
-using ObnoRex.Common.Bim.ExtEvent;
+using ObnoRex.RevitCommon.ExternalEventHelper;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 

@@ -11,7 +11,6 @@ using System.Windows;
 using Autodesk.Revit.ApplicationServices;
 using UniversalTools.ExtEvent;
 using Autodesk.Revit.UI.Selection;
-using ObnoRex.Common.Bim.Document;
 
 using System.IO;
 using ObnoRex.Common.Bim.Form;

@@ -16,10 +16,8 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Microsoft.Win32;
 
-using DFBim.Common.Bim;
-using DFBim.Common.Bim.Form;
-using DFBim.Common.Bim.Revit;
-using DFBim.Common.Bim.RevitTools;
+using ObnoRex.Common.Bim.Revit;
+using ObnoRex.Common.Bim.RevitTools;
 using UniversalTools.ExtEvent;
 using UniversalTools.ReadExelCreateSymbol.form;
 using Window = System.Windows.Window;

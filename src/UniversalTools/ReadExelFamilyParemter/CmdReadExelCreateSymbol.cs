@@ -16,10 +16,9 @@ using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI;
 using Microsoft.Win32;
 
-using DFBim.Common.Bim;
-using DFBim.Common.Bim.Form;
-using DFBim.Common.Bim.Revit;
-using DFBim.Common.Bim.RevitTools;
+using ObnoRex.Common.Bim.Form;
+using ObnoRex.Common.Bim.Revit;
+using ObnoRex.Common.Bim.RevitTools;
 using OfficeOpenXml;
 using UniversalTools.ExtEvent;
 using UniversalTools.ReadExelCreateSymbol.form;
@@ -362,6 +361,7 @@ namespace UniversalTools.ReadExelFamilyParemter
             List<string> list = new List<string>();
             FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read);
             ExcelPackage package = new ExcelPackage(stream);
+            package.Compatibility.IsWorksheets1Based = false;
             ExcelWorksheet sheet = package.Workbook.Worksheets[sheetIndex];
 
             try

@@ -31,7 +31,7 @@ namespace UniversalTools.ReadExelFamilyParemter
         public override Result DoWork(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             JtCath.DeleteLog();
-            externalEventPro = new ExternalEventPro(Doc);
+            externalEventPro = new ExternalEventPro(Doc, null);
             externalEventPro.RegisterEvent();
             selectExel = new SelectExel(this,externalEventPro);
             selectExel.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -405,6 +405,7 @@ namespace UniversalTools.ReadExelFamilyParemter
             {
                 using (ExcelPackage xlPackage = new ExcelPackage(stream))
                 {
+                    xlPackage.Compatibility.IsWorksheets1Based = false;
                     // The worksheet index is passed straight to EPPlus. Whether 0 means the first
                     // sheet depends on the package's index base setting.
                     using (ExcelWorksheet worksheet = xlPackage.Workbook.Worksheets[sheetIndex])

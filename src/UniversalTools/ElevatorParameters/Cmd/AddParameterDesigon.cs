@@ -1,11 +1,11 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using ObnoRex.RevitCommon.Command;
-using ObnoRex.RevitCommon.ExpansionModule;
+using ObnoRex.Common.Bim.Revit;
+using ObnoRex.Common.Bim.RevitTools;
 using ObnoRex.RevitCommon.ExternalEventHelper;
 using ObnoRex.RevitCommon.LogHelper;
-using ObnoRex.RevitCommon.ParentWindowHandle;
+using ObnoRex.Common.Bim.Form;
 using System;
 using System.Collections.Generic;
 using System.Text;

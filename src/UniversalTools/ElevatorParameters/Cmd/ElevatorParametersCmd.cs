@@ -1,8 +1,8 @@
-using ObnoRex.RevitCommon.Command;
-using ObnoRex.RevitCommon.ExpansionModule;
+using ObnoRex.Common.Bim.Revit;
+using ObnoRex.Common.Bim.RevitTools;
 using ObnoRex.RevitCommon.ExternalEventHelper;
 using ObnoRex.RevitCommon.LogHelper;
-using ObnoRex.RevitCommon.ParentWindowHandle;
+using ObnoRex.Common.Bim.Form;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

@@ -1,8 +1,8 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using ObnoRex.RevitCommon.Command;
-using ObnoRex.RevitCommon.ExpansionModule;
+using ObnoRex.Common.Bim.Revit;
+using ObnoRex.Common.Bim.RevitTools;
 using ObnoRex.RevitCommon.LogHelper;
 using System;
 using System.Collections.Generic;

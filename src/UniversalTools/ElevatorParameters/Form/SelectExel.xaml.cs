@@ -1,4 +1,4 @@
-using ObnoRex.RevitCommon.Command;
+using ObnoRex.Common.Bim.Revit;
 using ObnoRex.RevitCommon.ExternalEventHelper;
 using System.Linq;
 using System.Windows;

@@ -15,7 +15,6 @@ using ObnoRex.CADMonomer;
 using UniversalTools.ExtEvent;
 
 using ObnoRex.Common.Bim.Revit;
-using ObnoRex.RevitCommon.ConstData;
 using UniversalTools.BuildPath;
 using System.Windows;
 using UniversalTools.FireHydrant.form;
@@ -36,7 +35,7 @@ namespace UniversalTools.FireHydrant.cmd
         /// </summary>
         public override Result DoWork(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            var externalEventPro = new ExternalEventPro(Doc);
+            var externalEventPro = new ExternalEventPro(Doc, null);
             externalEventPro.RegisterEvent();
             fireHydrantForm = new FireHydrantForm(externalEventPro, this);
             fireHydrantForm.WindowStartupLocation = WindowStartupLocation.Manual;

@@ -10,24 +10,15 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using Autodesk.Revit.DB.Electrical;
 
-using ObnoRex.YJGD.Core.Entity;
-using ObnoRex.Common.Bim.RevitUI;
  
 using System.Collections.Generic;
-using ObnoRex.Common.Bim.Log;
-using JYS.JYSRevit;
-using UIFramework;
-using JYS.JYSModel;
 using System.Linq;
  
 using NPOI.HSSF.UserModel;
-using RevitApiHelper.Command;
 using NPOI.HSSF.Util;
 using ObnoRex.Common.Bim.Form;
  
  
-using ObnoRex.Common.Bim.RevitTools.Model;
-using System.Text.RegularExpressions;
 using UniversalTools.FenroTor;
 using UniversalTools.LevelExport.form;
 using UniversalTools.LevelExport.util;

@@ -11,9 +11,8 @@ using Autodesk.Revit.UI;
 using ObnoRex.Common.Bim;
 using ObnoRex.Common.Bim.Form;
 using ObnoRex.Common.Bim.Revit;
-using ObnoRex.Common.RevitTools;
+using ObnoRex.Common.Bim.RevitTools;
 using ObnoRex.Common.Util;
-using ObnoRex.Common.Util.io;
 using UniversalTools.FenroTor;
 using UniversalTools.ExtEvent;
 using UniversalTools.LevelExport.form;
@@ -686,7 +685,7 @@ namespace UniversalTools.LevelExport.cmd
 
         public void LoadForm()
         {
-            externalEvent = new ExternalEventPro(Doc);
+            externalEvent = new ExternalEventPro(Doc, null);
             externalEvent.RegisterEvent();
             formDevice = new FormDeviceExport(this, externalEvent);
             formDevice.SetWinOwner();

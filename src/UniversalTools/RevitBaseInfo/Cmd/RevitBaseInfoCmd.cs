@@ -1,7 +1,7 @@
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using ObnoRex.RevitCommon.Command;
-using ObnoRex.RevitCommon.ExpansionModule;
+using ObnoRex.Common.Bim.Revit;
+using ObnoRex.Common.Bim.RevitTools;
 using ObnoRex.RevitCommon.ExternalEventHelper;
 using System;
 using System.Collections.Generic;

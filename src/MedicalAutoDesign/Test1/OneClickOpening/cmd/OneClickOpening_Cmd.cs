@@ -18,7 +18,6 @@ using MedicalAutoDesign.Test1.OneClickOpening.form;
 using ObnoRex.Common.Bim.Form;
 using MedicalAutoDesign.Test1.OneClickOpening.model;
 using UniversalTools.BuildPath;
-using Autodesk.Revit.DB.Visual;
 
 namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
 {
@@ -308,9 +307,10 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
                     AddCasingStandard_WPF aaa = new AddCasingStandard_WPF(this);
 
                     aaa.Node.Text = "您需要指定 管径为" + diameter + ",类型名称的管道指定 [套管] 直径,请您在下方输入:";
-                    aaa.Num.Tag = diameter;
+                    aaa.Num.Tag = (int)diameter;
 
-                    ParentWPFOwner.SetWinOwner(pb);
+                    wpfD_info = 0;
+                    ParentWPFOwner.SetWinOwner(aaa);
                     aaa.ShowDialog();
                     d = wpfD_info / 304.8;
                 }
@@ -391,8 +391,8 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
 
                     if (isYJ)
                     {
-                        width = d.get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM).AsDouble();
-                        highet = d.get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM).AsDouble();
+                        width = d.get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM).AsDouble();
+                        highet = d.get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM).AsDouble();
                     }
                     else
                     {

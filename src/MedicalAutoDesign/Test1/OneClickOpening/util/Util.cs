@@ -2,7 +2,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.UI.Selection;
-using DFBim.Common.Bim.Revit;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -2,7 +2,7 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using DFBim.Common.Bim.Revit;
+using ObnoRex.Common.Bim.Revit;
 using MedicalAutoDesign.Test1.ProjectDelivery.form;
 using System;
 using System.Collections.Generic;
@@ -11,7 +11,6 @@ using System.Diagnostics;
 using Autodesk.Revit.UI.Selection;
 using System.Windows;
 using EL = Autodesk.Revit.DB.ExternalService.ExternalServiceRegistry;
-using WJCommon2018;
 using System.IO;
 
 namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
@@ -84,7 +83,7 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
                     {
                         Document familyDoc = fileDoc.EditFamily(item);
                         string title = folderPath + "\\" + item.Name;
-                        if (Directory.Exists(title))
+                        if (File.Exists(title))
                         {
                             continue;
                         }

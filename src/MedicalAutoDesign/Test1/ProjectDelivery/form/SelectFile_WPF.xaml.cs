@@ -10,7 +10,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System.Windows.Forms;
 using System.Windows.Controls;
-using WJCommon2018;
 using EL = Autodesk.Revit.DB.ExternalService.ExternalServiceRegistry;
 
 namespace MedicalAutoDesign.Test1.ProjectDelivery.form

@@ -1,0 +1,22 @@
+// Stand-in for the Revit host API (not Revit): a plain in-memory model.
+using System.Collections.Generic;
+
+namespace Autodesk.Revit.DB
+{
+    public partial class ElementSet : IEnumerable<Element>
+    {
+        private readonly List<Element> items = new List<Element>();
+
+        public bool Insert(Element element)
+        {
+            if (items.Contains(element))
+                return false;
+            items.Add(element);
+            return true;
+        }
+
+        public IEnumerator<Element> GetEnumerator() => items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}

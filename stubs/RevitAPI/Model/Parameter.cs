@@ -1,0 +1,169 @@
+// Stand-in for the Revit host API (not Revit): a plain in-memory model.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Autodesk.Revit.DB
+{
+    public enum StorageType { None, Integer, Double, String, ElementId }
+
+    public partial class Parameter
+    {
+        private object value;
+
+        internal Parameter(Element element, Definition definition)
+        {
+            Element = element;
+            Definition = definition;
+        }
+
+        public Element Element { get; }
+
+        /// <summary>The family parameter that drives this parameter (family documents).</summary>
+        internal FamilyParameter Associated { get; set; }
+
+        internal Parameter CopyFor(Element element) => new Parameter(element, Definition) { value = value, IsReadOnly = IsReadOnly };
+
+        public Definition Definition { get; }
+
+        public StorageType StorageType => Definition.StorageType;
+
+        /// <summary>Whether the value is fixed (settable for model building).</summary>
+        public bool IsReadOnly { get; set; }
+
+        /// <summary>The parameter's element in the document (shared/project parameters), else InvalidElementId.</summary>
+        public ElementId Id => (Definition as InternalDefinition)?.Id ?? ElementId.InvalidElementId;
+
+        public string AsString() => StorageType == StorageType.String ? (string)value : null;
+
+        public int AsInteger() => value is int i ? i : 0;
+
+        public double AsDouble() => value is double d ? d : 0;
+
+        public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
+
+        public string AsValueString()
+        {
+            switch (StorageType)
+            {
+                case StorageType.Double: return AsDouble().ToString(CultureInfo.InvariantCulture);
+                case StorageType.Integer: return AsInteger().ToString(CultureInfo.InvariantCulture);
+                case StorageType.ElementId:
+                    Element e = Element?.Document?.GetElement(AsElementId());
+                    return e != null ? e.Name : AsElementId().ToString();
+                default: return AsString();
+            }
+        }
+
+        public bool Set(string v) => Store(StorageType.String, v);
+
+        public bool Set(int v) => StorageType == StorageType.Double ? Store(StorageType.Double, (double)v) : Store(StorageType.Integer, v);
+
+        public bool Set(double v) => Store(StorageType.Double, v);
+
+        public bool Set(ElementId v) => Store(StorageType.ElementId, v);
+
+        internal void SetObject(object v)
+        {
+            object old = value;
+            Element?.Document?.Record(() => value = old);
+            value = v is int i && StorageType == StorageType.Double ? (double)i : v;
+        }
+
+        private bool Store(StorageType type, object v)
+        {
+            if (IsReadOnly)
+                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The parameter is read-only.");
+            if (type != StorageType)
+                return false;
+            Document doc = Element?.Document;
+            doc?.CheckModifiable();
+            object old = value;
+            doc?.Record(() => value = old);
+            value = v;
+            return true;
+        }
+    }
+
+    public partial class ParameterSet : IEnumerable<Parameter>
+    {
+        private readonly List<Parameter> items = new List<Parameter>();
+
+        internal void Insert(Parameter p) => items.Add(p);
+
+        public IEnumerator<Parameter> GetEnumerator() => items.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
+    }
+
+    public abstract partial class Definition
+    {
+        public string Name { get; protected set; }
+
+        public ParameterType ParameterType { get; protected set; }
+
+        public BuiltInParameterGroup ParameterGroup { get; internal set; } = BuiltInParameterGroup.INVALID;
+
+        internal StorageType StorageType
+        {
+            get
+            {
+                switch (ParameterType)
+                {
+                    case ParameterType.Text:
+                    case ParameterType.URL: return StorageType.String;
+                    case ParameterType.Material: return StorageType.ElementId;
+                    case ParameterType.Invalid: return storageType;
+                    default: return StorageType.Double;
+                }
+            }
+        }
+
+        internal StorageType storageType = StorageType.None;
+    }
+
+    public partial class InternalDefinition : Definition
+    {
+        internal InternalDefinition(string name, StorageType storageType)
+        {
+            Name = name;
+            ParameterType = ParameterType.Invalid;
+            this.storageType = storageType;
+        }
+
+        internal InternalDefinition(Definition source, ElementId id)
+        {
+            Name = source.Name;
+            ParameterType = source.ParameterType;
+            ParameterGroup = source.ParameterGroup;
+            storageType = source.storageType;
+            Source = source;
+            Id = id;
+        }
+
+        public BuiltInParameter BuiltInParameter { get; internal set; } = BuiltInParameter.INVALID;
+
+        /// <summary>The definition this project parameter was made from (an ExternalDefinition for shared ones).</summary>
+        internal Definition Source { get; }
+
+        internal ElementId Id { get; set; } = ElementId.InvalidElementId;
+    }
+}
+
+namespace Autodesk.Revit.Exceptions
+{
+    public partial class ApplicationException : System.ApplicationException
+    {
+        public ApplicationException(string message) : base(message) { }
+    }
+
+    public partial class InvalidOperationException : ApplicationException
+    {
+        public InvalidOperationException(string message) : base(message) { }
+    }
+
+    public partial class ArgumentException : ApplicationException
+    {
+        public ArgumentException(string message) : base(message) { }
+    }
+}
