@@ -523,6 +523,7 @@ namespace UniversalTools.ModelRefinement
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
             //重点代码
             OfficeOpenXml.ExcelPackage package = new OfficeOpenXml.ExcelPackage(fs);
+            package.Compatibility.IsWorksheets1Based = false;
             // Indexed by the sheetIndex passed in; the caller passes 0 for the first sheet.
             OfficeOpenXml.ExcelWorksheet sheet = (package.Workbook.Worksheets)[sheetIndex];
             try

@@ -27,7 +27,7 @@ namespace UniversalTools.WDSymbol
             string nameDoubleW2 = ObnoRex.RevitCommon.ElementFilters.Windows.WindowNames.Window21015;
 
             // First throws when no window has the single-window name.
-            FamilySymbol oldWindow = windows.Where(x => x.Name.Equals(nameSingleW)).Cast<FamilySymbol>().First();
+            FamilySymbol oldWindow = windows.Where(x => x.Name.Equals(nameSingleW)).Select(x => x.Symbol).First();
 
             List<string> ss = new List<string>()
             {

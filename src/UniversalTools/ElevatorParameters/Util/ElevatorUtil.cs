@@ -18,6 +18,7 @@ namespace UniversalTools.ElevatorParameters.Util
             // this throw.
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
             ExcelPackage pckg = new ExcelPackage(fs);
+            pckg.Compatibility.IsWorksheets1Based = false;
             ExcelWorksheet worksheet = pckg.Workbook.Worksheets[sheetIndex];
 
             try

@@ -179,7 +179,7 @@ namespace UniversalTools.LevelExport.cmd
                     bool countout = true;
                     // Slab handling depends on the group naming convention: a slab group's name
                     // must contain both 楼板 and the name of the level it belongs to.
-                    var bangandergroup = new FilteredElementCollector(Doc).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("楼板")).ToList();
+                    var bangandergroup = new FilteredElementCollector(document).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("楼板")).ToList();
                     if (bangandergroup.Count > 0)
                     {
                         TaskDialog taskDialog = new TaskDialog("青岩提示");

@@ -225,6 +225,7 @@ namespace UniversalTools.TransferParameter.cmd
             // file six times.
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
             ExcelPackage excelPackage = new ExcelPackage(fs);
+            excelPackage.Compatibility.IsWorksheets1Based = false;
             ExcelWorksheet sheet = excelPackage.Workbook.Worksheets[(sheetIndex)];
             try
             {
