@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
+using UniversalTools.FaceAreas;
+using UniversalTools.FireHydrant.cmd;
+using UniversalTools.ModeLayering.cmd;
+using UniversalTools.ReadExelFamilyParemter;
+using UniversalTools.WDSymbol;
+using Xunit;
+
+namespace UniversalTools.Tests
+{
+    /// <summary>
+    /// The commands that run end to end without a window, each through IExternalCommand.Execute.
+    /// </summary>
+    public class CommandTests
+    {
+        [Fact]
+        public void GetFaceAreas_ShowsThePickedFacesSumInSquareMetres()
+        {
+            var model = new Model();
+            var wall = model.Doc.AddElement(new Wall(Line.CreateBound(XYZ.Zero, new XYZ(10, 0, 0)), 1, 10));
+            var faces = new[] { new PlanarFace(XYZ.Zero, XYZ.BasisY, 100), new PlanarFace(XYZ.Zero, -XYZ.BasisY, 50) };
+            wall.AddGeometry(new Solid(faces));
+            Selection.Picks.Enqueue(faces.Select(f => f.Reference).ToList());
+
+            Assert.Equal(Result.Succeeded, model.Run(new GetFaceAreas()));
+
+            Assert.Contains("13.9354", model.Shown);
+        }
+
+        [Fact]
+        public void CopyWDSymbol_SucceedsWithASingleWindowAndThrowsWithNone()
+        {
+            var model = new Model();
+            model.AddInstance(BuiltInCategory.OST_Doors, "M1616");
+            Assert.Throws<InvalidOperationException>(() => model.Run(new CopyWDSymbol()));
+
+            model.AddInstance(BuiltInCategory.OST_Windows, "C1515");
+            Assert.Equal(Result.Succeeded, model.Run(new CopyWDSymbol()));
+        }
+
+        [Fact]
+        public void ModellayerAndFireAuto_SucceedLeavingTheModelUnchanged()
+        {
+            var model = new Model();
+            model.Doc.AddElement(new Level("F1", 0));
+            model.Doc.AddElement(new Level("F2", 12));
+            var before = new FilteredElementCollector(model.Doc).WhereElementIsNotElementType().Select(e => e.Id).ToList();
+
+            Assert.Equal(Result.Succeeded, model.Run(new Modellayer()));
+            Assert.Equal(Result.Succeeded, model.Run(new FireAuto()));
+
+            Assert.Equal(before, new FilteredElementCollector(model.Doc).WhereElementIsNotElementType().Select(e => e.Id).ToList());
+        }
+
+        [Fact]
+        public void AddFamilyParmeter_AddsTypeAndParametersAfterExistingOnesThenRefusesASecondRun()
+        {
+            var model = new Model(@"D:\族\摄像机.rfa", true);
+            var manager = model.Doc.FamilyManager;
+            using (var transaction = new Transaction(model.Doc, "existing"))
+            {
+                transaction.Start();
+                manager.AddParameter("已有", BuiltInParameterGroup.PG_DATA, ParameterType.Text, false);
+                transaction.Commit();
+            }
+
+            Assert.Equal(Result.Succeeded, model.Run(new AddFamilyParmeter()));
+
+            Assert.Equal("摄像机", manager.CurrentType.Name);
+            var parameters = manager.GetParameters();
+            Assert.Equal(29, parameters.Count);
+            Assert.Equal("已有", parameters[0].Definition.Name);
+            Assert.Equal("物资编码", parameters[1].Definition.Name);
+            Assert.Equal("其他", parameters[28].Definition.Name);
+            Assert.Equal("示例资产管理处", manager.CurrentType.AsString(parameters[2]));
+
+            Assert.Equal(Result.Failed, model.Run(new AddFamilyParmeter()));
+            Assert.Contains("该族已创建参数组", model.Shown);
+        }
+
+        [Fact]
+        public void SplitFloor_ShowsTheDocumentsFirstParagraphTrimmed()
+        {
+            // Under MONO_IOMAP=all the command's C:\ path opens the folder C: below the working folder.
+            string path = Path.Combine("C:", "Users", "designer", "Desktop", "00 《方案设计规范应用管理办法（景观篇）》-加域版.docx");
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Delete(path);
+            using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(zip.CreateEntry("word/document.xml").Open()))
+            {
+                writer.Write("<w:document xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\"><w:body>"
+                    + "<w:p><w:r><w:t xml:space=\"preserve\">  景观篇 总则  </w:t></w:r></w:p><w:p><w:r><w:t>第二段</w:t></w:r></w:p></w:body></w:document>");
+            }
+
+            var model = new Model();
+            Assert.Equal(Result.Succeeded, model.Run(new SplitFloor()));
+
+            Assert.Contains("大风提示: 景观篇 总则\n", model.Shown);
+        }
+    }
+}
