@@ -23,7 +23,7 @@ namespace UniversalTools.Tests
         [Fact]
         public void GetFaceAreas_ShowsThePickedFacesSumInSquareMetres()
         {
-            var model = new Model();
+            var model = new HostModel();
             var wall = model.Doc.AddElement(new Wall(Line.CreateBound(XYZ.Zero, new XYZ(10, 0, 0)), 1, 10));
             var faces = new[] { new PlanarFace(XYZ.Zero, XYZ.BasisY, 100), new PlanarFace(XYZ.Zero, -XYZ.BasisY, 50) };
             wall.AddGeometry(new Solid(faces));
@@ -37,7 +37,7 @@ namespace UniversalTools.Tests
         [Fact]
         public void CopyWDSymbol_SucceedsWithASingleWindowAndThrowsWithNone()
         {
-            var model = new Model();
+            var model = new HostModel();
             model.AddInstance(BuiltInCategory.OST_Doors, "M1616");
             Assert.Throws<InvalidOperationException>(() => model.Run(new CopyWDSymbol()));
 
@@ -48,7 +48,7 @@ namespace UniversalTools.Tests
         [Fact]
         public void ModellayerAndFireAuto_SucceedLeavingTheModelUnchanged()
         {
-            var model = new Model();
+            var model = new HostModel();
             model.Doc.AddElement(new Level("F1", 0));
             model.Doc.AddElement(new Level("F2", 12));
             var before = new FilteredElementCollector(model.Doc).WhereElementIsNotElementType().Select(e => e.Id).ToList();
@@ -62,7 +62,7 @@ namespace UniversalTools.Tests
         [Fact]
         public void AddFamilyParmeter_AddsTypeAndParametersAfterExistingOnesThenRefusesASecondRun()
         {
-            var model = new Model(@"D:\族\摄像机.rfa", true);
+            var model = new HostModel(@"D:\族\摄像机.rfa", true);
             var manager = model.Doc.FamilyManager;
             using (var transaction = new Transaction(model.Doc, "existing"))
             {
@@ -99,7 +99,7 @@ namespace UniversalTools.Tests
                     + "<w:p><w:r><w:t xml:space=\"preserve\">  景观篇 总则  </w:t></w:r></w:p><w:p><w:r><w:t>第二段</w:t></w:r></w:p></w:body></w:document>");
             }
 
-            var model = new Model();
+            var model = new HostModel();
             Assert.Equal(Result.Succeeded, model.Run(new SplitFloor()));
 
             Assert.Contains("大风提示: 景观篇 总则\n", model.Shown);

@@ -19,7 +19,7 @@ namespace UniversalTools.Tests
         [Fact]
         public void AddParameter_PutsTheTwelveParametersOnSpecialtyEquipmentOnly()
         {
-            var model = new Model();
+            var model = new HostModel();
             var equipment = new[] { model.AddInstance(BuiltInCategory.OST_SpecialityEquipment, "DT1"), model.AddInstance(BuiltInCategory.OST_SpecialityEquipment, "DT2") };
             var window = model.AddInstance(BuiltInCategory.OST_Windows, "C1515");
 
@@ -35,7 +35,7 @@ namespace UniversalTools.Tests
         [Fact]
         public void ModifyGroup_RecreatesTheParametersUnderDataKeepingEveryValue()
         {
-            var model = new Model();
+            var model = new HostModel();
             var instances = new[] { model.AddInstance(BuiltInCategory.OST_SpecialityEquipment, "DT1"), model.AddInstance(BuiltInCategory.OST_SpecialityEquipment, "DT2") };
             model.Run(new AddParameter());
             using (var transaction = new Transaction(model.Doc, "values"))
@@ -66,7 +66,7 @@ namespace UniversalTools.Tests
         [Fact]
         public void ModifyGroup_InstanceLackingAParameter_ShowsFailureAndSucceeds()
         {
-            var model = new Model();
+            var model = new HostModel();
             model.AddInstance(BuiltInCategory.OST_SpecialityEquipment, "DT1");
 
             Assert.Equal(Result.Succeeded, model.Run(new ModifyGroup()));

@@ -18,7 +18,7 @@ namespace UniversalTools.Tests
         [Fact]
         public void ExternalEventPro_RunsTheCommandMethodWhenRevitRunsTheHandler()
         {
-            var model = new Model();
+            var model = new HostModel();
             var instance = model.AddInstance(BuiltInCategory.OST_SpecialityEquipment, "DT1");
             var command = new ModifyGroup();
             model.Run(command);
@@ -36,7 +36,7 @@ namespace UniversalTools.Tests
         [Fact]
         public void Handlers_RunTheHandedDelegateAndNothingOnceCleared()
         {
-            var model = new Model();
+            var model = new HostModel();
             var handlers = new Func<ExternalEventHandlerBase>[]
             {
                 () => new ExternalEventPro(model.Doc, null), () => new CreateCardExtEvent(model.Doc, null), () => new ExternalEventUtil(model.Doc, null)

@@ -13,9 +13,9 @@ namespace UniversalTools.Tests
     /// Plays Revit's part for the tests: a small model in the stand-in, commands run through
     /// IExternalCommand.Execute, and what the command shows (TaskDialogs write to standard output).
     /// </summary>
-    public class Model
+    public class HostModel
     {
-        public Model(string pathName = "", bool isFamilyDocument = false)
+        public HostModel(string pathName = "", bool isFamilyDocument = false)
         {
             var application = new Application { SharedParametersFilename = Path.GetTempFileName() };
             Doc = new Document(pathName, isFamilyDocument, application);
