@@ -143,8 +143,6 @@ namespace Autodesk.Revit.DB
             return view;
         }
 
-        public ViewOrientation3D GetOrientation() => orientation;
-
         public void SetOrientation(ViewOrientation3D newOrientation)
         {
             ViewOrientation3D old = orientation;

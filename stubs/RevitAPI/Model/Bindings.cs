@@ -135,10 +135,10 @@ namespace Autodesk.Revit.DB
             document.Record(() => entries.Insert(i, entry));
         }
 
-        /// <summary>The parameters bound to the element's category (made on first use; values stay with the element).</summary>
+        /// <summary>The parameters bound to the element's category (made on first use; values stay with the element); a family itself carries none.</summary>
         internal IEnumerable<Parameter> For(Element element)
         {
-            Category category = element.Category;
+            Category category = element is Family ? null : element.Category;
             bool isType = element is ElementType;
             foreach (KeyValuePair<InternalDefinition, Binding> e in entries.ToList())
             {

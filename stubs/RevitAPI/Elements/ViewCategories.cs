@@ -7,8 +7,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly HashSet<ElementId> hiddenCategories = new HashSet<ElementId>();
 
-        public bool GetCategoryHidden(ElementId categoryId) => hiddenCategories.Contains(categoryId);
-
         /// <summary>Hides or shows the category in this view; a change to the model, so inside a transaction.</summary>
         public void SetCategoryHidden(ElementId categoryId, bool hide)
         {
