@@ -12,21 +12,13 @@ namespace Autodesk.Revit.DB
         private TransactionStatus status = TransactionStatus.Uninitialized;
         private int mark;
 
-        public Transaction(Document document) : this(document, "") { }
-
         public Transaction(Document document, string name)
         {
             this.document = document;
             Name = name;
         }
 
-        public string Name { get; private set; }
-
-        public TransactionStatus Start(string name)
-        {
-            Name = name;
-            return Start();
-        }
+        public string Name { get; }
 
         public TransactionStatus Start()
         {
@@ -95,13 +87,7 @@ namespace Autodesk.Revit.DB
             Name = name;
         }
 
-        public string Name { get; private set; }
-
-        public TransactionStatus Start(string name)
-        {
-            Name = name;
-            return Start();
-        }
+        public string Name { get; }
 
         public TransactionStatus Start()
         {
