@@ -18,7 +18,7 @@ namespace Autodesk.Revit.DB
 
     public enum ViewFamily { Invalid, ThreeDimensional, FloorPlan }
 
-    public enum DisplayStyle { Undefined, Wireframe, Realistic, FlatColors }
+    public enum DisplayStyle { Undefined, Wireframe, HLR, Shading, Realistic, FlatColors }
 
     public partial class View : Element
     {

@@ -105,7 +105,7 @@ namespace Autodesk.Revit.UI
         }
     }
 
-    public enum PostableCommand { ModelLine }
+    public enum PostableCommand { DetailLine }
 
     public partial class RevitCommandId
     {

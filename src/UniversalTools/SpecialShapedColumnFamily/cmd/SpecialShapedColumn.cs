@@ -84,10 +84,10 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
             modelCurve_List.Clear();
             // PostCommand only queues the line tool, which starts after this method returns, so
             // the DocumentChanged handler below is what captures the lines the user draws.
-            commandData.Application.PostCommand(Autodesk.Revit.UI.RevitCommandId.LookupPostableCommandId(Autodesk.Revit.UI.PostableCommand.ModelLine));
+            commandData.Application.PostCommand(Autodesk.Revit.UI.RevitCommandId.LookupPostableCommandId(Autodesk.Revit.UI.PostableCommand.DetailLine));
 
-            // Each call adds another subscription and only a successful CreateColumnFamily removes
-            // one, so calling this twice before creating makes each new line get added twice.
+            // Removed first so that pressing again before creating keeps a single subscription.
+            UIApp.Application.DocumentChanged -= App_DocumentChanged;
             UIApp.Application.DocumentChanged += new EventHandler<Autodesk.Revit.DB.Events.DocumentChangedEventArgs>(App_DocumentChanged);
 
         }
