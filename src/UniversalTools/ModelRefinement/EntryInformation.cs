@@ -288,10 +288,13 @@ namespace UniversalTools.ModelRefinement
                     {
                         continue;
                     }
-                    // Add throws on a repeated id, and the ray can hit one floor twice (top and
-                    // bottom faces); the caller's per-row catch then reports it.
-                    idDoubleDic.Add(e.Id, refer.Proximity);
-                    idContextDic.Add(e.Id, refer);
+                    // The ray can hit one floor twice (top and bottom faces): keep its nearest hit.
+                    if (idDoubleDic.TryGetValue(e.Id, out double nearest) && nearest <= refer.Proximity)
+                    {
+                        continue;
+                    }
+                    idDoubleDic[e.Id] = refer.Proximity;
+                    idContextDic[e.Id] = refer;
                 }
                 if (idDoubleDic.Count.Equals(0))
                 {

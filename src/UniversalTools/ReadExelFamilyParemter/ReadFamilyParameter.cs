@@ -323,11 +323,10 @@ namespace UniversalTools.ReadExelFamilyParemter
                         FamilyParameter param8 = lsFpsAll.Where(x => Doc.GetElement(x.Id).Name.Equals("空间位置")).FirstOrDefault();
                         FamilyParameter param9 = lsFpsAll.Where(x => Doc.GetElement(x.Id).Name.Equals("移交时间")).FirstOrDefault();
 
-                        // param4 is looked up but never set. The spec/model parameter receives
-                        // ZJTime, not the typed model code.
                         famMgr.Set(param1, Box);
                         famMgr.Set(param2, Name);
-                        famMgr.Set(param3, ZJTime);
+                        famMgr.Set(param3, num);
+                        famMgr.Set(param4, ZJTime);
                         famMgr.Set(param5, ManagerFjs);
                         famMgr.Set(param6, ManagerSwr);
                         famMgr.Set(param7, infoSystem);
@@ -339,9 +338,8 @@ namespace UniversalTools.ReadExelFamilyParemter
                     #endregion
 
                     #region 写入Excel
-                    // Each entry names a cell in the template's first sheet. The first argument is
-                    // the row (labelled Column) and the second is the column (labelled Row), so
-                    // every value lands in column 6 on the row given first.
+                    // Each entry names a cell in the template's first sheet: its column first, then
+                    // its row, so every value lands in row 6.
                     List<SetDate> list = new List<SetDate>();
                     list.Add(new SetDate(2, 6, Time));
                     list.Add(new SetDate(3, 6, Box));
@@ -468,7 +466,7 @@ namespace UniversalTools.ReadExelFamilyParemter
             //提取规定位置
             foreach (var item in setDates)
             {
-                // Cells[a, Missing][b] resolves to row a and column b.
+                // Cells[a, Missing][b] resolves to row b and column a.
                 sheet.Cells[item.Column, Type.Missing][item.Row] = item.Result;
             }
             //保存工作簿

@@ -774,15 +774,14 @@ namespace UniversalTools.ChartConversionType.cmd
                                             para14.Set(double.Parse(temp[0]) / ft);
                                             break;
                                         // A pipe size is read as diameter then wall thickness,
-                                        // e.g. "D102*3" gives d=102 and t=3. Removal of "d" is
-                                        // case sensitive, so an upper case "D" prefix is left in
-                                        // place and makes double.Parse throw.
+                                        // e.g. "D102*3" gives d=102 and t=3.
                                         case BeamFamilyType.RoundSteelPipe:
                                             count++;
                                             var para15 = new_Symbol.GetParameters("d").First();
                                             var para25 = new_Symbol.GetParameters("t").First();
 
                                             temp[0] = temp[0].Replace("d", "");
+                                            temp[0] = temp[0].Replace("D", "");
                                             temp[0] = temp[0].Replace("φ", "");
                                             temp[0] = temp[0].Replace("=", "");
                                             para15.Set(double.Parse(temp[0])/ ft);
@@ -851,13 +850,15 @@ namespace UniversalTools.ChartConversionType.cmd
                     using (Transaction transaction = new Transaction(Doc,"载入族"))
                     {
                         transaction.Start();
-                        Doc.LoadFamily(openDialog.FileName);
+                        // The loaded family joins the types the list offers and CreateSymbol uses.
+                        if (Doc.LoadFamily(openDialog.FileName, out Family family))
+                        {
+                            bemaTypes.Add(family);
+                        }
                         transaction.Commit();
                     }
                     //刷新数据
                     List<string> failyNmaes = new List<string>();
-                    // The list is rebuilt from bemaTypes, which is filled only in DoWork, so a
-                    // family loaded here is not added to it.
                     bemaTypes.ForEach(x => failyNmaes.Add(x.Name));
                     covertForm.beamType.ItemsSource = failyNmaes;
                     covertForm.beamType.SelectedIndex = 0;

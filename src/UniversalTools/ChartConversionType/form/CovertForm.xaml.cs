@@ -64,9 +64,9 @@ namespace UniversalTools.ChartConversionType.form
         {
             try
             {
-                // Reads the displayed cell text rather than the bound Customer objects. A cell
-                // that is not realized or is in edit mode is not a TextBlock, so its string stays
-                // "".
+                // Reads the displayed cell text rather than the bound Customer objects. Rows are
+                // not virtualized, so every row is realized; a cell in edit mode is not a
+                // TextBlock, so its string stays "".
                 for (int i = 0; i < DG.Items.Count; i++)
                 {
                     // Catching per row lets a failing row be reported without stopping the

@@ -301,6 +301,8 @@ namespace UniversalTools.FireHydrant.cmd
                                 JtTransaction.HandleError(transaction);
                                 // The instance is placed on the active view's level, so the active
                                 // view needs an associated level.
+                                if (!familySymbol.IsActive)
+                                    familySymbol.Activate();
                                 FamilyInstance instance = Doc.Create.NewFamilyInstance(xyz, familySymbol, Doc.ActiveView.GenLevel, StructuralType.NonStructural);
                                 if(rot!=0)
                                 {
@@ -347,7 +349,8 @@ namespace UniversalTools.FireHydrant.cmd
         }
         /// <summary>
         /// Returns a point between the nearest extinguisher and another one at the same rounded
-        /// distance, or towards the origin when no tie exists. At least one point is required.
+        /// distance, or the nearest extinguisher itself when no tie exists. At least one point is
+        /// required.
         /// </summary>
         public XYZ GetPoint_Distnce(XYZ point, List<XYZ> xYZs)
         {
@@ -363,8 +366,7 @@ namespace UniversalTools.FireHydrant.cmd
             Dictionary<XYZ, double> test = dict1.OrderBy(enity => enity.Value).ToDictionary(pair => pair.Key, pair => pair.Value);
             XYZ xYZ = test.First().Key;
             double dis = test.First().Value;
-            // Defaults to the origin when no second point at the same distance exists.
-            XYZ pr = new XYZ();
+            XYZ pr = null;
             foreach (var item in test)
             {
                 if (item.Value.Equals(dis) && !item.Key.IsEqual(xYZ, 0.01))
@@ -373,6 +375,9 @@ namespace UniversalTools.FireHydrant.cmd
                     break;
                 }
             }
+            // With no second point at the same distance, the nearest one is the target.
+            if (pr == null)
+                return xYZ;
             XYZ EV = Line.CreateBound(xYZ, pr).GetEvaluate();
             return EV;
         }

@@ -529,9 +529,8 @@ namespace UniversalTools.LevelExport.cmd
             }
             else
             {
-                // The highest storey has no level above it, so its box is capped 5 internal units
-                // (feet) above its own elevation.
-                highele = firstlevel.Elevation + 5;
+                // The highest storey has no level above it, so its box reaches the model's top.
+                highele = box.Max.Z;
             }
 
 

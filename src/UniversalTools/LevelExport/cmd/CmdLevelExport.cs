@@ -1047,8 +1047,8 @@ namespace UniversalTools.LevelExport.cmd
         }
 
         /// <summary>
-        /// This returns null unless the active view's scale reads 0. Otherwise no view is created
-        /// and the active view is left as it is.
+        /// A new view is created only when the active view's camera parameter reads 0. Otherwise
+        /// this returns null and the active view is left as it is.
         /// </summary>
         public View3D CreateView3D(UIDocument uIDocument, Autodesk.Revit.DB.Document document)
         {
@@ -1058,7 +1058,7 @@ namespace UniversalTools.LevelExport.cmd
             View3D view3D = null;
             try
             {
-                if (document.ActiveView.get_Parameter(BuiltInParameter.VIEW_SCALE).AsInteger() == 0)
+                if (document.ActiveView.get_Parameter(BuiltInParameter.VIEW_CAMERA_ACTIVE).AsInteger() == 0)
                 {
                     FilteredElementCollector collector = new FilteredElementCollector(document);
                     List<Element> views = collector.OfCategory(BuiltInCategory.OST_Views).OfClass(typeof(ViewPlan)).ToList();

@@ -171,13 +171,13 @@ namespace UniversalTools.TransferParameter.cmd
                                         {
                                             transSet.Start();
                                             // Only Length, Text and URL get a value. Length uses
-                                            // double.Parse in the current culture with no unit
-                                            // conversion, so the number goes in as Revit internal
-                                            // units (feet). Non-numeric text throws and is logged
-                                            // as a failure.
+                                            // double.Parse in the current culture and reads
+                                            // millimetres, converted to Revit internal units
+                                            // (feet). Non-numeric text throws and is logged as a
+                                            // failure.
                                             if (type == ParameterType.Length)
                                             {
-                                                double douval = double.Parse(value);
+                                                double douval = double.Parse(value) / 304.8;
                                                 currFamilyManager.Set(param, douval);
                                             }
                                             else if (type == ParameterType.Text)

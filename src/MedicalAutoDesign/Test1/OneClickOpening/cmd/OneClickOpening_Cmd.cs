@@ -528,13 +528,13 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
                     var D = type.GetParameters("D").First().Set(d);
 
                     fs = type;
-                    transaction.Commit();
-                }
 
-                //激活类型
-                if (!fs.IsActive)
-                {
-                    fs.Activate();
+                    //激活类型
+                    if (!fs.IsActive)
+                    {
+                        fs.Activate();
+                    }
+                    transaction.Commit();
                 }
 
                 return true;
