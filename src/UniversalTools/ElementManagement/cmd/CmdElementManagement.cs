@@ -15,6 +15,14 @@ namespace UniversalTools.ElementManagement.cmd
     {
         private Autodesk.Revit.DB.View setView;
 
+        /// <summary>视图精度 and 图形显示 in the order of the window's lists.</summary>
+        internal static readonly ViewDetailLevel[] DetailLevels = { ViewDetailLevel.Coarse, ViewDetailLevel.Medium, ViewDetailLevel.Fine };
+        internal static readonly DisplayStyle[] DisplayStyles = { DisplayStyle.Wireframe, DisplayStyle.HLR, DisplayStyle.Shading, DisplayStyle.FlatColors, DisplayStyle.Realistic };
+
+        /// <summary>The view's detail level and display style when the command started, for 修复.</summary>
+        internal ViewDetailLevel detailLevel;
+        internal DisplayStyle displayStyle;
+
         private ElemMangerForm elemMangerForm;
         public override Result DoWork(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
@@ -26,6 +34,8 @@ namespace UniversalTools.ElementManagement.cmd
 
             View v = Doc.ActiveView;
             setView = ObnoRex.Common.Bim.RevitTools.JtView.GetViewPlanFilter(v, Doc);
+            GetViewComplete();
+            GetViewDisplayStyle();
             elemMangerForm = new ElemMangerForm(eep, this);
             // Manual lets WPF use Left and Top as given instead of centering.
             elemMangerForm.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
@@ -43,21 +53,34 @@ namespace UniversalTools.ElementManagement.cmd
        
         public void GetViewComplete()
         {            
-            // setView is assigned only in DoWork, so calling this first throws a
-            // NullReferenceException.
-            var detailLevel = setView.DetailLevel;
+            detailLevel = setView.DetailLevel;
         }
         public void GetViewDisplayStyle()
         {          
+            displayStyle = setView.DisplayStyle;
         }
         public void SetViewComplete()
         {
+            int index = elemMangerForm.ViewAccuracy.SelectedIndex;
+            if (index >= 0)
+                setView.DetailLevel = DetailLevels[index];
         }
         public void SetViewDisplayStyle()
         {
+            // With nothing chosen the display style stays as it is.
+            int index = elemMangerForm.GraphicDisplay.SelectedIndex;
+            if (index >= 0)
+                setView.DisplayStyle = DisplayStyles[index];
         }
         public void SetOption()
         {
+            using (Transaction transaction = new Transaction(Doc, "构件管理"))
+            {
+                transaction.Start();
+                SetViewComplete();
+                SetViewDisplayStyle();
+                transaction.Commit();
+            }
         }
 
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Windows;
 using UniversalTools.ElementManagement.cmd;
@@ -22,10 +23,17 @@ namespace UniversalTools.ElementManagement.form
 
         private void repair_Click(object sender, RoutedEventArgs e)
         {
+            // Puts back what the view had when the command started.
+            ViewAccuracy.SelectedIndex = Array.IndexOf(CmdElementManagement.DetailLevels, _elementManagement.detailLevel);
+            GraphicDisplay.SelectedIndex = Array.IndexOf(CmdElementManagement.DisplayStyles, _elementManagement.displayStyle);
+            successful_Click(sender, e);
         }
 
         private void successful_Click(object sender, RoutedEventArgs e)
         {
+            _externalEvent.ClearExecutedDelegate();
+            _externalEvent.ExecutedDelegate = _elementManagement.SetOption;
+            _externalEvent.TriggerExecute();
         }
 
 
