@@ -48,7 +48,7 @@ namespace DwgReader
         /// <summary>
         /// Reads DXF text: lines in pairs of group code and value.
         /// </summary>
-        public static DxfDrawing Parse(string text)
+        internal static DxfDrawing Parse(string text)
         {
             string[] lines = text.Split('\n');
             var records = new List<Record>();
@@ -110,7 +110,6 @@ namespace DwgReader
                     case "INSERT":
                         entity = new DxfInsert
                         {
-                            BlockName = r.Text(2),
                             Position = r.Point(10),
                             ScaleX = r.Number(41, 1),
                             ScaleY = r.Number(42, 1),

@@ -8,7 +8,7 @@ namespace DwgReader
     /// </summary>
     public struct DxfPoint
     {
-        public DxfPoint(double x, double y, double z)
+        internal DxfPoint(double x, double y, double z)
         {
             X = x;
             Y = y;
@@ -66,11 +66,10 @@ namespace DwgReader
     }
 
     /// <summary>
-    /// A block reference: block name, insertion point, scale factors and rotation (degrees).
+    /// A block reference: insertion point, scale factors and rotation (degrees).
     /// </summary>
     public class DxfInsert : DxfEntity
     {
-        public string BlockName { get; set; }
         public DxfPoint Position { get; set; }
         public double ScaleX { get; set; } = 1;
         public double ScaleY { get; set; } = 1;

@@ -94,41 +94,49 @@ namespace Microsoft.Office.Interop.Excel
     {
         internal Worksheet(ISheet sheet)
         {
-            Cells = new Range(sheet, 1, 1);
+            Cells = new Range(sheet, 1, 1, sheet.Workbook.SpreadsheetVersion.MaxColumns);
         }
 
-        /// <summary>All cells of the sheet, anchored at A1.</summary>
+        /// <summary>All cells of the sheet, anchored at A1, as wide as the sheet.</summary>
         public Range Cells { get; }
     }
 
-    /// <summary>A place on a sheet given by its top-left cell (1-based row and column).</summary>
+    /// <summary>A place on a sheet given by its top-left cell (1-based row and column) and its width in columns.</summary>
     public class Range
     {
         private readonly ISheet sheet;
         private readonly int row;
         private readonly int column;
+        private readonly int columns;
 
-        internal Range(ISheet sheet, int row, int column)
+        internal Range(ISheet sheet, int row, int column, int columns)
         {
             this.sheet = sheet;
             this.row = row;
             this.column = column;
+            this.columns = columns;
         }
 
-        /// <summary>The cell RowIndex rows and ColumnIndex columns from this one (1 = same); a missing column keeps the column.</summary>
+        /// <summary>The cell RowIndex rows and ColumnIndex columns from the top-left one (1 = same); a missing column is the single index below.</summary>
         public Range this[object RowIndex, object ColumnIndex]
         {
             get
             {
-                int c = ColumnIndex == null || ColumnIndex == Type.Missing ? column : column + Convert.ToInt32(ColumnIndex) - 1;
-                return new Range(sheet, row + Convert.ToInt32(RowIndex) - 1, c);
+                if (ColumnIndex == null || ColumnIndex == Type.Missing)
+                    return (Range)this[RowIndex];
+                return new Range(sheet, row + Convert.ToInt32(RowIndex) - 1, column + Convert.ToInt32(ColumnIndex) - 1, 1);
             }
         }
 
-        /// <summary>The cell Index columns along this range's row (1 = same); setting it writes the cell's value.</summary>
+        /// <summary>The Index-th cell counted along the range's rows, left to right and then down (1 = top-left): along
+        /// the first row of a sheet's Cells, down the column of a one-cell range. Setting it writes the cell's value.</summary>
         public object this[object Index]
         {
-            get { return new Range(sheet, row, column + Convert.ToInt32(Index) - 1); }
+            get
+            {
+                int i = Convert.ToInt32(Index) - 1;
+                return new Range(sheet, row + i / columns, column + i % columns, 1);
+            }
             set { ((Range)this[Index]).SetValue(value); }
         }
 

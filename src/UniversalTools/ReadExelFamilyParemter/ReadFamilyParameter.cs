@@ -433,8 +433,7 @@ namespace UniversalTools.ReadExelFamilyParemter
         }
 
         /// <summary>
-        /// Holds one template cell assignment for WriteExcel. Column is used as the worksheet row
-        /// and Row as the worksheet column.
+        /// Holds one template cell assignment for WriteExcel: the worksheet column and row.
         /// </summary>
         public class SetDate
         {

@@ -28,7 +28,7 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public SketchPlane SketchPlane { get; }
+        internal SketchPlane SketchPlane { get; }
 
         public Curve GetCurve() => curve;
 
@@ -48,8 +48,7 @@ namespace Autodesk.Revit.DB
 
     public partial class DetailCurve : CurveElement
     {
-        /// <summary>Model building: a detail line drawn in the view.</summary>
-        public DetailCurve(View view, Curve curve) : base(curve, view.SketchPlane)
+        private DetailCurve() : base(null, null)
         {
         }
     }
@@ -58,8 +57,8 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<ModelCurve> items = new List<ModelCurve>();
 
-        public int Size => items.Count;
-        public void Append(ModelCurve item) => items.Add(item);
+        internal int Size => items.Count;
+        internal void Append(ModelCurve item) => items.Add(item);
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -148,18 +147,12 @@ namespace Autodesk.Revit.DB
         public bool IsLocked { get; set; }
     }
 
+    /// <summary>A colour; nothing reads its parts back.</summary>
     public partial class Color
     {
         public Color(byte red, byte green, byte blue)
         {
-            Red = red;
-            Green = green;
-            Blue = blue;
         }
-
-        public byte Red { get; }
-        public byte Green { get; }
-        public byte Blue { get; }
     }
 
     public partial class Material : Element
@@ -197,11 +190,8 @@ namespace Autodesk.Revit.DB
     /// <summary>A line style; for an import, one per layer, whose category is named after the layer.</summary>
     public partial class GraphicsStyle : Element
     {
-        /// <summary>Model building: the style of the category (for a drawing layer: the layer's category).</summary>
-        public GraphicsStyle(Category category)
+        private GraphicsStyle()
         {
-            GraphicsStyleCategory = category;
-            Name = category.Name;
         }
 
         public Category GraphicsStyleCategory { get; }
@@ -209,23 +199,17 @@ namespace Autodesk.Revit.DB
 
     public partial class TextNoteType : ElementType
     {
-        /// <summary>Model building: a text type.</summary>
-        public TextNoteType(string name)
+        private TextNoteType()
         {
-            Name = name;
         }
     }
 
     /// <summary>A placed drawing (DWG); its lines and texts sit in one GeometryInstance placed by the import's transform.</summary>
     public partial class ImportInstance : Element
     {
-        /// <summary>Model building: an import of the drawing's geometry placed by the transform.</summary>
-        public ImportInstance(Transform transform, IEnumerable<GeometryObject> drawing)
+        private ImportInstance()
         {
-            Name = "Import";
-            AddGeometry(new GeometryInstance(transform, drawing));
         }
-
     }
 
     /// <summary>A placed link to another model.</summary>
@@ -234,12 +218,8 @@ namespace Autodesk.Revit.DB
         private readonly Document linkDocument;
         private readonly Transform transform;
 
-        /// <summary>Model building: the linked document placed by the transform (link coordinates to host coordinates).</summary>
-        public RevitLinkInstance(Document linkDocument, Transform transform)
+        private RevitLinkInstance()
         {
-            this.linkDocument = linkDocument;
-            this.transform = transform;
-            Name = linkDocument.Title;
         }
 
         public Document GetLinkDocument() => linkDocument;
@@ -253,11 +233,11 @@ namespace Autodesk.Revit.DB
     public partial class FamilyInstance
     {
         /// <summary>The element this instance is placed in (null when free-standing).</summary>
-        public Element Host { get; internal set; }
+        internal Element Host { get; set; }
     }
 }
 
 namespace Autodesk.Revit.DB.Structure
 {
-    public enum StructuralType { NonStructural, Beam, Column }
+    public enum StructuralType { NonStructural }
 }

@@ -7,24 +7,25 @@ namespace Autodesk.Revit.DB
 {
     public partial class Level : Element
     {
-        /// <summary>Model building: a level at the elevation (feet).</summary>
+        /// <summary>Model building: a level at the elevation (feet), which its FAMILY_LEVEL_OFFSET_PARAM carries.</summary>
         public Level(string name, double elevation) : base(BuiltInCategory.OST_Levels, name)
         {
-            Elevation = elevation;
+            AddParameter(BuiltInParameter.FAMILY_LEVEL_OFFSET_PARAM, StorageType.Double, elevation);
         }
 
-        public double Elevation { get; set; }
+        public double Elevation => get_Parameter(BuiltInParameter.FAMILY_LEVEL_OFFSET_PARAM).AsDouble();
     }
 
     /// <summary>A straight or curved wall standing on its location curve; a straight one has a box of six planar faces.</summary>
     public partial class Wall : Element
     {
-        /// <summary>Model building: a wall along the curve (bottom at the curve's height), of the width and height in feet.</summary>
+        /// <summary>Model building: an interior wall (FUNCTION_PARAM 0) along the curve (bottom at the curve's height), of the width and height in feet.</summary>
         public Wall(Curve location, double width, double height, string name = "Wall") : base(BuiltInCategory.OST_Walls, name)
         {
             Location = new LocationCurve(location);
             Width = width;
             Height = height;
+            AddParameter(BuiltInParameter.FUNCTION_PARAM, StorageType.Integer, 0);
         }
 
         public double Width { get; }
@@ -84,8 +85,7 @@ namespace Autodesk.Revit.DB
 
     public partial class Floor : Element
     {
-        /// <summary>Model building: a floor (give it faces with AddGeometry to be found by rays).</summary>
-        public Floor(string name = "Floor") : base(BuiltInCategory.OST_Floors, name)
+        private Floor()
         {
         }
     }
@@ -100,10 +100,10 @@ namespace Autodesk.Revit.DB
             BoundaryRect = new List<XYZ> { corner1, corner2 };
         }
 
-        public Element Host { get; }
+        internal Element Host { get; }
 
         /// <summary>The two opposite corners of the hole.</summary>
-        public IList<XYZ> BoundaryRect { get; }
+        internal IList<XYZ> BoundaryRect { get; }
 
         internal override bool DependsOn(ElementId id) => base.DependsOn(id) || Host.Id == id;
 

@@ -103,6 +103,7 @@ namespace Autodesk.Revit.DB
 
     public partial class CopyPasteOptions
     {
+        private CopyPasteOptions() { }
     }
 }
 

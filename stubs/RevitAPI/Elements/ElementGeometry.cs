@@ -58,12 +58,6 @@ namespace Autodesk.Revit.DB
             copy.geometry = geometry.Select(g => g.CopyFor(copy)).ToList();
             copy.location = null;
             copy.Location = location?.Copy();
-            copy.AfterCopy();
-        }
-
-        /// <summary>Gives a copy its own parts (such as connectors) that point back at it.</summary>
-        internal virtual void AfterCopy()
-        {
         }
 
         /// <summary>The element's geometry, or null when it has none.</summary>
@@ -146,7 +140,7 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>Turns the element about the axis by the angle (radians).</summary>
-        public abstract bool Rotate(Line axis, double angle);
+        internal abstract bool Rotate(Line axis, double angle);
 
         /// <summary>Keeps the undo step of a change while a transaction is open.</summary>
         protected void Changing(Action undo)
@@ -182,7 +176,7 @@ namespace Autodesk.Revit.DB
         /// <summary>The rotation about Z in radians.</summary>
         public double Rotation => rotation;
 
-        public override bool Rotate(Line axis, double angle)
+        internal override bool Rotate(Line axis, double angle)
         {
             XYZ oldPoint = point;
             double oldRotation = rotation;
@@ -202,8 +196,7 @@ namespace Autodesk.Revit.DB
     {
         private Curve curve;
 
-        /// <summary>Model building: a curve location.</summary>
-        public LocationCurve(Curve curve)
+        internal LocationCurve(Curve curve)
         {
             this.curve = curve;
         }
@@ -219,7 +212,7 @@ namespace Autodesk.Revit.DB
             }
         }
 
-        public override bool Rotate(Line axis, double angle)
+        internal override bool Rotate(Line axis, double angle)
         {
             Curve = curve.CreateTransformed(Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin));
             return true;

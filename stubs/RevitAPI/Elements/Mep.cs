@@ -1,5 +1,4 @@
 // Stand-in for the Revit host API (not Revit): a plain in-memory model. Pipes, ducts and cable trays along their location lines, with a connector at each end.
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -7,24 +6,13 @@ namespace Autodesk.Revit.DB
 {
     public abstract partial class MEPCurve : Element
     {
-        protected MEPCurve(BuiltInCategory category, string name, Level level, Curve location) : base(category, name)
-        {
-            ReferenceLevelId = level?.Id ?? ElementId.InvalidElementId;
-            LevelId = ReferenceLevelId;
-            Location = new LocationCurve(location);
-            ConnectorManager = new ConnectorManager(this);
-        }
+        public Level ReferenceLevel => Document?.GetElement(LevelId) as Level;
 
-        private ElementId ReferenceLevelId { get; }
-
-        public Level ReferenceLevel => Document?.GetElement(ReferenceLevelId) as Level;
-
-        public ConnectorManager ConnectorManager { get; private set; }
-
-        internal override void AfterCopy() => ConnectorManager = new ConnectorManager(this);
+        /// <summary>The connectors at the ends of the current location curve.</summary>
+        public ConnectorManager ConnectorManager => new ConnectorManager(this);
 
         /// <summary>The diameter of a round pipe or duct (0 for a rectangular one).</summary>
-        public double Diameter { get; protected set; }
+        public double Diameter { get; }
     }
 
     public partial class ConnectorManager
@@ -35,7 +23,7 @@ namespace Autodesk.Revit.DB
             Connectors = new ConnectorSet(new[] { new Connector(this, 0), new Connector(this, 1) });
         }
 
-        public Element Owner { get; }
+        internal Element Owner { get; }
 
         public ConnectorSet Connectors { get; }
     }
@@ -53,15 +41,13 @@ namespace Autodesk.Revit.DB
 
         public ConnectorManager ConnectorManager { get; }
 
-        public Element Owner => ConnectorManager.Owner;
-
-        public int Id => end;
+        internal Element Owner => ConnectorManager.Owner;
 
         /// <summary>The current end point of the owner's location curve.</summary>
         public XYZ Origin => ((LocationCurve)Owner.Location).Curve.GetEndPoint(end);
     }
 
-    public partial class ConnectorSet : IEnumerable
+    public partial class ConnectorSet
     {
         private readonly List<Connector> items;
 
@@ -70,16 +56,10 @@ namespace Autodesk.Revit.DB
             items = connectors.ToList();
         }
 
-        public int Size => items.Count;
-
-        public bool IsEmpty => items.Count == 0;
-
         public ConnectorSetIterator ForwardIterator() => new ConnectorSetIterator(items);
-
-        public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
-    public partial class ConnectorSetIterator : IEnumerator
+    public partial class ConnectorSetIterator
     {
         private readonly List<Connector> items;
         private int index = -1;
@@ -92,8 +72,6 @@ namespace Autodesk.Revit.DB
         public object Current => items[index];
 
         public bool MoveNext() => ++index < items.Count;
-
-        public void Reset() => index = -1;
     }
 }
 
@@ -101,10 +79,8 @@ namespace Autodesk.Revit.DB.Plumbing
 {
     public partial class Pipe : MEPCurve
     {
-        /// <summary>Model building: a pipe on the level along the line, of the diameter (feet).</summary>
-        public Pipe(Level level, Line location, double diameter, string name = "Pipe") : base(BuiltInCategory.OST_PipeCurves, name, level, location)
+        private Pipe()
         {
-            Diameter = diameter;
         }
     }
 }
@@ -113,11 +89,8 @@ namespace Autodesk.Revit.DB.Mechanical
 {
     public partial class Duct : MEPCurve
     {
-        /// <summary>Model building: a rectangular duct on the level along the line, of the width and height (feet).</summary>
-        public Duct(Level level, Line location, double width, double height, string name = "Duct") : base(BuiltInCategory.OST_DuctCurves, name, level, location)
+        private Duct()
         {
-            AddParameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM, StorageType.Double, width);
-            AddParameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM, StorageType.Double, height);
         }
     }
 }
@@ -126,15 +99,15 @@ namespace Autodesk.Revit.DB.Electrical
 {
     public partial class CableTray : MEPCurve
     {
-        /// <summary>Model building: a cable tray on the level along the line, of the width and height (feet).</summary>
-        public CableTray(Level level, Line location, double width, double height, string name = "Cable Tray") : base(BuiltInCategory.OST_CableTray, name, level, location)
+        private CableTray()
         {
-            AddParameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM, StorageType.Double, width);
-            AddParameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM, StorageType.Double, height);
         }
     }
 
     public partial class CableTrayType : ElementType
     {
+        private CableTrayType()
+        {
+        }
     }
 }

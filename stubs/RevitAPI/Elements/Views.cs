@@ -14,11 +14,11 @@ namespace Autodesk.Revit.DB
         public bool IsHidden(View view) => view.HidesElement(Id);
     }
 
-    public enum ViewType { Undefined, FloorPlan, ThreeD }
+    public enum ViewType { FloorPlan, ThreeD }
 
-    public enum ViewFamily { Invalid, ThreeDimensional, FloorPlan }
+    public enum ViewFamily { ThreeDimensional, FloorPlan }
 
-    public enum DisplayStyle { Undefined, Wireframe, HLR, Shading, Realistic, FlatColors }
+    public enum DisplayStyle { Wireframe, HLR, Shading, Realistic, FlatColors }
 
     public partial class View : Element
     {
@@ -32,7 +32,6 @@ namespace Autodesk.Revit.DB
                 SketchPlane = new SketchPlane(Plane.CreateByNormalAndOrigin(XYZ.BasisZ, new XYZ(0, 0, level.Elevation))) { Name = level.Name };
             }
             // The view's own parameters, at the values of a new view.
-            AddParameter(BuiltInParameter.VIEW_SCALE, StorageType.Integer, 100);
             AddParameter(BuiltInParameter.VIEW_DISCIPLINE, StorageType.Integer, 1);
             AddParameter(BuiltInParameter.VIEWER_MODE, StorageType.Integer, 0);
             AddParameter(BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE, StorageType.Integer, 0);
@@ -45,16 +44,14 @@ namespace Autodesk.Revit.DB
         public Level GenLevel { get; }
 
         /// <summary>The plane sketches in this view are drawn on.</summary>
-        public SketchPlane SketchPlane { get; set; }
+        public SketchPlane SketchPlane { get; }
 
         public ViewDetailLevel DetailLevel { get; set; } = ViewDetailLevel.Coarse;
 
         public DisplayStyle DisplayStyle { get; set; } = DisplayStyle.Wireframe;
 
-        public bool IsTemplate { get; set; }
-
-        /// <summary>Templates fix their detail level; other views may change it.</summary>
-        public bool CanModifyDetailLevel() => !IsTemplate;
+        /// <summary>Only templates fix their detail level, and no view here is one.</summary>
+        public bool CanModifyDetailLevel() => true;
 
         private HashSet<ElementId> hiddenElements = new HashSet<ElementId>();
         /// <summary>Hides the elements in this view; each must be one the view can hide.</summary>
@@ -80,8 +77,7 @@ namespace Autodesk.Revit.DB
 
     public partial class ViewPlan : View
     {
-        /// <summary>Model building: a floor plan of the level.</summary>
-        public ViewPlan(Level level, string name) : base(ViewType.FloorPlan, name, level)
+        private ViewPlan(Level level, string name) : base(ViewType.FloorPlan, name, level)
         {
         }
 
@@ -104,11 +100,9 @@ namespace Autodesk.Revit.DB
 
     public partial class View3D : View
     {
-        private ViewOrientation3D orientation = new ViewOrientation3D(new XYZ(1, -1, 1), new XYZ(-1, 1, 2).Normalize(), new XYZ(-1, 1, -1).Normalize());
         private BoundingBoxXYZ sectionBox;
 
-        /// <summary>Model building: a 3D view.</summary>
-        public View3D(string name) : base(ViewType.ThreeD, name)
+        private View3D(string name) : base(ViewType.ThreeD, name)
         {
         }
 
@@ -129,7 +123,7 @@ namespace Autodesk.Revit.DB
                 && extent.Min.Z <= sectionBox.Max.Z && extent.Max.Z >= sectionBox.Min.Z);
         }
 
-        public bool IsSectionBoxActive { get; private set; }
+        internal bool IsSectionBoxActive { get; private set; }
 
         public static View3D CreateIsometric(Document document, ElementId viewFamilyTypeId)
         {
@@ -143,15 +137,10 @@ namespace Autodesk.Revit.DB
             return view;
         }
 
-        public void SetOrientation(ViewOrientation3D newOrientation)
-        {
-            ViewOrientation3D old = orientation;
-            Document?.CheckModifiable();
-            Document?.Record(() => orientation = old);
-            orientation = newOrientation;
-        }
+        /// <summary>Turns the view (a change to the model, so inside a transaction); nothing reads the orientation back.</summary>
+        public void SetOrientation(ViewOrientation3D newOrientation) => Document?.CheckModifiable();
 
-        public BoundingBoxXYZ GetSectionBox() => sectionBox;
+        internal BoundingBoxXYZ GetSectionBox() => sectionBox;
 
         /// <summary>Turns the section box on at the box; its outline is an element of the section box category.</summary>
         public void SetSectionBox(BoundingBoxXYZ box)
@@ -190,28 +179,19 @@ namespace Autodesk.Revit.DB
 
     public partial class ViewFamilyType : ElementType
     {
-        /// <summary>Model building: a view type of the family.</summary>
-        public ViewFamilyType(ViewFamily viewFamily, string name)
+        private ViewFamilyType()
         {
-            ViewFamily = viewFamily;
-            Name = name;
         }
 
         public ViewFamily ViewFamily { get; }
     }
 
+    /// <summary>Where a 3D view looks from; nothing reads it back.</summary>
     public partial class ViewOrientation3D
     {
         public ViewOrientation3D(XYZ eyePosition, XYZ upDirection, XYZ forwardDirection)
         {
-            EyePosition = eyePosition;
-            UpDirection = upDirection;
-            ForwardDirection = forwardDirection;
         }
-
-        public XYZ EyePosition { get; }
-        public XYZ UpDirection { get; }
-        public XYZ ForwardDirection { get; }
     }
 
     /// <summary>A plane that sketches (model and detail curves, extrusion profiles) are drawn on.</summary>

@@ -83,7 +83,7 @@ namespace Autodesk.Revit.DB
         }
 
         /// <summary>A copy of the curve moved by the (rigid) transform.</summary>
-        public abstract Curve CreateTransformed(Transform transform);
+        internal abstract Curve CreateTransformed(Transform transform);
 
         internal bool ContainsParameter(double t) => !IsBound || (t >= start - Eps * LengthPerParameterInverse && t <= end + Eps * LengthPerParameterInverse);
 
@@ -166,7 +166,7 @@ namespace Autodesk.Revit.DB
             IsBound = bound;
         }
 
-        public XYZ Origin { get; }
+        internal XYZ Origin { get; }
 
         /// <summary>The unit direction.</summary>
         public XYZ Direction { get; }
@@ -181,9 +181,9 @@ namespace Autodesk.Revit.DB
             return new Line(endpoint1, (endpoint2 - endpoint1) / length, length, true);
         }
 
-        public static Line CreateUnbound(XYZ origin, XYZ direction) => new Line(origin, direction.Normalize(), 0, false);
+        internal static Line CreateUnbound(XYZ origin, XYZ direction) => new Line(origin, direction.Normalize(), 0, false);
 
-        public override Curve CreateTransformed(Transform transform) => IsBound
+        internal override Curve CreateTransformed(Transform transform) => IsBound
             ? CreateBound(transform.OfPoint(GetEndPoint(0)), transform.OfPoint(GetEndPoint(1)))
             : CreateUnbound(transform.OfPoint(Origin), transform.OfVector(Direction));
 
@@ -214,9 +214,9 @@ namespace Autodesk.Revit.DB
 
         public XYZ Center { get; }
         public double Radius { get; }
-        public XYZ XDirection { get; }
-        public XYZ YDirection { get; private set; }
-        public XYZ Normal => XDirection.CrossProduct(YDirection);
+        internal XYZ XDirection { get; }
+        internal XYZ YDirection { get; private set; }
+        internal XYZ Normal => XDirection.CrossProduct(YDirection);
 
         /// <summary>The arc from end0 to end1 that passes through pointOnArc.</summary>
         public static Arc Create(XYZ end0, XYZ end1, XYZ pointOnArc)
@@ -252,7 +252,7 @@ namespace Autodesk.Revit.DB
             return arc;
         }
 
-        public override Curve CreateTransformed(Transform transform) =>
+        internal override Curve CreateTransformed(Transform transform) =>
             new Arc(transform.OfPoint(Center), Radius, start, end, transform.OfVector(XDirection), transform.OfVector(YDirection)) { IsBound = IsBound };
 
         protected override XYZ EvaluateRaw(double t) => Center + (XDirection * Math.Cos(t) + YDirection * Math.Sin(t)) * Radius;
@@ -397,7 +397,7 @@ namespace Autodesk.Revit.DB
         }
 
         public XYZ XYZPoint { get; }
-        public double Parameter { get; }
+        internal double Parameter { get; }
     }
 
     public partial class IntersectionResultArray : IEnumerable
@@ -409,7 +409,7 @@ namespace Autodesk.Revit.DB
         public IntersectionResult get_Item(int index) => items[index];
         [System.Runtime.CompilerServices.IndexerName("ItemAt")]
         public IntersectionResult this[int index] => items[index];
-        public void Append(IntersectionResult item) => items.Add(item);
+        internal void Append(IntersectionResult item) => items.Add(item);
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
@@ -417,7 +417,7 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Curve> items = new List<Curve>();
 
-        public bool IsEmpty => items.Count == 0;
+        internal bool IsEmpty => items.Count == 0;
         public void Append(Curve item) => items.Add(item);
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
@@ -426,7 +426,7 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<CurveArray> items = new List<CurveArray>();
 
-        public bool IsEmpty => items.Count == 0;
+        internal bool IsEmpty => items.Count == 0;
         public void Append(CurveArray item) => items.Add(item);
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }

@@ -6,12 +6,12 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
+    public enum ViewDetailLevel { Coarse, Medium, Fine }
 
     public partial class GeometryObject
     {
         /// <summary>The graphics style (for imports: the layer) of this object.</summary>
-        public ElementId GraphicsStyleId { get; set; } = ElementId.InvalidElementId;
+        public ElementId GraphicsStyleId { get; } = ElementId.InvalidElementId;
 
         /// <summary>The element whose geometry this object is.</summary>
         internal Element Owner { get; set; }
@@ -51,11 +51,8 @@ namespace Autodesk.Revit.DB
     {
         private List<GeometryObject> symbol;
 
-        /// <summary>Model building: symbol geometry placed by the transform.</summary>
-        public GeometryInstance(Transform transform, IEnumerable<GeometryObject> symbolGeometry)
+        private GeometryInstance()
         {
-            Transform = transform;
-            symbol = symbolGeometry.ToList();
         }
 
         public Transform Transform { get; }
@@ -101,7 +98,7 @@ namespace Autodesk.Revit.DB
         private readonly List<Face> items = new List<Face>();
 
         public int Size => items.Count;
-        public void Append(Face item) => items.Add(item);
+        internal void Append(Face item) => items.Add(item);
         public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 

@@ -5,9 +5,7 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public enum ElementReferenceType { REFERENCE_TYPE_NONE, REFERENCE_TYPE_LINEAR, REFERENCE_TYPE_SURFACE, REFERENCE_TYPE_FOREIGN }
-
-    public enum FindReferenceTarget { Element, Face }
+    public enum FindReferenceTarget { Element }
 
     /// <summary>A reference to an element or to one geometry object of it.</summary>
     public partial class Reference
@@ -27,14 +25,7 @@ namespace Autodesk.Revit.DB
         internal GeometryObject GeometryObject { get; }
 
         /// <summary>The point picked or hit, when there was one.</summary>
-        public XYZ GlobalPoint { get; internal set; }
-
-        /// <summary>Surface for a face, linear for a curve, foreign for other geometry (such as an import's), none for the whole element.</summary>
-        public ElementReferenceType ElementReferenceType =>
-            GeometryObject is Face ? ElementReferenceType.REFERENCE_TYPE_SURFACE
-            : GeometryObject is Curve ? ElementReferenceType.REFERENCE_TYPE_LINEAR
-            : GeometryObject != null ? ElementReferenceType.REFERENCE_TYPE_FOREIGN
-            : ElementReferenceType.REFERENCE_TYPE_NONE;
+        internal XYZ GlobalPoint { get; set; }
     }
 
     public partial class ReferenceWithContext
@@ -58,17 +49,15 @@ namespace Autodesk.Revit.DB
     {
         private readonly ElementFilter filter;
         private readonly View3D view;
-        private readonly FindReferenceTarget targetType;
 
         public ReferenceIntersector(ElementFilter filter, FindReferenceTarget targetType, View3D view3d)
         {
             this.filter = filter;
-            this.targetType = targetType;
             view = view3d;
         }
 
 
-        /// <summary>Every face hit by the ray from origin along direction, nearest first.</summary>
+        /// <summary>Every face hit by the ray from origin along direction, as a reference to its element, nearest first.</summary>
         public IList<ReferenceWithContext> Find(XYZ origin, XYZ direction)
         {
             var hits = new List<ReferenceWithContext>();
@@ -83,7 +72,7 @@ namespace Autodesk.Revit.DB
                 {
                     if (face.Intersect(ray, out IntersectionResultArray results) == SetComparisonResult.Overlap && results[0].Parameter >= 0)
                     {
-                        var reference = new Reference(element, targetType == FindReferenceTarget.Face ? face : null) { GlobalPoint = results[0].XYZPoint };
+                        var reference = new Reference(element, null) { GlobalPoint = results[0].XYZPoint };
                         hits.Add(new ReferenceWithContext(reference, results[0].Parameter));
                     }
                 }

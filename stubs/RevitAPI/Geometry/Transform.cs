@@ -14,24 +14,24 @@ namespace Autodesk.Revit.DB
             Origin = origin;
         }
 
-        public static Transform Identity => new Transform(XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ, XYZ.Zero);
+        internal static Transform Identity => new Transform(XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ, XYZ.Zero);
 
         public XYZ Origin { get; private set; } = XYZ.Zero;
-        public XYZ BasisX => basis[0];
-        public XYZ BasisY => basis[1];
-        public XYZ BasisZ => basis[2];
+        internal XYZ BasisX => basis[0];
+        internal XYZ BasisY => basis[1];
+        internal XYZ BasisZ => basis[2];
 
         public XYZ get_Basis(int index) => basis[index];
 
-        public XYZ OfVector(XYZ vector) => BasisX * vector.X + BasisY * vector.Y + BasisZ * vector.Z;
+        internal XYZ OfVector(XYZ vector) => BasisX * vector.X + BasisY * vector.Y + BasisZ * vector.Z;
 
         public XYZ OfPoint(XYZ point) => Origin + OfVector(point);
 
         /// <summary>This transform applied after the other one: result.OfPoint(p) = this.OfPoint(right.OfPoint(p)).</summary>
-        public Transform Multiply(Transform right) =>
+        internal Transform Multiply(Transform right) =>
             new Transform(OfVector(right.BasisX), OfVector(right.BasisY), OfVector(right.BasisZ), OfPoint(right.Origin));
 
-        public static Transform CreateTranslation(XYZ vector) => new Transform(XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ, vector);
+        internal static Transform CreateTranslation(XYZ vector) => new Transform(XYZ.BasisX, XYZ.BasisY, XYZ.BasisZ, vector);
 
         /// <summary>Rotation by the angle (radians, right-handed) about an axis through the point.</summary>
         public static Transform CreateRotationAtPoint(XYZ axis, double angle, XYZ origin)

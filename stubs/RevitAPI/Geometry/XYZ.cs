@@ -28,18 +28,18 @@ namespace Autodesk.Revit.DB
         public static XYZ BasisY => new XYZ(0, 1, 0);
         public static XYZ BasisZ => new XYZ(0, 0, 1);
 
-        public XYZ Add(XYZ source) => new XYZ(X + source.X, Y + source.Y, Z + source.Z);
-        public XYZ Subtract(XYZ source) => new XYZ(X - source.X, Y - source.Y, Z - source.Z);
-        public XYZ Multiply(double value) => new XYZ(X * value, Y * value, Z * value);
-        public XYZ Divide(double value) => new XYZ(X / value, Y / value, Z / value);
+        internal XYZ Add(XYZ source) => new XYZ(X + source.X, Y + source.Y, Z + source.Z);
+        internal XYZ Subtract(XYZ source) => new XYZ(X - source.X, Y - source.Y, Z - source.Z);
+        internal XYZ Multiply(double value) => new XYZ(X * value, Y * value, Z * value);
+        internal XYZ Divide(double value) => new XYZ(X / value, Y / value, Z / value);
         public XYZ Negate() => new XYZ(-X, -Y, -Z);
 
         public double DotProduct(XYZ source) => X * source.X + Y * source.Y + Z * source.Z;
 
-        public XYZ CrossProduct(XYZ source) =>
+        internal XYZ CrossProduct(XYZ source) =>
             new XYZ(Y * source.Z - Z * source.Y, Z * source.X - X * source.Z, X * source.Y - Y * source.X);
 
-        public double GetLength() => Math.Sqrt(DotProduct(this));
+        internal double GetLength() => Math.Sqrt(DotProduct(this));
 
         /// <summary>Unit vector in the same direction; a zero vector stays zero.</summary>
         public XYZ Normalize()
@@ -65,14 +65,13 @@ namespace Autodesk.Revit.DB
         public bool IsAlmostEqualTo(XYZ source) => IsAlmostEqualTo(source, 1e-9);
 
         /// <summary>True when the two differ by no more than the tolerance in each coordinate.</summary>
-        public bool IsAlmostEqualTo(XYZ source, double tolerance) =>
+        internal bool IsAlmostEqualTo(XYZ source, double tolerance) =>
             Math.Abs(X - source.X) <= tolerance && Math.Abs(Y - source.Y) <= tolerance && Math.Abs(Z - source.Z) <= tolerance;
 
         public static XYZ operator +(XYZ left, XYZ right) => left.Add(right);
         public static XYZ operator -(XYZ left, XYZ right) => left.Subtract(right);
         public static XYZ operator -(XYZ source) => source.Negate();
         public static XYZ operator *(XYZ left, double value) => left.Multiply(value);
-        public static XYZ operator *(double value, XYZ right) => right.Multiply(value);
         public static XYZ operator /(XYZ left, double value) => left.Divide(value);
 
         public override string ToString() => "(" + X + ", " + Y + ", " + Z + ")";
@@ -81,18 +80,14 @@ namespace Autodesk.Revit.DB
     /// <summary>A 2D point in a face's or plane's parameter space.</summary>
     public partial class UV
     {
-        public UV() : this(0, 0)
-        {
-        }
-
         public UV(double u, double v)
         {
             U = u;
             V = v;
         }
 
-        public double U { get; }
-        public double V { get; }
+        internal double U { get; }
+        internal double V { get; }
 
         public override string ToString() => "(" + U + ", " + V + ")";
     }

@@ -14,17 +14,15 @@ namespace Autodesk.Revit.ApplicationServices
         internal readonly List<Document> OpenDocuments = new List<Document>();
         internal readonly Dictionary<string, Document> SavedDocuments = new Dictionary<string, Document>(StringComparer.OrdinalIgnoreCase);
 
-        /// <summary>The host version (settable by the host).</summary>
-        public string VersionNumber { get; set; } = "2018";
+        /// <summary>The host version.</summary>
+        public string VersionNumber { get; } = "2018";
 
         public string SharedParametersFilename { get; set; } = "";
 
         public Autodesk.Revit.Creation.Application Create { get; } = new Autodesk.Revit.Creation.Application();
 
-        /// <summary>Library name -> folder (the host's content libraries; filled by the host).</summary>
-        public IDictionary<string, string> LibraryPaths { get; } = new Dictionary<string, string>();
-
-        public IDictionary<string, string> GetLibraryPaths() => new Dictionary<string, string>(LibraryPaths);
+        /// <summary>Library name -> folder of the host's content libraries (none here).</summary>
+        public IDictionary<string, string> GetLibraryPaths() => new Dictionary<string, string>();
 
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
 
@@ -126,13 +124,6 @@ namespace Autodesk.Revit.DB
     {
         private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Element, ExternalFileReference> files = new System.Runtime.CompilerServices.ConditionalWeakTable<Element, ExternalFileReference>();
 
-        /// <summary>Model building: records the file the element (a link's or import's type) was made from.</summary>
-        public static void SetExternalFileReference(Element element, string path)
-        {
-            files.Remove(element);
-            files.Add(element, new ExternalFileReference(path));
-        }
-
         public static bool IsExternalFileReference(Document document, ElementId id) => document.GetElement(id) is Element e && files.TryGetValue(e, out _);
 
         public static ExternalFileReference GetExternalFileReference(Document document, ElementId id)
@@ -158,7 +149,7 @@ namespace Autodesk.Revit.DB
     /// <summary>What a saved model file says about itself (read from its first line).</summary>
     public partial class BasicFileInfo
     {
-        public string Format { get; private set; }
+        private BasicFileInfo() { }
 
         public static BasicFileInfo Extract(string file)
         {
@@ -167,7 +158,7 @@ namespace Autodesk.Revit.DB
             string[] head = (File.ReadLines(file).FirstOrDefault() ?? "").Split('\t');
             if (head[0] != Document.FileHeader)
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The file " + file + " is not a model file.");
-            return new BasicFileInfo { Format = head.Length > 1 ? head[1] : "" };
+            return new BasicFileInfo();
         }
     }
 }
@@ -176,6 +167,6 @@ namespace Autodesk.Revit.Exceptions
 {
     public partial class FileNotFoundException : ApplicationException
     {
-        public FileNotFoundException(string message) : base(message) { }
+        internal FileNotFoundException(string message) : base(message) { }
     }
 }

@@ -16,19 +16,19 @@ namespace Autodesk.Revit.DB
             Categories = categories ?? new CategorySet();
         }
 
-        public CategorySet Categories { get; set; }
+        public CategorySet Categories { get; }
     }
 
     /// <summary>Binds a parameter to the instances of its categories.</summary>
     public partial class InstanceBinding : ElementBinding
     {
-        public InstanceBinding(CategorySet categories) : base(categories) { }
+        internal InstanceBinding(CategorySet categories) : base(categories) { }
     }
 
     /// <summary>Binds a parameter to the types of its categories.</summary>
     public partial class TypeBinding : ElementBinding
     {
-        public TypeBinding(CategorySet categories) : base(categories) { }
+        internal TypeBinding(CategorySet categories) : base(categories) { }
     }
 
     /// <summary>The project's parameter element; deleting it removes the parameter from the project.</summary>
@@ -105,16 +105,6 @@ namespace Autodesk.Revit.DB
             entries[i] = new KeyValuePair<InternalDefinition, Binding>(definition, binding);
             definition.ParameterGroup = group;
             document.Record(() => { entries[i] = old; definition.ParameterGroup = oldGroup; });
-            return true;
-        }
-
-        /// <summary>Removes the parameter from the project (its element and its values on every element).</summary>
-        public bool Remove(Definition key)
-        {
-            int i = IndexOf(key);
-            if (i < 0)
-                return false;
-            document.Delete(entries[i].Key.Id);
             return true;
         }
 

@@ -91,7 +91,7 @@ namespace Autodesk.Revit.DB
             return true;
         }
 
-        public bool Contains(Category category) => items.Any(c => c.Id == category.Id);
+        internal bool Contains(Category category) => items.Any(c => c.Id == category.Id);
 
         public IEnumerator<Category> GetEnumerator() => items.GetEnumerator();
 

@@ -35,14 +35,14 @@ namespace Autodesk.Revit.DB
 
         public string PathName { get; private set; }
 
-        public string Title => PathName.Length == 0 ? (IsFamilyDocument ? "Family1" : "Project1") : Path.GetFileNameWithoutExtension(PathName.Replace('\\', '/'));
+        internal string Title => PathName.Length == 0 ? (IsFamilyDocument ? "Family1" : "Project1") : Path.GetFileNameWithoutExtension(PathName.Replace('\\', '/'));
 
         public bool IsFamilyDocument { get; }
 
         public FamilyManager FamilyManager { get; }
 
-        /// <summary>The family a family document defines (its FamilyCategory may be set; Generic Models at first).</summary>
-        public Family OwnerFamily { get; internal set; }
+        /// <summary>The family a family document defines (Generic Models).</summary>
+        internal Family OwnerFamily { get; set; }
 
         public BindingMap ParameterBindings { get; }
 
@@ -158,7 +158,7 @@ namespace Autodesk.Revit.DB
                 ParameterBindings.For(e).ToList();
         }
 
-        public void Save()
+        internal void Save()
         {
             if (PathName.Length == 0)
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The document has never been saved.");
@@ -270,6 +270,6 @@ namespace Autodesk.Revit.Exceptions
 {
     public partial class ModificationOutsideTransactionException : InvalidOperationException
     {
-        public ModificationOutsideTransactionException(string message) : base(message) { }
+        internal ModificationOutsideTransactionException(string message) : base(message) { }
     }
 }

@@ -15,8 +15,8 @@ namespace Autodesk.Revit.DB
 
         protected Element() { }
 
-        /// <summary>Model building: an element of the given category and name (add it with Document.AddElement).</summary>
-        public Element(BuiltInCategory category, string name)
+        /// <summary>An element of the given category and name (add it with Document.AddElement).</summary>
+        internal Element(BuiltInCategory category, string name)
         {
             builtInCategory = category;
             this.name = name ?? "";
@@ -61,7 +61,7 @@ namespace Autodesk.Revit.DB
 
         public ElementId GetTypeId() => TypeId;
 
-        public virtual ElementId ChangeTypeId(ElementId typeId)
+        internal virtual ElementId ChangeTypeId(ElementId typeId)
         {
             Document?.CheckModifiable();
             ElementId old = TypeId;
@@ -70,14 +70,14 @@ namespace Autodesk.Revit.DB
             return typeId;
         }
 
-        /// <summary>Model building: adds a plain (non-shared) parameter to this element and returns it.</summary>
-        public Parameter AddParameter(string name, StorageType storageType, object value = null)
+        /// <summary>Adds a plain (non-shared) parameter to this element and returns it.</summary>
+        internal Parameter AddParameter(string name, StorageType storageType, object value = null)
         {
             return AddParameter(new InternalDefinition(name, storageType), value);
         }
 
-        /// <summary>Model building: adds a built-in parameter to this element and returns it.</summary>
-        public Parameter AddParameter(BuiltInParameter parameter, StorageType storageType, object value = null)
+        /// <summary>Adds a built-in parameter to this element and returns it.</summary>
+        internal Parameter AddParameter(BuiltInParameter parameter, StorageType storageType, object value = null)
         {
             return AddParameter(new InternalDefinition(parameter.ToString(), storageType) { BuiltInParameter = parameter }, value);
         }
@@ -143,18 +143,21 @@ namespace Autodesk.Revit.DB
     {
         protected ElementType() { }
 
-        public ElementType(BuiltInCategory category, string name) : base(category, name) { }
+        protected ElementType(BuiltInCategory category, string name) : base(category, name) { }
 
         /// <summary>A copy of this type (same class, category and parameter values) under a new name.</summary>
         public virtual ElementType Duplicate(string name)
         {
             if (Document == null)
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The type is not in a document.");
-            if (string.IsNullOrEmpty(name) || Document.Elements.Any(e => e.GetType() == GetType() && e.Name == name && e.Category?.Id == Category?.Id))
+            if (string.IsNullOrEmpty(name) || Document.Elements.Any(e => e.Name == name && SharesNamesWith(e)))
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The name \"" + name + "\" is already in use.");
             var copy = (ElementType)CopyInto(Document);
             copy.name = name;
             return copy;
         }
+
+        /// <summary>True when the other element's name would clash with this type's: same class and category.</summary>
+        internal virtual bool SharesNamesWith(Element other) => other.GetType() == GetType() && other.Category?.Id == Category?.Id;
     }
 }

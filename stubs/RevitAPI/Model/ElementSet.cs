@@ -7,14 +7,6 @@ namespace Autodesk.Revit.DB
     {
         private readonly List<Element> items = new List<Element>();
 
-        public bool Insert(Element element)
-        {
-            if (items.Contains(element))
-                return false;
-            items.Add(element);
-            return true;
-        }
-
         public IEnumerator<Element> GetEnumerator() => items.GetEnumerator();
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();

@@ -22,7 +22,7 @@ namespace Autodesk.Revit.DB
         OST_Windows = -100015,
     }
 
-    /// <summary>Built-in parameters (the members the add-ins name); values are this stand-in's own.</summary>
+    /// <summary>Built-in parameters (the members the add-ins name); values are this stand-in's own, except VIEW_CAMERA_ACTIVE, which a caller also names by its raw id.</summary>
     public enum BuiltInParameter
     {
         INVALID = -1,
@@ -41,9 +41,8 @@ namespace Autodesk.Revit.DB
         STAIRS_TOP_OFFSET = -200013,
         VIEWER_ANNOTATION_CROP_ACTIVE = -200014,
         VIEWER_MODE = -200015,
-        VIEW_CAMERA_ACTIVE = -200016,
+        VIEW_CAMERA_ACTIVE = -1005091,
         VIEW_DISCIPLINE = -200017,
-        VIEW_SCALE = -200018,
         WALL_BASE_CONSTRAINT = -200019,
         WALL_BASE_OFFSET = -200020,
         WALL_HEIGHT_TYPE = -200021,

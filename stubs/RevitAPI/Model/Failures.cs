@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Autodesk.Revit.DB
 {
-    public enum FailureProcessingResult { Continue, ProceedWithCommit, WaitForUserInput, ProceedWithRollBack }
+    public enum FailureProcessingResult { Continue, ProceedWithRollBack }
 
     public interface IFailuresPreprocessor
     {
@@ -23,7 +23,7 @@ namespace Autodesk.Revit.DB
             return this;
         }
 
-        public IFailuresPreprocessor GetFailuresPreprocessor() => preprocessor;
+        internal IFailuresPreprocessor GetFailuresPreprocessor() => preprocessor;
     }
 
     /// <summary>The warnings the transaction being committed posted.</summary>

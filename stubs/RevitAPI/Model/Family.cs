@@ -9,11 +9,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Model building: a family of the given category and name (add it with Document.AddElement).</summary>
         public Family(BuiltInCategory category, string name) : base(category, name) { }
 
-        public Category FamilyCategory
-        {
-            get => Category;
-            set => Category = value;
-        }
+        public Category FamilyCategory => Category;
 
         /// <summary>The family document this family was loaded from (made on EditFamily when none).</summary>
         internal Document Definition { get; set; }
@@ -51,16 +47,20 @@ namespace Autodesk.Revit.DB
         }
 
         internal override bool DependsOn(ElementId id) => Family.Id == id;
+
+        /// <summary>Type names need only differ within the family.</summary>
+        internal override bool SharesNamesWith(Element other) => other is FamilySymbol s && s.Family == Family;
     }
 
     public partial class FamilyInstance : Element
     {
-        /// <summary>Model building: an instance of the symbol, in the symbol's category (add it with Document.AddElement).</summary>
+        /// <summary>Model building: an instance of the symbol, in the symbol's category, at INSTANCE_ELEVATION_PARAM 0 (add it with Document.AddElement).</summary>
         public FamilyInstance(FamilySymbol symbol)
         {
             Category = symbol.Category;
             TypeId = symbol.Id;
             symbolRef = symbol;
+            AddParameter(BuiltInParameter.INSTANCE_ELEVATION_PARAM, StorageType.Double, 0.0);
         }
 
         private FamilySymbol symbolRef;
@@ -78,7 +78,7 @@ namespace Autodesk.Revit.DB
             set => throw new Autodesk.Revit.Exceptions.InvalidOperationException("An instance takes its type's name.");
         }
 
-        public override ElementId ChangeTypeId(ElementId typeId)
+        internal override ElementId ChangeTypeId(ElementId typeId)
         {
             FamilySymbol symbol = Document?.GetElement(typeId) as FamilySymbol;
             if (symbol == null || symbol.Family != Symbol.Family && symbol.Category?.Id != Category?.Id)
@@ -90,7 +90,6 @@ namespace Autodesk.Revit.DB
 
     public partial class ProjectInfo : Element
     {
-        /// <summary>Model building: the project's information element.</summary>
-        public ProjectInfo() { }
+        private ProjectInfo() { }
     }
 }

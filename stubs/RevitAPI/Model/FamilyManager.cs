@@ -20,16 +20,7 @@ namespace Autodesk.Revit.DB
 
         internal IEnumerable<FamilyType> Types => types;
 
-        public FamilyType CurrentType
-        {
-            get => current;
-            set
-            {
-                if (value == null || !types.Contains(value))
-                    throw new Autodesk.Revit.Exceptions.ArgumentException("The type is not a type of this family.");
-                Change(() => current = value);
-            }
-        }
+        public FamilyType CurrentType => current;
 
         public FamilyParameterSet Parameters => new FamilyParameterSet(parameters);
 
@@ -90,11 +81,7 @@ namespace Autodesk.Revit.DB
 
         public void Set(FamilyParameter familyParameter, string value) => SetValue(familyParameter, StorageType.String, value);
 
-        public void Set(FamilyParameter familyParameter, int value) => SetValue(familyParameter, familyParameter?.StorageType == StorageType.Double ? StorageType.Double : StorageType.Integer, familyParameter?.StorageType == StorageType.Double ? (object)(double)value : value);
-
         public void Set(FamilyParameter familyParameter, double value) => SetValue(familyParameter, StorageType.Double, value);
-
-        public void Set(FamilyParameter familyParameter, ElementId value) => SetValue(familyParameter, StorageType.ElementId, value);
 
         /// <summary>Writes the value into the current type.</summary>
         private void SetValue(FamilyParameter p, StorageType type, object value)
@@ -177,7 +164,7 @@ namespace Autodesk.Revit.DB
 
         public bool IsInstance { get; }
 
-        public StorageType StorageType => Definition.StorageType;
+        internal StorageType StorageType => Definition.StorageType;
 
         public ElementId Id => Definition.Id;
 
@@ -201,11 +188,7 @@ namespace Autodesk.Revit.DB
 
         public string AsString(FamilyParameter p) => Values.TryGetValue(p, out object v) ? v as string : null;
 
-        public int? AsInteger(FamilyParameter p) => Values.TryGetValue(p, out object v) && v is int i ? i : (int?)null;
-
         public double? AsDouble(FamilyParameter p) => Values.TryGetValue(p, out object v) && v is double d ? d : (double?)null;
-
-        public ElementId AsElementId(FamilyParameter p) => Values.TryGetValue(p, out object v) ? v as ElementId : null;
 
         public string AsValueString(FamilyParameter p) => Values.TryGetValue(p, out object v) ? Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture) : null;
     }

@@ -7,7 +7,7 @@ namespace Autodesk.Revit.DB
 {
     public abstract partial class ElementFilter
     {
-        public abstract bool PassesFilter(Element element);
+        internal abstract bool PassesFilter(Element element);
 
     }
 
@@ -23,7 +23,7 @@ namespace Autodesk.Revit.DB
 
         public ElementClassFilter(Type type) : this(type, false) { }
 
-        public ElementClassFilter(Type type, bool inverted)
+        internal ElementClassFilter(Type type, bool inverted)
         {
             if (type == null || !typeof(Element).IsAssignableFrom(type))
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The type must be an element class.");
@@ -31,7 +31,7 @@ namespace Autodesk.Revit.DB
             this.inverted = inverted;
         }
 
-        public override bool PassesFilter(Element element) => type.IsInstanceOfType(element) != inverted;
+        internal override bool PassesFilter(Element element) => type.IsInstanceOfType(element) != inverted;
     }
 
     public partial class ElementCategoryFilter : ElementFilter
@@ -39,17 +39,17 @@ namespace Autodesk.Revit.DB
         private readonly ElementId categoryId;
         private readonly bool inverted;
 
-        public ElementCategoryFilter(BuiltInCategory category) : this(new ElementId(category), false) { }
+        internal ElementCategoryFilter(BuiltInCategory category) : this(new ElementId(category), false) { }
 
         public ElementCategoryFilter(ElementId categoryId) : this(categoryId, false) { }
 
-        public ElementCategoryFilter(ElementId categoryId, bool inverted)
+        internal ElementCategoryFilter(ElementId categoryId, bool inverted)
         {
             this.categoryId = categoryId;
             this.inverted = inverted;
         }
 
-        public override bool PassesFilter(Element element) => (element.Category?.Id == categoryId) != inverted;
+        internal override bool PassesFilter(Element element) => (element.Category?.Id == categoryId) != inverted;
     }
 
     public partial class LogicalOrFilter : ElementFilter
@@ -63,7 +63,7 @@ namespace Autodesk.Revit.DB
             this.filters = filters.ToList();
         }
 
-        public override bool PassesFilter(Element element) => filters.Any(f => f.PassesFilter(element));
+        internal override bool PassesFilter(Element element) => filters.Any(f => f.PassesFilter(element));
     }
 
     /// <summary>Collects the document's elements (or those seen in a view) that pass every filter applied.</summary>
@@ -98,13 +98,11 @@ namespace Autodesk.Revit.DB
 
         public FilteredElementCollector WherePasses(ElementFilter filter) => Add(filter.PassesFilter);
 
-        public FilteredElementCollector WhereElementIsElementType() => Add(e => e is ElementType);
-
         public FilteredElementCollector WhereElementIsNotElementType() => Add(e => !(e is ElementType));
 
         private IEnumerable<Element> Passing() => document.Elements.Where(e => filters.All(f => f(e)));
 
-        public IList<Element> ToElements() => Passing().ToList();
+        internal IList<Element> ToElements() => Passing().ToList();
 
         public IEnumerator<Element> GetEnumerator() => Passing().GetEnumerator();
 

@@ -17,19 +17,19 @@ namespace Autodesk.Revit.DB
             Definition = definition;
         }
 
-        public Element Element { get; }
+        internal Element Element { get; }
 
         /// <summary>The family parameter that drives this parameter (family documents).</summary>
         internal FamilyParameter Associated { get; set; }
 
-        internal Parameter CopyFor(Element element) => new Parameter(element, Definition) { value = value, IsReadOnly = IsReadOnly };
+        internal Parameter CopyFor(Element element) => new Parameter(element, Definition) { value = value };
 
         public Definition Definition { get; }
 
         public StorageType StorageType => Definition.StorageType;
 
-        /// <summary>Whether the value is fixed (settable for model building).</summary>
-        public bool IsReadOnly { get; set; }
+        /// <summary>Whether the value is fixed (no parameter here is).</summary>
+        public bool IsReadOnly { get; }
 
         /// <summary>The parameter's element in the document (shared/project parameters), else InvalidElementId.</summary>
         public ElementId Id => (Definition as InternalDefinition)?.Id ?? ElementId.InvalidElementId;
@@ -42,11 +42,12 @@ namespace Autodesk.Revit.DB
 
         public ElementId AsElementId() => value as ElementId ?? ElementId.InvalidElementId;
 
+        /// <summary>The value as the host shows it: a double (here always a length, kept in feet) in whole millimetres, an element by its name.</summary>
         public string AsValueString()
         {
             switch (StorageType)
             {
-                case StorageType.Double: return AsDouble().ToString(CultureInfo.InvariantCulture);
+                case StorageType.Double: return Math.Round(AsDouble() * 304.8).ToString(CultureInfo.InvariantCulture);
                 case StorageType.Integer: return AsInteger().ToString(CultureInfo.InvariantCulture);
                 case StorageType.ElementId:
                     Element e = Element?.Document?.GetElement(AsElementId());
@@ -72,8 +73,6 @@ namespace Autodesk.Revit.DB
 
         private bool Store(StorageType type, object v)
         {
-            if (IsReadOnly)
-                throw new Autodesk.Revit.Exceptions.InvalidOperationException("The parameter is read-only.");
             if (type != StorageType)
                 return false;
             Document doc = Element?.Document;
@@ -141,7 +140,7 @@ namespace Autodesk.Revit.DB
             Id = id;
         }
 
-        public BuiltInParameter BuiltInParameter { get; internal set; } = BuiltInParameter.INVALID;
+        internal BuiltInParameter BuiltInParameter { get; set; } = BuiltInParameter.INVALID;
 
         /// <summary>The definition this project parameter was made from (an ExternalDefinition for shared ones).</summary>
         internal Definition Source { get; }
@@ -154,16 +153,16 @@ namespace Autodesk.Revit.Exceptions
 {
     public partial class ApplicationException : System.ApplicationException
     {
-        public ApplicationException(string message) : base(message) { }
+        internal ApplicationException(string message) : base(message) { }
     }
 
     public partial class InvalidOperationException : ApplicationException
     {
-        public InvalidOperationException(string message) : base(message) { }
+        internal InvalidOperationException(string message) : base(message) { }
     }
 
     public partial class ArgumentException : ApplicationException
     {
-        public ArgumentException(string message) : base(message) { }
+        internal ArgumentException(string message) : base(message) { }
     }
 }

@@ -15,9 +15,9 @@ namespace Autodesk.Revit.DB
             Type = type;
         }
 
-        public string Name { get; set; }
+        public string Name { get; }
 
-        public ParameterType Type { get; set; }
+        internal ParameterType Type { get; }
 
         public bool UserModifiable { get; set; } = true;
     }
@@ -32,7 +32,7 @@ namespace Autodesk.Revit.DB
             GUID = guid;
         }
 
-        public Guid GUID { get; }
+        internal Guid GUID { get; }
 
         /// <summary>The DATATYPE and DATACATEGORY columns as the file has them.</summary>
         internal string DataType { get; set; }
@@ -55,7 +55,7 @@ namespace Autodesk.Revit.DB
             Groups = new DefinitionGroups(this);
         }
 
-        public string Filename { get; }
+        internal string Filename { get; }
 
         public DefinitionGroups Groups { get; }
 
@@ -161,7 +161,7 @@ namespace Autodesk.Revit.DB
             Definitions = new Definitions(file, this);
         }
 
-        public string Name { get; }
+        internal string Name { get; }
 
         public Definitions Definitions { get; }
     }

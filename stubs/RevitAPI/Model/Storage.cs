@@ -5,37 +5,22 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB.ExtensibleStorage
 {
-    /// <summary>A named data layout that elements can carry entities of.</summary>
+    /// <summary>A named data layout that elements can carry entities of; none is registered here.</summary>
     public partial class Schema
     {
-        private static readonly List<Schema> schemas = new List<Schema>();
-
-        /// <summary>Model building: registers a schema (its GUID must be new).</summary>
-        public Schema(Guid guid, string schemaName)
-        {
-            if (schemas.Any(s => s.GUID == guid))
-                throw new Autodesk.Revit.Exceptions.ArgumentException("A schema with GUID " + guid + " already exists.");
-            GUID = guid;
-            SchemaName = schemaName;
-            schemas.Add(this);
-        }
+        private Schema() { }
 
         public Guid GUID { get; }
 
         public string SchemaName { get; }
 
-        public static IList<Schema> ListSchemas() => schemas.ToList();
+        public static IList<Schema> ListSchemas() => new List<Schema>();
     }
 
     /// <summary>The data of one schema on one element (Schema is null for an empty entity).</summary>
     public partial class Entity
     {
-        public Entity() { }
-
-        public Entity(Schema schema)
-        {
-            Schema = schema;
-        }
+        internal Entity() { }
 
         public Schema Schema { get; }
     }
@@ -47,18 +32,8 @@ namespace Autodesk.Revit.DB
 
     public partial class Element
     {
-        private readonly Dictionary<Schema, Entity> entities = new Dictionary<Schema, Entity>();
-
-        /// <summary>The element's entity of the schema, or an empty entity when it has none.</summary>
-        public Entity GetEntity(Schema schema) => entities.TryGetValue(schema, out Entity e) ? e : new Entity();
-
-        public void SetEntity(Entity entity)
-        {
-            if (entity?.Schema == null)
-                throw new Autodesk.Revit.Exceptions.ArgumentException("The entity has no schema.");
-            Document?.CheckModifiable();
-            entities[entity.Schema] = entity;
-        }
+        /// <summary>The element's entity of the schema: an empty entity, as no element carries any here.</summary>
+        public Entity GetEntity(Schema schema) => new Entity();
     }
 }
 

@@ -3,7 +3,7 @@ using System;
 
 namespace Autodesk.Revit.DB
 {
-    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed, Pending, Error, Proceed }
+    public enum TransactionStatus { Uninitialized, Started, RolledBack, Committed }
 
     /// <summary>One undoable change set; changes to the model are only allowed while one is started.</summary>
     public partial class Transaction : IDisposable
@@ -18,7 +18,7 @@ namespace Autodesk.Revit.DB
             Name = name;
         }
 
-        public string Name { get; }
+        internal string Name { get; }
 
         public TransactionStatus Start()
         {
@@ -84,10 +84,7 @@ namespace Autodesk.Revit.DB
         public TransactionGroup(Document document, string name)
         {
             this.document = document;
-            Name = name;
         }
-
-        public string Name { get; }
 
         public TransactionStatus Start()
         {

@@ -5,7 +5,7 @@ using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.Attributes
 {
-    public enum TransactionMode { Manual, ReadOnly }
+    public enum TransactionMode { Manual }
 
     [AttributeUsage(AttributeTargets.Class)]
     public partial class TransactionAttribute : Attribute
@@ -15,7 +15,7 @@ namespace Autodesk.Revit.Attributes
             Mode = mode;
         }
 
-        public TransactionMode Mode { get; }
+        internal TransactionMode Mode { get; }
     }
 }
 
@@ -36,7 +36,7 @@ namespace Autodesk.Revit.UI
             Application = application;
         }
 
-        public UIApplication Application { get; set; }
+        public UIApplication Application { get; }
 
     }
 
@@ -54,11 +54,11 @@ namespace Autodesk.Revit.UI
 
         public UIDocument ActiveUIDocument { get; private set; }
 
-        /// <summary>The main window's handle (the host sets it; zero when it has no window).</summary>
-        public IntPtr MainWindowHandle { get; set; } = IntPtr.Zero;
+        /// <summary>The main window's handle (zero: the host has no window).</summary>
+        public IntPtr MainWindowHandle { get; } = IntPtr.Zero;
 
-        /// <summary>Host side: the commands posted, in order, for the host to run after the current command.</summary>
-        public Queue<RevitCommandId> PostedCommands { get; } = new Queue<RevitCommandId>();
+        /// <summary>The commands posted, in order, for the host to run after the current command.</summary>
+        internal Queue<RevitCommandId> PostedCommands { get; } = new Queue<RevitCommandId>();
 
         public void PostCommand(RevitCommandId commandId)
         {
@@ -77,13 +77,10 @@ namespace Autodesk.Revit.UI
 
     public partial class UIDocument
     {
-        /// <summary>Host side: the document as shown in the UI (its UIApplication is made when not given).</summary>
-        public UIDocument(Document document) : this(document, null) { }
-
         internal UIDocument(Document document, UIApplication application)
         {
             Document = document;
-            Application = application ?? new UIApplication(document.Application, null);
+            Application = application;
             Selection = new Autodesk.Revit.UI.Selection.Selection(document);
         }
 
@@ -111,13 +108,10 @@ namespace Autodesk.Revit.UI
     {
         private RevitCommandId(PostableCommand command)
         {
-            Name = "ID_" + command;
-            Id = (int)command;
+            Command = command;
         }
 
-        public string Name { get; }
-
-        public int Id { get; }
+        internal PostableCommand Command { get; }
 
         public static RevitCommandId LookupPostableCommandId(PostableCommand postableCommand) => new RevitCommandId(postableCommand);
     }

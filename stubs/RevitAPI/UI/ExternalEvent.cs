@@ -10,7 +10,7 @@ namespace Autodesk.Revit.UI
         string GetName();
     }
 
-    public enum ExternalEventRequest { Accepted, Pending, Denied, TimedOut }
+    public enum ExternalEventRequest { Accepted, Pending, Denied }
 
     public partial class ExternalEvent : System.IDisposable
     {

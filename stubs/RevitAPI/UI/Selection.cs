@@ -39,7 +39,7 @@ namespace Autodesk.Revit.UI.Selection
         private bool Allowed(Reference r, ObjectType type, ISelectionFilter filter)
         {
             Element e = document.GetElement(r.ElementId);
-            if (e == null || (type == ObjectType.Face && r.ElementReferenceType != ElementReferenceType.REFERENCE_TYPE_SURFACE))
+            if (e == null || (type == ObjectType.Face && !(r.GeometryObject is Face)))
                 return false;
             return filter == null || (filter.AllowElement(e) && (type == ObjectType.Element || filter.AllowReference(r, r.GlobalPoint)));
         }
@@ -69,6 +69,6 @@ namespace Autodesk.Revit.Exceptions
 {
     public partial class OperationCanceledException : ApplicationException
     {
-        public OperationCanceledException(string message) : base(message) { }
+        internal OperationCanceledException(string message) : base(message) { }
     }
 }

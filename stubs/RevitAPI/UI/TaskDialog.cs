@@ -1,4 +1,4 @@
-// Stand-in for the Revit host UI API (not Revit): dialogs print to standard output; answers come from a queue the host fills.
+// Stand-in for the Revit host UI API (not Revit): dialogs print to standard output, and the user closes them.
 using System;
 using System.Collections.Generic;
 
@@ -12,15 +12,12 @@ namespace Autodesk.Revit.UI
     {
         private readonly List<string> links = new List<string>();
 
-        /// <summary>Host/test side: the user's answers to the next dialogs, in order (empty: the dialog is closed).</summary>
-        public static Queue<TaskDialogResult> Answers { get; } = new Queue<TaskDialogResult>();
-
         public TaskDialog(string title)
         {
             Title = title;
         }
 
-        public string Title { get; set; }
+        internal string Title { get; }
 
         public string MainContent { get; set; } = "";
 
@@ -29,13 +26,11 @@ namespace Autodesk.Revit.UI
             links.Add("  [" + (int)(id - TaskDialogCommandLinkId.CommandLink1 + 1) + "] " + mainContent);
         }
 
-        /// <summary>Writes the title, text and command links to standard output; returns the next queued answer (none: the dialog is closed).</summary>
+        /// <summary>Writes the title, text and command links to standard output; the user closes the dialog (cancels one with command links).</summary>
         public TaskDialogResult Show()
         {
             Console.WriteLine(Title + ": " + MainContent);
             links.ForEach(Console.WriteLine);
-            if (Answers.Count > 0)
-                return Answers.Dequeue();
             return links.Count > 0 ? TaskDialogResult.Cancel : TaskDialogResult.Close;
         }
 
