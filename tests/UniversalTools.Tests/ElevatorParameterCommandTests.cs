@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -61,6 +62,28 @@ namespace UniversalTools.Tests
                     Assert.Equal(instance.Symbol.Name + name, parameter.AsString());
                 }
             }
+        }
+
+        [Fact]
+        public void ModifyGroup_RecreatingFails_KeepsTheParametersAndTheirValues()
+        {
+            var model = new HostModel();
+            var instance = model.AddInstance(BuiltInCategory.OST_SpecialityEquipment, "DT1");
+            model.Run(new AddParameter());
+            using (var transaction = new Transaction(model.Doc, "values"))
+            {
+                transaction.Start();
+                foreach (var name in Names)
+                    instance.LookupParameter(name).Set(name);
+                transaction.Commit();
+            }
+            // The shared-parameter file's folder is gone, so recreating fails after the delete.
+            model.UIApp.Application.SharedParametersFilename = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "shared.txt");
+
+            model.Run(new ModifyGroup());
+
+            Assert.Contains("修改失败", model.Shown);
+            Assert.All(Names, name => Assert.Equal(name, instance.LookupParameter(name)?.AsString()));
         }
 
         [Fact]

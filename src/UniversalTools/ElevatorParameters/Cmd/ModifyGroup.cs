@@ -33,19 +33,25 @@ namespace UniversalTools.ElevatorParameters.Cmd
         /// </summary>
         public override Result DoWork(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            try
+            // The three steps run in one group: a failure in any of them rolls back the steps
+            // already committed, so deleted parameters come back with their values.
+            using (TransactionGroup tranGroup = new TransactionGroup(Doc, "修改"))
             {
-                //先读取构件的所有属性值，然后将构件组定义的共享参数先删除，创建新的组，在给构件赋值
-                var instanceInfo = this.ReadInfos();
-                this.AddParameters();
-                this.WriteInfos(instanceInfo);
-                // Any failure in the three steps shows only a failure message and still returns
-                // Succeeded; steps already committed are not rolled back.
-                JtTaskDialog.Show(TaskDialog, "修改成功！");
-            }
-            catch (Exception)
-            {
-                JtTaskDialog.Show(TaskDialog, "修改失败！");
+                try
+                {
+                    tranGroup.Start();
+                    //先读取构件的所有属性值，然后将构件组定义的共享参数先删除，创建新的组，在给构件赋值
+                    var instanceInfo = this.ReadInfos();
+                    this.AddParameters();
+                    this.WriteInfos(instanceInfo);
+                    tranGroup.Assimilate();
+                    JtTaskDialog.Show(TaskDialog, "修改成功！");
+                }
+                catch (Exception)
+                {
+                    tranGroup.RollBack();
+                    JtTaskDialog.Show(TaskDialog, "修改失败！");
+                }
             }
             return Result.Succeeded;
         }
