@@ -11,7 +11,7 @@ namespace UniversalTools.Tests
     public class ElevatorUtilTests
     {
         [Fact]
-        public void GetExcelColumnValue_ReadsFirstSheetFromRowThreeSkippingEmptyCells()
+        public void GetExcelColumnValue_ReadsFirstSheetFromRowThree_SkippingOrKeepingEmptyCells()
         {
             string path = Path.Combine(Path.GetTempPath(), "elevator-" + Path.GetRandomFileName() + ".xlsx");
             using (var package = new ExcelPackage())
@@ -26,6 +26,8 @@ namespace UniversalTools.Tests
             }
 
             Assert.Equal(new[] { "DT_A", "42" }, ElevatorUtil.GetExcelColumnValue(path, 0, 2));
+            // Kept empty cells line the column up by row with the others, for the importers.
+            Assert.Equal(new[] { "DT_A", "", "42" }, ElevatorUtil.GetExcelColumnValue(path, 0, 2, true));
             File.Delete(path);
         }
 

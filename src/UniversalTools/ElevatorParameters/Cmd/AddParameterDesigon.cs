@@ -58,14 +58,14 @@ namespace UniversalTools.ElevatorParameters.Cmd
                 // Reads columns 1 to 28, so the file is opened 28 times.
                 for (int columnIndex = 1; columnIndex < 29; columnIndex++) 
                 {
-                    List<string> cvalue = ElevatorUtil.GetExcelColumnValue(filePath, sheetIndex, columnIndex);
+                    List<string> cvalue = ElevatorUtil.GetExcelColumnValue(filePath, sheetIndex, columnIndex, true);
                     columnValues.Add(columnIndex, cvalue);
                 }
                 
                 string value = "DT";
                 BuiltInCategory[] builtInCategory = new BuiltInCategory[] { BuiltInCategory.OST_SpecialityEquipment };
-                // Row count comes from column 1, yet each column drops empty cells, so the lists
-                // may differ in length.
+                // Empty cells are kept as "", so every column has one entry a row and index i is
+                // the same row in each.
                 int count = columnValues.First().Value.Count;
 
 

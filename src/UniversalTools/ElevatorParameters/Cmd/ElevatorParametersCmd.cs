@@ -24,6 +24,7 @@ namespace UniversalTools.ElevatorParameters.Cmd
     {
         private readonly DebugLog debugLog = new DebugLog("mylog", @"D:\");
         private SelectExel selectExel;
+        private readonly Dictionary<ElementId, string> typeNames = new Dictionary<ElementId, string>();
 
         public override Result DoWork(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
@@ -57,11 +58,11 @@ namespace UniversalTools.ElevatorParameters.Cmd
                 Dictionary<int, List<string>> allValue = new Dictionary<int, List<string>>();
                 //列
                 var columnCount = 20;
-                // Columns 1 to 19 are read; only 2, 3, 4, 5, 6, 8 and 14 are used below, and every
-                // column is assumed to have as many rows as column 1.
+                // Columns 1 to 19 are read; only 2, 3, 4, 5, 6, 8 and 14 are used below. Empty
+                // cells are kept as "", so every column has as many rows as column 1.
                 for (var jj = 1; jj < columnCount; jj++)
                 {
-                    var values = ElevatorUtil.GetExcelColumnValue(filePath, sheetIndex, jj);
+                    var values = ElevatorUtil.GetExcelColumnValue(filePath, sheetIndex, jj, true);
                     allValue.Add(jj, values);
                 }
 
@@ -69,8 +70,6 @@ namespace UniversalTools.ElevatorParameters.Cmd
                 var rows = allValue.First().Value.Count;
 
                 var dataInfos = new List<DataInfos>();
-                // A shorter column than column 1 makes the index throw, which lands in the outer
-                // catch and aborts the whole import.
                 for (var i = 0; i < rows; i++)
                 {
                     var dataInfo = new DataInfos
@@ -166,20 +165,25 @@ namespace UniversalTools.ElevatorParameters.Cmd
         /// </summary>
         private void SearchData(FamilyInstance instance, List<DataInfos> dataInfos, string fileName)
         {
-            var instanceName = Doc.GetElement(instance.Symbol.Id).Name;
+            // A type renamed for an earlier instance is matched by the name it had before, so
+            // every instance of the type gets the same row.
+            if (!typeNames.TryGetValue(instance.Symbol.Id, out var instanceName))
+            {
+                instanceName = typeNames[instance.Symbol.Id] = Doc.GetElement(instance.Symbol.Id).Name;
+            }
 
             foreach (var item in dataInfos)
             {
-                // The match works both ways, so a short or empty ComponentType can match many
-                // types; rows are therefore order sensitive.
-                if (item.ComponentType.Contains(instanceName)
-                    || instanceName.Contains(item.ComponentType))
+                // The match works both ways, so a short ComponentType can match many types; rows
+                // are therefore order sensitive. A row with no ComponentType matches none.
+                if (item.ComponentType != "" && (item.ComponentType.Contains(instanceName)
+                    || instanceName.Contains(item.ComponentType)))
                 {
                     using (Transaction transaction = new Transaction(Doc, "修改构件类型"))
                     {
                         transaction.Start();
-                        // Renaming the symbol changes it for every instance of that type, so later
-                        // instances of the same type are compared against the new name.
+                        // Renaming the symbol changes it for every instance of that type; later
+                        // instances of the type are still matched by its name before the rename.
                         Doc.GetElement(instance.Symbol.Id).Name = item.ComponentTypeName;
                         instance.GetParameter("专业").Set(item.Profession);
                         instance.GetParameter("子专业").Set(item.SubProfessional);

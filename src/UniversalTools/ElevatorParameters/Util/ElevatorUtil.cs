@@ -9,9 +9,9 @@ namespace UniversalTools.ElevatorParameters.Util
     {
         /// <summary>
         /// Returns the non-empty values of one column from row 3 down, as strings; rows 1 and 2 are
-        /// skipped.
+        /// skipped. With keepEmpty an empty cell gives "", so columns read alike line up by row.
         /// </summary>
-        public static List<String> GetExcelColumnValue(string path, int sheetIndex, int columnIndex)
+        public static List<String> GetExcelColumnValue(string path, int sheetIndex, int columnIndex, bool keepEmpty = false)
         {
             List<String> list = new List<string>();
             // The file is opened read-only, so a file open in Excel with an exclusive lock makes
@@ -29,6 +29,8 @@ namespace UniversalTools.ElevatorParameters.Util
                     var cell = worksheet.Cells[rowNumber, columnIndex];
                     if (cell != null && cell.Value != null )
                         list.Add(cell.Value.ToString());
+                    else if (keepEmpty)
+                        list.Add("");
                 }
             }
             catch
