@@ -154,16 +154,13 @@ namespace UniversalTools.LevelExport.cmd
 
             try
             {
-                // A new view is created only when the active view's camera parameter reads 0.
-                // Otherwise view3d stays null and the caller gets null back.
-                if (this.Doc.ActiveView.get_Parameter(BuiltInParameter.VIEW_CAMERA_ACTIVE).AsInteger() == 0)
+                // The new isometric view does not depend on the active view, so it is made from a
+                // plan or perspective view as well. view3d stays null only when creating it fails.
+                using (Transaction transaction = new Transaction(this.Doc, "sa"))
                 {
-                    using (Transaction transaction = new Transaction(this.Doc, "sa"))
-                    {
-                        transaction.Start();
-                        view3d = this.NewView3D(this.Doc, xyz);
-                        transaction.Commit();
-                    }
+                    transaction.Start();
+                    view3d = this.NewView3D(this.Doc, xyz);
+                    transaction.Commit();
                 }
             }
             catch (Exception ex)

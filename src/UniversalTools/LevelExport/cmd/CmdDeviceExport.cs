@@ -333,16 +333,13 @@ namespace UniversalTools.LevelExport.cmd
             View3D view3D = null;
             try
             {
-                // A 3D view is created only when this parameter of the active view reads 0.
-                // Otherwise null is returned and the active view is left as it is.
-                if (document.ActiveView.get_Parameter((BuiltInParameter)(-1005091)).AsInteger() == 0)
+                // The 3D view is created whatever the active view is (plan, perspective or
+                // isometric); null is returned only when creating it fails.
+                using (Transaction tr = new Transaction(document, "sa"))
                 {
-                    using (Transaction tr = new Transaction(document, "sa"))
-                    {
-                        tr.Start();
-                        view3D = NewView3D(document, direction);
-                        tr.Commit();
-                    }
+                    tr.Start();
+                    view3D = NewView3D(document, direction);
+                    tr.Commit();
                 }
             }
             catch (Exception ex)

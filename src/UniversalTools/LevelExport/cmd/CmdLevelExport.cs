@@ -1047,8 +1047,8 @@ namespace UniversalTools.LevelExport.cmd
         }
 
         /// <summary>
-        /// A new view is created only when the active view's camera parameter reads 0. Otherwise
-        /// this returns null and the active view is left as it is.
+        /// A new view is created whatever the active view is (plan, perspective or isometric).
+        /// This returns null, leaving the active view as it is, only when creating it fails.
         /// </summary>
         public View3D CreateView3D(UIDocument uIDocument, Autodesk.Revit.DB.Document document)
         {
@@ -1058,17 +1058,14 @@ namespace UniversalTools.LevelExport.cmd
             View3D view3D = null;
             try
             {
-                if (document.ActiveView.get_Parameter(BuiltInParameter.VIEW_CAMERA_ACTIVE).AsInteger() == 0)
+                FilteredElementCollector collector = new FilteredElementCollector(document);
+                List<Element> views = collector.OfCategory(BuiltInCategory.OST_Views).OfClass(typeof(ViewPlan)).ToList();
+                bool temviewexist = true;
+                using (Transaction transaction = new Transaction(document, "sa"))
                 {
-                    FilteredElementCollector collector = new FilteredElementCollector(document);
-                    List<Element> views = collector.OfCategory(BuiltInCategory.OST_Views).OfClass(typeof(ViewPlan)).ToList();
-                    bool temviewexist = true;
-                    using (Transaction transaction = new Transaction(document, "sa"))
-                    {
-                        transaction.Start();
-                        view3D = NewView3D(document, directionVector);
-                        transaction.Commit();
-                    }
+                    transaction.Start();
+                    view3D = NewView3D(document, directionVector);
+                    transaction.Commit();
                 }
             }
             catch (Exception ex)
