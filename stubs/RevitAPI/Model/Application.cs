@@ -146,6 +146,11 @@ namespace Autodesk.Revit.DB
     {
     }
 
+    public partial class SaveAsOptions
+    {
+        public bool OverwriteExistingFile { get; set; }
+    }
+
     /// <summary>What a saved model file says about itself (read from its first line).</summary>
     public partial class BasicFileInfo
     {

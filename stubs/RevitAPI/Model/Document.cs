@@ -177,6 +177,13 @@ namespace Autodesk.Revit.DB
             PathName = path;
         }
 
+        public void SaveAs(string path, SaveAsOptions options)
+        {
+            if (options.OverwriteExistingFile && ActiveTransaction == null && File.Exists(path))
+                File.Delete(path);
+            SaveAs(path);
+        }
+
         /// <summary>Writes the model's element list (id, class, category, name) as the saved file.</summary>
         private void Write(string path)
         {

@@ -137,8 +137,8 @@ namespace UniversalTools.LevelExport.cmd
 
                 // SaveAs runs after the transaction has committed, so the file holds the reduced
                 // model. The open document is also reduced at this point and now points at the new
-                // file.
-                Doc.SaveAs(full_path);
+                // file. A file of that name from an earlier export is replaced.
+                Doc.SaveAs(full_path, new SaveAsOptions { OverwriteExistingFile = true });
 
             }
             catch (Exception ex)

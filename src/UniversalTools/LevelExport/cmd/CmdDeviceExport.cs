@@ -291,8 +291,9 @@ namespace UniversalTools.LevelExport.cmd
                     // between.
                     string pp_one = pp + pp_name + it_level.Name + ".rvt";
                     // SaveAs writes the trimmed model under the new name, so the source file on
-                    // disk never gets the splits and deletions.
-                    doc.SaveAs(pp_one);
+                    // disk never gets the splits and deletions. A storey file from an earlier
+                    // export to the same folder is replaced.
+                    doc.SaveAs(pp_one, new SaveAsOptions { OverwriteExistingFile = true });
 
                     // SaveAs has moved doc onto the exported file, so the source path saved before
                     // the loop is reopened to give the next storey an unmodified model. Closing

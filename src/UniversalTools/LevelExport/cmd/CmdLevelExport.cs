@@ -580,7 +580,7 @@ namespace UniversalTools.LevelExport.cmd
                         // + "3F" gives D:\out\Tower3F.rvt.
                         string fileresultname = savepath + filename1 + ".rvt";
                         /*导出层critical*/
-                        document.SaveAs(fileresultname);
+                        document.SaveAs(fileresultname, new SaveAsOptions { OverwriteExistingFile = true });
                         UIDocument uIDocument_2 = UIApp.OpenAndActivateDocument(activedocName);
                         Autodesk.Revit.DB.Document document_2 = uIDocument_2.Document;
                         document.Close(false);
@@ -1035,7 +1035,7 @@ namespace UniversalTools.LevelExport.cmd
                     string filename1 = filename + levels.First().Name + "-" + levels.Last().Name;
                     string fileresultname = savepath + filename1 + ".rvt";
                     /*导出层critical*/
-                    Doc.SaveAs(fileresultname);
+                    Doc.SaveAs(fileresultname, new SaveAsOptions { OverwriteExistingFile = true });
                     //导出结束
                     TaskDialog.Show("青岩提示", "导出成功！");
                 }
@@ -1422,7 +1422,7 @@ namespace UniversalTools.LevelExport.cmd
                 string filename = formLevel.txt_pjname.Text;
                 Autodesk.Revit.DB.Document document = app.NewProjectDocument(tempfiletemplate);
                 string filefullname = filedir + filename + ".rvt";
-                document.SaveAs(filefullname);
+                document.SaveAs(filefullname, new SaveAsOptions { OverwriteExistingFile = true });
                 View view = CreateView3D(Doc, alllevels, levels.First());
                 UIDoc.ActiveView = view;
                 //进入选择状态，按着Shift健连续选择图元，完成后按Enter键结束
