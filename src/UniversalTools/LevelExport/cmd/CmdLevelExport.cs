@@ -124,8 +124,9 @@ namespace UniversalTools.LevelExport.cmd
                             var templevel = AllLevel.Where(x => x.Id.Equals(it_level.Id)).First();
                             var templevelindex = AllLevel.IndexOf(templevel);
                             // The level just below in elevation order becomes the section base, so
-                            // the zero floor reaches down to the outdoor grade level.
-                            var baselevel = AllLevel[templevelindex - 1];
+                            // the zero floor reaches down to the outdoor grade level. When the zero
+                            // level is the lowest there is none, and the section starts at the level.
+                            var baselevel = AllLevel.ElementAtOrDefault(templevelindex - 1);
                             viewresult = CreateView3D(document, AllLevel, it_level, baselevel, null);
                         }
                         else
@@ -230,10 +231,9 @@ namespace UniversalTools.LevelExport.cmd
                             var templevel = AllLevel.Where(x => x.Id.Equals(it_level.Id)).First();
                             var templevelindex = AllLevel.IndexOf(templevel);
                             // The index is taken in the elevation-sorted list, so index + 1 is the
-                            // next level up. This does not exist when the current level is the top
-                            // one.
-                            var baseLevel = AllLevel[templevelindex + 1];
-                            var seletegroup = bangandergroup.Where(x => x.Name.Contains(baseLevel.Name)).FirstOrDefault();
+                            // next level up. The top level has none, so no slab group is kept for it.
+                            var baseLevel = AllLevel.ElementAtOrDefault(templevelindex + 1);
+                            var seletegroup = bangandergroup.Where(x => baseLevel != null && x.Name.Contains(baseLevel.Name)).FirstOrDefault();
                             if (seletegroup != null)
                             {
                                 var memids = seletegroup.GetMemberIds().ToList();
@@ -472,8 +472,10 @@ namespace UniversalTools.LevelExport.cmd
                             try
                             {
                                 //楼梯跨楼层
-                                var fi = document.GetElement(ele) as FamilyInstance;
-                                if (fi != null)
+                                // Stairs are not family instances; any element that carries the
+                                // stairs' level parameters is clamped, other elements are passed by.
+                                var fi = document.GetElement(ele);
+                                if (fi != null && fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM) != null)
                                 {
                                     //顶标高限制
                                     var toplevelparameter = document.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
@@ -641,8 +643,8 @@ namespace UniversalTools.LevelExport.cmd
                             var templevel = alllevels.Where(x => x.Id.Equals(it_level.Id)).First();
                             var templevelindex = alllevels.IndexOf(templevel);
                             // Despite its name, this is the level below, and it is passed as the
-                            // section base.
-                            var toplevel = alllevels[templevelindex - 1];
+                            // section base; null (the level itself) when there is none below.
+                            var toplevel = alllevels.ElementAtOrDefault(templevelindex - 1);
                             viewresult = CreateView3D(Doc, alllevels, it_level, toplevel, null);
                         }
                         else
@@ -715,8 +717,8 @@ namespace UniversalTools.LevelExport.cmd
                         {
                             var templevel = alllevels.Where(x => x.Id.Equals(it_level.Id)).First();
                             var templevelindex = alllevels.IndexOf(templevel);
-                            var baseLevel = alllevels[templevelindex + 1];
-                            var seletegroup = bangandergroup.Where(x => x.Name.Contains(baseLevel.Name)).FirstOrDefault();
+                            var baseLevel = alllevels.ElementAtOrDefault(templevelindex + 1);
+                            var seletegroup = bangandergroup.Where(x => baseLevel != null && x.Name.Contains(baseLevel.Name)).FirstOrDefault();
                             if (seletegroup != null)
                             {
                                 var memids = seletegroup.GetMemberIds().ToList();
@@ -939,8 +941,8 @@ namespace UniversalTools.LevelExport.cmd
                             try
                             {
                                 //楼梯跨楼层
-                                var fi = Doc.GetElement(ele) as FamilyInstance;
-                                if (fi != null)
+                                var fi = Doc.GetElement(ele);
+                                if (fi != null && fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM) != null)
                                 {
                                     //顶标高限制
                                     var toplevelparameter = Doc.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
