@@ -1437,6 +1437,8 @@ namespace UniversalTools.LevelExport.cmd
                     eids.Add(reference.ElementId);
                 }
                 List<ElementId> copyetids = Export_Element(Doc, document, eids);
+                // The copies are saved into the new file, which is then closed.
+                document.Close(true);
             }
             catch (Exception ex)
             {
@@ -1483,7 +1485,7 @@ namespace UniversalTools.LevelExport.cmd
                     // does not stop the rest.
                     try
                     {
-                        copiedElementIds = ElementTransformUtils.CopyElements(view, new List<ElementId>() { valelementsToCopy }, view_2, tempTransform, null).ToList();
+                        copiedElementIds.AddRange(ElementTransformUtils.CopyElements(view, new List<ElementId>() { valelementsToCopy }, view_2, tempTransform, null));
                     }
                     catch (Exception)
                     {
@@ -1499,7 +1501,6 @@ namespace UniversalTools.LevelExport.cmd
         public List<ElementId> Load_Element(string path)
         {
             List<ElementId> copiedElementIds = new List<ElementId>();
-            // The opened file is not closed here.
             Autodesk.Revit.DB.Document doc = app.OpenDocumentFile(path);
             List<Autodesk.Revit.DB.View> alltwodviews = new FilteredElementCollector(doc).OfCategory(BuiltInCategory.OST_Views).Cast<Autodesk.Revit.DB.View>().ToList();
             Element tempelement = doc.GetElement(new ElementId(3518490));
@@ -1523,6 +1524,8 @@ namespace UniversalTools.LevelExport.cmd
                 copiedElementIds = ElementTransformUtils.CopyElements(selected2dview, tempeid, activeview, tempTransform, null).ToList();
                 transaction.Commit();
             }
+            // The source file is only read from, so it is closed without saving.
+            doc.Close(false);
             return copiedElementIds;
         }
     }
