@@ -694,7 +694,6 @@ namespace UniversalTools.ChartConversionType.cmd
                                                 // discarded.
                                                 continue;
                                             }
-                                            count++;
                                             var para1 = new_Symbol.GetParameters("h").First();
                                             var para2 = new_Symbol.GetParameters("b").First();
                                             var para3 = new_Symbol.GetParameters("tw").First();
@@ -705,6 +704,7 @@ namespace UniversalTools.ChartConversionType.cmd
                                             para2.Set(double.Parse(temp[1]) / ft);
                                             para3.Set(double.Parse(temp[2]) / ft);
                                             para4.Set(double.Parse(temp[3]) / ft);
+                                            count++;
 
                                             break;
                                         case BeamFamilyType.HDeformedSectionSteelBeam:
@@ -715,7 +715,6 @@ namespace UniversalTools.ChartConversionType.cmd
                                             {
                                                 continue;
                                             }
-                                            count++;
                                             var para11 = new_Symbol.GetParameters("h1").First();
                                             var para21 = new_Symbol.GetParameters("h2").First();
                                             var para31 = new_Symbol.GetParameters("tw").First();
@@ -732,38 +731,39 @@ namespace UniversalTools.ChartConversionType.cmd
                                             para51.Set(double.Parse(temp[3]) / ft);
                                             para61.Set(double.Parse(temp[4]) / ft);
                                             para71.Set(double.Parse(temp[5]) / ft);
+                                            count++;
 
                                             break;
                                         case BeamFamilyType.RectangularSteelTube:
                                             // The tube size is read as h*b*t; the single thickness
-                                            // temp[2] is written to both t1 and t2. No length
-                                            // check is made, so a two-part size throws on temp[2]
-                                            // and the catch below skips the row.
-                                            count++;
+                                            // temp[2] is written to both t1 and t2, or to t where
+                                            // the family has one thickness. No length check is
+                                            // made, so a two-part size throws on temp[2] and the
+                                            // catch below skips the row.
                                             var para12 = new_Symbol.GetParameters("h").First();
                                             var para22 = new_Symbol.GetParameters("b").First();
-                                            var para32 = new_Symbol.GetParameters("t1").First();
-                                            var para42 = new_Symbol.GetParameters("t2").First();
+                                            var para32 = new_Symbol.GetParameters("t1").Concat(new_Symbol.GetParameters("t")).First();
+                                            var para42 = new_Symbol.GetParameters("t2").Concat(new_Symbol.GetParameters("t")).First();
 
                                             para12.Set(double.Parse(temp[0]) / ft);
                                             para22.Set(double.Parse(temp[1]) / ft);
                                             // t1 and t2 both receive temp[2].
                                             para32.Set(double.Parse(temp[2]) / ft);
                                             para42.Set(double.Parse(temp[2]) / ft);
+                                            count++;
 
                                             break;
                                         // Solid rectangular steel takes the first number as b and
                                         // the second as h, the reverse of the tube order above.
                                         case BeamFamilyType.RectangularSteel:
-                                            count++;
                                             var para13 = new_Symbol.GetParameters("b").First();
                                             var para23 = new_Symbol.GetParameters("h").First();
 
                                             para13.Set(double.Parse(temp[0]) / ft);
                                             para23.Set(double.Parse(temp[1]) / ft);
+                                            count++;
                                             break;
                                         case BeamFamilyType.RoundSteel:
-                                            count++;
                                             var para14 = new_Symbol.GetParameters("d").First();
 
                                             // The prefixes "d", "φ" and "=" are stripped before
@@ -772,11 +772,11 @@ namespace UniversalTools.ChartConversionType.cmd
                                             temp[0] = temp[0].Replace("φ", "");
                                             temp[0] = temp[0].Replace("=", "");
                                             para14.Set(double.Parse(temp[0]) / ft);
+                                            count++;
                                             break;
                                         // A pipe size is read as diameter then wall thickness,
                                         // e.g. "D102*3" gives d=102 and t=3.
                                         case BeamFamilyType.RoundSteelPipe:
-                                            count++;
                                             var para15 = new_Symbol.GetParameters("d").First();
                                             var para25 = new_Symbol.GetParameters("t").First();
 
@@ -786,6 +786,7 @@ namespace UniversalTools.ChartConversionType.cmd
                                             temp[0] = temp[0].Replace("=", "");
                                             para15.Set(double.Parse(temp[0])/ ft);
                                             para25.Set(double.Parse(temp[1]) / ft);
+                                            count++;
                                             break;
                                         default:
                                             break;
@@ -1025,11 +1026,13 @@ namespace UniversalTools.ChartConversionType.cmd
 
             int d = symbol.GetParameters("d").Count();
             int t = symbol.GetParameters("t").Count();
+            // A tube's thickness is one parameter t or the pair t1 and t2.
+            int tt = symbol.GetParameters("t1").Count();
 
             // Tests run from the most specific parameter set to the least. The H welded check
             // comes first because a family with h, b, tw and tf would also satisfy the rectangular
-            // tests below. A family with h, b and t is a tube; one with only h and b is solid
-            // rectangular steel. A family matching none stays None, and CreateSymbol then
+            // tests below. A family with h, b and t (or t1) is a tube; one with only h and b is
+            // solid rectangular steel. A family matching none stays None, and CreateSymbol then
             // duplicates the type without setting any dimension.
             if (h != 0 && b != 0 && tw != 0 && tf != 0)
             {
@@ -1039,7 +1042,7 @@ namespace UniversalTools.ChartConversionType.cmd
             {
                 beamFamilyType = BeamFamilyType.HDeformedSectionSteelBeam;
             }
-            else if (h != 0 && b != 0 && t != 0)
+            else if (h != 0 && b != 0 && (t != 0 || tt != 0))
             {
                 beamFamilyType = BeamFamilyType.RectangularSteelTube;
             }
