@@ -143,7 +143,7 @@ namespace UniversalTools.ChartConversionType.form
 
                 if (cell == null)
                 {
-                    dataGrid.ScrollIntoView(row, dataGrid.Columns[columnIndex]);
+                    dataGrid.ScrollIntoView(row.Item, dataGrid.Columns[columnIndex]);
                     cell = (DataGridCell)cp.ItemContainerGenerator.ContainerFromIndex(columnIndex);
                 }
                 return cell;
@@ -180,14 +180,14 @@ namespace UniversalTools.ChartConversionType.form
         }
         public DataGridRow GetRow(DataGrid dataGrid, int rowIndex)
         {
-            // With row virtualization, off-screen rows have no container yet. Forcing layout and
-            // scrolling to the row generates it, then the lookup is retried.
+            // With row virtualization, off-screen rows have no container yet. Scrolling to the row
+            // and then forcing layout generates it, then the lookup is retried.
             var Row = (DataGridRow)dataGrid.ItemContainerGenerator
                 .ContainerFromIndex(rowIndex);
             if (Row == null)
             {
-                dataGrid.UpdateLayout();
                 dataGrid.ScrollIntoView(dataGrid.Items[rowIndex]);
+                dataGrid.UpdateLayout();
                 Row = (DataGridRow)dataGrid.ItemContainerGenerator
                 .ContainerFromIndex(rowIndex);
             }
