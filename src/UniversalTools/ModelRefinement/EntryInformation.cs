@@ -48,7 +48,7 @@ namespace UniversalTools.ModelRefinement
             try
             {
                 // When unchecked, Condition stays null for every row, so all rows take the
-                // category-only branch.
+                // category-only branch; a blank condition cell reads as "空" and does the same.
                 bool ischecked = seleExcel.Isck.IsChecked.Value;
 
                 string path = seleExcel.filePath;
@@ -65,8 +65,8 @@ namespace UniversalTools.ModelRefinement
 
                 int columnIndex4 = 4;
 
-                // All four columns are read independently and skip empty cells, so a blank cell
-                // shifts later values up and rows can pair wrongly.
+                // All four columns are read independently; a blank cell reads as an empty string
+                // in its place, so index i is the same sheet row in every list.
                 List<string> categoryList = GetExcelColumnValue(path, sheetIndex, columnIndex);
 
                 List<string> nameList = GetExcelColumnValue(path, sheetIndex, columnIndex2);
@@ -75,14 +75,18 @@ namespace UniversalTools.ModelRefinement
 
                 List<string> ConditionList = GetExcelColumnValue(path, sheetIndex, columnIndex4);
 
-                // Row count follows the first column; if any other column is shorter, indexing it
-                // throws and the outer catch ends the whole run.
+                // Every list runs to the sheet's last used row, so all four have this count.
                 int xismaxrow = categoryList.Count;
 
                 List<ParameterInformation> VOList = new List<ParameterInformation>();
 
                 for (int i = 0; i < xismaxrow; i++)
                 {
+                    // A row with a blank first column names no element and is left out.
+                    if (categoryList[i] == "")
+                    {
+                        continue;
+                    }
                     ParameterInformation vo = new ParameterInformation();
                     vo.Category = categoryList[i];
                     vo.Name = nameList[i];
@@ -111,7 +115,7 @@ namespace UniversalTools.ModelRefinement
                             value = "";
                         }
                         //1.没有限制内容 只根据类别创建参数
-                        if (vo.Condition == null || vo.Condition == "空")
+                        if (string.IsNullOrEmpty(vo.Condition) || vo.Condition == "空")
                         {
                             // Matching is by element Name (the type name) equal to the first
                             // column, not by Revit category; the binding uses the category of the
@@ -130,9 +134,10 @@ namespace UniversalTools.ModelRefinement
                         {
                             //有限制内容的参数创建（房间）
                             Type[] types = new Type[] { typeof(SpatialElement) };
-                            // Rooms with zero area (unplaced or unbounded) are dropped so the
+                            // Only rooms are kept (areas and MEP spaces are spatial elements too);
+                            // rooms with zero area (unplaced or unbounded) are dropped so the
                             // boundary and ray queries below have a real location.
-                            List<Room> roomList = JtFilter.GetFilter(Doc, types).Cast<Room>().Where(x => x.Area != 0).ToList();
+                            List<Room> roomList = JtFilter.GetFilter(Doc, types).OfType<Room>().Where(x => x.Area != 0).ToList();
 
                             string conditionCont = vo.Condition;
                             bool isAll = false;
@@ -524,13 +529,15 @@ namespace UniversalTools.ModelRefinement
             List<string> propertyList = new List<string>();
 
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
-            //重点代码
-            OfficeOpenXml.ExcelPackage package = new OfficeOpenXml.ExcelPackage(fs);
-            package.Compatibility.IsWorksheets1Based = false;
-            // Indexed by the sheetIndex passed in; the caller passes 0 for the first sheet.
-            OfficeOpenXml.ExcelWorksheet sheet = (package.Workbook.Worksheets)[sheetIndex];
+            OfficeOpenXml.ExcelPackage package = null;
+            OfficeOpenXml.ExcelWorksheet sheet = null;
             try
             {
+                //重点代码
+                package = new OfficeOpenXml.ExcelPackage(fs);
+                package.Compatibility.IsWorksheets1Based = false;
+                // Indexed by the sheetIndex passed in; the caller passes 0 for the first sheet.
+                sheet = (package.Workbook.Worksheets)[sheetIndex];
                 // Data starts on row 3; rows 1-2 are headers. Dimension is null on an empty sheet
                 // and throws here.
                 for (int line = 3; line <= sheet.Dimension.End.Row; line++)
@@ -538,6 +545,8 @@ namespace UniversalTools.ModelRefinement
                     OfficeOpenXml.ExcelRange cell = sheet.Cells[line, columnIndex];
                     if (cell != null && cell.Value != null)
                         propertyList.Add(cell.Value.ToString());
+                    else
+                        propertyList.Add("");
                 }
             }
             catch
@@ -546,8 +555,8 @@ namespace UniversalTools.ModelRefinement
             }
             finally
             {
-                sheet.Dispose();
-                package.Dispose();
+                sheet?.Dispose();
+                package?.Dispose();
                 fs.Dispose();
             }
 
