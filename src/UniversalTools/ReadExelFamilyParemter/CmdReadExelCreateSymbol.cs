@@ -157,8 +157,8 @@ namespace UniversalTools.ReadExelFamilyParemter
                         height = 0;
                         break;
                 }
-                // Each call reopens the file and returns that column's non-empty cells from row 5
-                // down. The four lists are then paired by index.
+                // Each call reopens the file and returns that column's cells from row 5 down, a
+                // blank cell as an empty string, so the four lists pair by sheet row.
                 List<string> colName = GetExcelColumnValue(filePath, sheetIndex, name); //读取列
                 List<string> colNum = GetExcelColumnValue(filePath, sheetIndex, num); //读取列
                 List<string> colSize = GetExcelColumnValue(filePath, sheetIndex, size); //读取列
@@ -168,10 +168,15 @@ namespace UniversalTools.ReadExelFamilyParemter
                 //创建桥架类型
                 for (int i = 0; i < colNum.Count; i++)
                 {
+                    // A row with a blank code cell is left out.
+                    if (colNum[i] == "")
+                    {
+                        continue;
+                    }
                     CableTrayType temp = CreateTrunking(colNum[i], colName[i], colSize[i], colHeight[i]);
                     NewTrunkingTypes.Add(temp);
                 }
-                // The reported count is the number of loop passes. It includes entries where
+                // The reported count is the number of rows with a code. It includes entries where
                 // CreateTrunking returned null because the name already existed.
                 RevitShowMessage.ShowDebug(TaskDialog, "成功识别：" + NewTrunkingTypes.Count + " 个。");
             }
@@ -218,9 +223,8 @@ namespace UniversalTools.ReadExelFamilyParemter
                         JtTransaction.HandleError(transction);
                         NewTrunkingType = baseType.Duplicate(TypeNme) as CableTrayType;
 
-                        // The height text from the sheet is written as given, without unit
-                        // conversion.
-                        NewTrunkingType.get_Parameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM).Set(height);
+                        // The height is a length parameter: the sheet's millimetres are set in feet.
+                        NewTrunkingType.get_Parameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM).Set(Convert.ToDouble(height).MM2FOOT());
 
                         transction.Commit();
                     }
@@ -264,7 +268,7 @@ namespace UniversalTools.ReadExelFamilyParemter
                 // The extension match is case-sensitive, so "XLSX" matches neither branch.
                 if (PathOne == "xlsx")
                 {
-                    connStr = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + Path + ";Extended Properties='Excel 8.0;HDR=YES;IMEX=1';";
+                    connStr = "Provider=Microsoft.ACE.OLEDB.12.0;Data Source=" + Path + ";Extended Properties='Excel 12.0 Xml;HDR=YES;IMEX=1';";
                 }
                 else if (PathOne == "xls")
                 {
@@ -315,7 +319,9 @@ namespace UniversalTools.ReadExelFamilyParemter
                 if (locationKey != null)
                 {
                     registryValue = locationKey.GetValue(name);
-                    registryKind = locationKey.GetValueKind("");
+                    // GetValueKind throws when the key has no default value.
+                    if (registryValue != null)
+                        registryKind = locationKey.GetValueKind("");
                 }
                 if ((registryKind == RegistryValueKind.String) && (registryValue != null))
                 {
@@ -360,21 +366,27 @@ namespace UniversalTools.ReadExelFamilyParemter
         {
             List<string> list = new List<string>();
             FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read);
-            ExcelPackage package = new ExcelPackage(stream);
-            package.Compatibility.IsWorksheets1Based = false;
-            ExcelWorksheet sheet = package.Workbook.Worksheets[sheetIndex];
+            ExcelPackage package = null;
+            ExcelWorksheet sheet = null;
 
             try
             {
-                // Reading starts at row 5, so the first four rows are treated as headings. Blank
-                // cells are skipped, which means the list can be shorter than the sheet's used
-                // range.
+                package = new ExcelPackage(stream);
+                package.Compatibility.IsWorksheets1Based = false;
+                sheet = package.Workbook.Worksheets[sheetIndex];
+                // Reading starts at row 5, so the first four rows are treated as headings. A blank
+                // cell keeps its place as an empty string, so every column gives one entry a row
+                // of the sheet's used range.
                 for (int j = 5; j <= sheet.Dimension.End.Row; j++)
                 {
                     var range = sheet.Cells[j, columnIndex];  //读取 第j行，第i列 的数据
                     if (range != null && range.Value != null)
                     {
                         list.Add(range.Value.ToString());
+                    }
+                    else
+                    {
+                        list.Add("");
                     }
                 }
             }
@@ -384,10 +396,10 @@ namespace UniversalTools.ReadExelFamilyParemter
             }
             finally
             {
-                // The sheet, the package and the stream are released even when reading throws, so
-                // the file is not left open.
-                sheet.Dispose();
-                package.Dispose();
+                // The sheet, the package and the stream are released even when opening or reading
+                // throws, so the file is not left open.
+                sheet?.Dispose();
+                package?.Dispose();
                 stream.Dispose();
             }
             return list;
