@@ -82,8 +82,8 @@ namespace UniversalTools.ReadExelFamilyParemter
                
 
                 // The loop runs over allName but indexes allLocation and allBox with the same i.
-                // GetExcelColumnValue drops empty cells, so the three lists line up only when none
-                // of these columns has a blank cell among the data rows.
+                // GetExcelColumnValue keeps a blank cell as an empty string, so every column's
+                // list has one entry a sheet row and the three lists line up.
                 for(int i=0; i < allName.Count; i++)
                 {
 
@@ -204,9 +204,8 @@ namespace UniversalTools.ReadExelFamilyParemter
                     string ZZTime = null;
                     string ZT = null;
 
-                    // The Count > 0 guard covers only an entirely empty column. A column that is
-                    // shorter because of skipped blanks can still throw here or return a value
-                    // from another row.
+                    // Every column's list has one entry a sheet row, so indexRow reads the matched
+                    // row; a blank cell gives an empty string.
                     if (allBigNumber.Count > 0)
                         BigNumber = allBigNumber[indexRow];
                     if (allItemCode.Count > 0)
@@ -310,18 +309,18 @@ namespace UniversalTools.ReadExelFamilyParemter
                         // during these writes go through it.
                         JtTransaction.HandleError(transaction);
 
-                        // Parameters are looked up by the name of their element. FirstOrDefault
-                        // gives null when the family lacks that name, and FamilyManager.Set then
-                        // fails inside the transaction.
-                        FamilyParameter param1 = lsFpsAll.Where(x => Doc.GetElement(x.Id).Name.Equals("物资编码")).FirstOrDefault();
-                        FamilyParameter param2 = lsFpsAll.Where(x => Doc.GetElement(x.Id).Name.Equals("构件名称")).FirstOrDefault();
-                        FamilyParameter param3 = lsFpsAll.Where(x => Doc.GetElement(x.Id).Name.Equals("规格、型号")).FirstOrDefault();
-                        FamilyParameter param4 = lsFpsAll.Where(x => Doc.GetElement(x.Id).Name.Equals("安装时间")).FirstOrDefault();
-                        FamilyParameter param5 = lsFpsAll.Where(x => Doc.GetElement(x.Id).Name.Equals("生产厂家")).FirstOrDefault();
-                        FamilyParameter param6 = lsFpsAll.Where(x => Doc.GetElement(x.Id).Name.Equals("设备供货商")).FirstOrDefault();
-                        FamilyParameter param7 = lsFpsAll.Where(x => Doc.GetElement(x.Id).Name.Equals("系统类别")).FirstOrDefault();
-                        FamilyParameter param8 = lsFpsAll.Where(x => Doc.GetElement(x.Id).Name.Equals("空间位置")).FirstOrDefault();
-                        FamilyParameter param9 = lsFpsAll.Where(x => Doc.GetElement(x.Id).Name.Equals("移交时间")).FirstOrDefault();
+                        // Parameters are looked up by their definition's name (built-in parameters
+                        // have no element). FirstOrDefault gives null when the family lacks that
+                        // name, and FamilyManager.Set then fails inside the transaction.
+                        FamilyParameter param1 = lsFpsAll.Where(x => x.Definition.Name.Equals("物资编码")).FirstOrDefault();
+                        FamilyParameter param2 = lsFpsAll.Where(x => x.Definition.Name.Equals("构件名称")).FirstOrDefault();
+                        FamilyParameter param3 = lsFpsAll.Where(x => x.Definition.Name.Equals("规格、型号")).FirstOrDefault();
+                        FamilyParameter param4 = lsFpsAll.Where(x => x.Definition.Name.Equals("安装时间")).FirstOrDefault();
+                        FamilyParameter param5 = lsFpsAll.Where(x => x.Definition.Name.Equals("生产厂家")).FirstOrDefault();
+                        FamilyParameter param6 = lsFpsAll.Where(x => x.Definition.Name.Equals("设备供货商")).FirstOrDefault();
+                        FamilyParameter param7 = lsFpsAll.Where(x => x.Definition.Name.Equals("系统类别")).FirstOrDefault();
+                        FamilyParameter param8 = lsFpsAll.Where(x => x.Definition.Name.Equals("空间位置")).FirstOrDefault();
+                        FamilyParameter param9 = lsFpsAll.Where(x => x.Definition.Name.Equals("移交时间")).FirstOrDefault();
 
                         famMgr.Set(param1, Box);
                         famMgr.Set(param2, Name);
@@ -364,7 +363,7 @@ namespace UniversalTools.ReadExelFamilyParemter
 
 
                     // The output file goes beside the family file and is named from the system
-                    // category and the family name. An existing file with that name meets SaveAs.
+                    // category and the family name. An existing file with that name is overwritten.
                     var ExcelPathAddress = filePath + "\\TX-" + infoSystem + "-" + Path.GetFileNameWithoutExtension(Doc.PathName) + ".xls";
                     WriteExcel(path, ExcelPathAddress, list);
 
@@ -391,10 +390,10 @@ namespace UniversalTools.ReadExelFamilyParemter
         private static  ObnoRex.Common.Entity.DebugLog.DebugLog Log = new ObnoRex.Common.Entity.DebugLog.DebugLog("R3log.log", "D:\\");
 
         /// <summary>
-        /// Returns the non-empty cell values of one column as strings, starting at row 5, so rows 1
-        /// to 4 are treated as headers. Empty cells are skipped rather than kept as placeholders,
-        /// so list positions are not sheet row numbers. EPPlus reads only the .xlsx format, so a
-        /// .xls ledger picked in the dialog fails here.
+        /// Returns the cell values of one column as strings, starting at row 5, so rows 1 to 4 are
+        /// treated as headers. An empty cell is kept as an empty string, so list position i is
+        /// sheet row i + 5. EPPlus reads only the .xlsx format, so a .xls ledger picked in the
+        /// dialog fails here.
         /// </summary>
         private static List<string> GetExcelColumnValue(string path, int sheetIndex, int columnIndex)
         {
@@ -419,6 +418,10 @@ namespace UniversalTools.ReadExelFamilyParemter
                                 if (range != null && range.Value != null)//指定行不为空
                                 {
                                     listresult.Add(range.Value.ToString());//加到list<>中
+                                }
+                                else
+                                {
+                                    listresult.Add("");
                                 }
                             }
                         }
@@ -450,13 +453,14 @@ namespace UniversalTools.ReadExelFamilyParemter
 
         /// <summary>
         /// Opens the .xls template through Excel Interop, fills the listed cells on sheet 1 and
-        /// saves a copy at exportpath, leaving the template unchanged. Excel must be installed. If
-        /// any step throws, the Excel process is left running.
+        /// saves a copy at exportpath (overwriting a file there), leaving the template unchanged.
+        /// Excel must be installed. If any step throws, the Excel process is left running.
         /// </summary>
         public static void WriteExcel(string filepath, string exportpath, List<SetDate> setDates)
         {
             //1.创建Excel应用
             Excel.Application excelApp = new Excel.Application();
+            excelApp.DisplayAlerts = false; //设置禁止弹出保存和覆盖的询问提示框
             //2.得到工作簿
             Excel.Workbook workbook = excelApp.Workbooks.Open(filepath);
             //3.得到拿到sheet1 工作表
@@ -475,7 +479,6 @@ namespace UniversalTools.ReadExelFamilyParemter
             workbook.Close();
             workbook = null;  //后面加的释代码
             //结束excel进程
-            excelApp.DisplayAlerts = false; //设置禁止弹出保存和覆盖的询问提示框
             excelApp.Quit();
             excelApp = null;
         }
