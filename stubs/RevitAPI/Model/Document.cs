@@ -258,6 +258,9 @@ namespace Autodesk.Revit.DB
             t?.Commit();
             return family;
         }
+
+        /// <summary>The project information element (null when the model holds none).</summary>
+        public ProjectInfo ProjectInformation => elements.Values.OfType<ProjectInfo>().FirstOrDefault();
     }
 
     public partial class Element

@@ -95,16 +95,21 @@ namespace UniversalTools.RevitBaseInfo.Cmd
             // Every file is fully opened and then closed without saving, so checking many large
             // models is slow.
             Document document = externalCommandData.Application.Application.OpenDocumentFile(filePath);
-            // A fixed element id is assumed to be the ProjectInfo element; if it is not,
-            // projectInfo is null.
-            ProjectInfo projectInfo = document.GetElement(new DB.ElementId(49504)) as ProjectInfo;
+            ProjectInfo projectInfo = document.ProjectInformation;
             
             // The schema is found before Close, and only its GUID is kept after the document is
-            // gone.
-            DB.ExtensibleStorage.Schema schema = GetSchema(projectInfo, "DFProjectInfo");
-            document.Close(false);
-            // Files without the schema map to an empty string, so two such files compare as equal
-            // in GetCheck.
+            // gone; the document is closed even when the lookup throws.
+            DB.ExtensibleStorage.Schema schema = null;
+            try
+            {
+                schema = GetSchema(projectInfo, "DFProjectInfo");
+            }
+            finally
+            {
+                document.Close(false);
+            }
+            // Files without the schema map to an empty string, which GetCheck never reports as a
+            // match.
             if (schema != null)
             {
                 projectInfoGUID = schema.GUID.ToString();
@@ -186,7 +191,7 @@ namespace UniversalTools.RevitBaseInfo.Cmd
                                 continue;
                             }
 
-                            if (item.Value.Equals(item1.Value))
+                            if (item.Value != "" && item.Value.Equals(item1.Value))
                             {
                                 // Only the last match is kept for each file from the second set.
                                 CheckOKDict[item.Key] = item1.Key;
