@@ -97,6 +97,10 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
         /// </summary>
         public void CreateColumnFamily()
         {
+            // The lines are taken now, so the handler goes whether creation succeeds or fails, and
+            // the family document's own changes below are not collected.
+            UIApp.Application.DocumentChanged -= new EventHandler<Autodesk.Revit.DB.Events.DocumentChangedEventArgs>(App_DocumentChanged);
+            Autodesk.Revit.DB.Document familyDoc = null;
             try
             {
                 Family family = null;
@@ -107,7 +111,7 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
 
                 string path = BPath.ProgramPath + @"\SpecialShapedColumnFamily\file\公制结构柱16.rft";
 
-                Autodesk.Revit.DB.Document familyDoc = commandData.Application.Application.NewFamilyDocument(path);
+                familyDoc = commandData.Application.Application.NewFamilyDocument(path);
                 FamilyManager familyManager = familyDoc.FamilyManager;
                 bool isFullAsset = false;
                 FamilyParameter familyParameter = null;
@@ -236,6 +240,7 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
 
                 //关闭族文档
                 familyDoc.Close(false);
+                familyDoc = null;
 
                 #region 修改族名称
 
@@ -243,9 +248,13 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
                     (x => x.Name.Contains("异形柱 - ")).ToList();
 
                 // Numbers by count plus one: with 2 existing families named "异形柱 - 1" and "异形柱 -
-                // 2", the new one is "异形柱 - 3". If one was deleted, the count can reuse a name
-                // that is still taken.
+                // 2", the new one is "异形柱 - 3". If one was deleted and that name is still taken,
+                // the next free number is used.
                 int familiesCount = familiesList.Count + 1;
+                while (familiesList.Any(x => x.Name == "异形柱 - " + familiesCount))
+                {
+                    familiesCount++;
+                }
                 string nameNum = familiesCount.ToString();
                 string name = "异形柱 - " + nameNum;
 
@@ -272,13 +281,11 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
                 #endregion
 
                 RevitShowMessage.ShowDebug(TaskDialog, "创建成功！");
-
-                // Unsubscribing here only after success; on an exception the handler stays
-                // attached and keeps collecting curves.
-                UIApp.Application.DocumentChanged -= new EventHandler<Autodesk.Revit.DB.Events.DocumentChangedEventArgs>(App_DocumentChanged);
             }
             catch (Exception Ex)
             {
+                // A family document left open by a failed step is closed unsaved.
+                familyDoc?.Close(false);
                 RevitShowMessage.ShowExceptionMessage(Ex);
             }
 
