@@ -63,11 +63,10 @@ namespace CreateGarageCard
 
 
                 // GenLevel is null for views without an associated level (3D, sections), which
-                // makes the offset read below throw.
+                // makes the elevation read below throw.
                 Level level = view.GenLevel;
-                // Parses the display string, so the value is in the project's display units; the
-                // division by 304.8 below assumes millimetres.
-                double offs = Convert.ToDouble(level.get_Parameter(BuiltInParameter.FAMILY_LEVEL_OFFSET_PARAM).AsValueString());
+                // The level's elevation (feet) in millimetres, as the division by 304.8 below expects.
+                double offs = level.Elevation * 304.8;
 
 
                 using (Transaction t = new Transaction(Doc, "Create card"))

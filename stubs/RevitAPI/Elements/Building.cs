@@ -7,13 +7,13 @@ namespace Autodesk.Revit.DB
 {
     public partial class Level : Element
     {
-        /// <summary>Model building: a level at the elevation (feet), which its FAMILY_LEVEL_OFFSET_PARAM carries.</summary>
+        /// <summary>Model building: a level at the elevation (feet).</summary>
         public Level(string name, double elevation) : base(BuiltInCategory.OST_Levels, name)
         {
-            AddParameter(BuiltInParameter.FAMILY_LEVEL_OFFSET_PARAM, StorageType.Double, elevation);
+            Elevation = elevation;
         }
 
-        public double Elevation => get_Parameter(BuiltInParameter.FAMILY_LEVEL_OFFSET_PARAM).AsDouble();
+        public double Elevation { get; }
     }
 
     /// <summary>A straight or curved wall standing on its location curve; a straight one has a box of six planar faces.</summary>
