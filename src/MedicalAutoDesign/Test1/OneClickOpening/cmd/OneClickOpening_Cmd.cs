@@ -77,6 +77,11 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
             //PickObject
             Reference reference0 = sel.PickObject(ObjectType.Element);
             RevitLinkInstance document0 = Doc.GetElement(reference0) as RevitLinkInstance;
+            if (document0 == null)
+            {
+                TaskDialog.Show("提示", "请选择链接模型！");
+                return Autodesk.Revit.UI.Result.Failed;
+            }
 
             //Test
             List<FamilyInstance> fis = CarriedOut(document0, casingStandard);
@@ -108,6 +113,12 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
 
             //Find Level
             var levels = new FilteredElementCollector(linkDoc).OfClass(typeof(Level)).Cast<Level>().ToList();
+            // 3D and section views have no level to match the link's levels against.
+            if (Doc.ActiveView.GenLevel == null)
+            {
+                TaskDialog.Show("提示", "请在平面视图中运行！");
+                return fis;
+            }
             double height = Doc.ActiveView.GenLevel.Elevation;
             Level level = null;
 
@@ -121,12 +132,17 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
                     level = x;
                 }
             });
+            if (level == null)
+            {
+                TaskDialog.Show("提示", "链接模型中没有与当前视图标高相同的标高！");
+                return fis;
+            }
 
-            //Revit元素
+            //Revit元素 (straight interior walls: an arc wall has no location line)
             List<Wall> walls = new FilteredElementCollector(Doc, Doc.ActiveView.Id)
                 .OfCategory(BuiltInCategory.OST_Walls)
                 .OfClass(typeof(Wall)).Cast<Wall>().
-                Where(x => x.get_Parameter(BuiltInParameter.FUNCTION_PARAM).AsInteger() == 0).ToList();
+                Where(x => x.get_Parameter(BuiltInParameter.FUNCTION_PARAM).AsInteger() == 0 && getLineForElement(x) != null).ToList();
 
             //CIM元素
             List<Pipe> lstPipe = new FilteredElementCollector(linkDoc).OfCategory(BuiltInCategory.OST_PipeCurves).OfClass(typeof(Pipe)).Cast<Pipe>()
@@ -290,10 +306,11 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
                 var casingFamilyName = "套管圆形";
                 double l = item.wall.Width;
 
-                // Revit stores lengths in feet, and 304.8 converts them to millimetres. For
+                // Revit stores lengths in feet, and 304.8 converts them to millimetres (rounded to
+                // 0.001 mm, so 24.99999 mm still truncates to 25). For
                 // example, 0.082021 ft × 304.8 = 25.0 mm, which becomes key 25 and sleeve size 32
                 // mm, stored back as 32 / 304.8 ft.
-                double diameter = pipe.Diameter * 304.8;
+                double diameter = Math.Round(pipe.Diameter * 304.8, 3);
                 double d = pipe.Diameter;
 
                 //匹配标准

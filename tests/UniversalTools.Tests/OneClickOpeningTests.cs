@@ -1,0 +1,42 @@
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
+using MedicalAutoDesign.Test1.OneClickOpening.cmd;
+using Xunit;
+
+namespace UniversalTools.Tests
+{
+    /// <summary>
+    /// One-click opening: the picked link, and the sleeve type it makes.
+    /// </summary>
+    public class OneClickOpeningTests
+    {
+        [Fact]
+        public void PickOfAnElementNotALink_IsRefused_AndANewSleeveTypeIsActivated()
+        {
+            var model = new HostModel();
+            var wall = model.Doc.AddElement(new Wall(Line.CreateBound(XYZ.Zero, new XYZ(10, 0, 0)), 1, 10));
+            Selection.Picks.Enqueue(new Reference(wall));
+            var command = new OneClickOpening_Cmd();
+
+            Assert.Equal(Result.Failed, model.Run(command));
+            Assert.Contains("请选择链接模型", model.Shown);
+
+            // The sleeve family with one type, its diameter D a type parameter.
+            var family = model.Doc.AddElement(new Family(BuiltInCategory.OST_GenericModel, "DF_套管圆形"));
+            model.Doc.AddElement(new FamilySymbol(family, "套管圆形 - 25mm"));
+            var categories = model.UIApp.Application.Create.NewCategorySet();
+            categories.Insert(model.Doc.Settings.Categories.get_Item(BuiltInCategory.OST_GenericModel));
+            var definition = model.UIApp.Application.OpenSharedParameterFile().Groups.Create("套管").Definitions.Create(new ExternalDefinitionCreationOptions("D", ParameterType.Length));
+            using (var transaction = new Transaction(model.Doc, "D"))
+            {
+                transaction.Start();
+                model.Doc.ParameterBindings.Insert(definition, model.UIApp.Application.Create.NewTypeBinding(categories), BuiltInParameterGroup.PG_DATA);
+                transaction.Commit();
+            }
+
+            Assert.True(command.matchFamilySymbol("套管圆形", 32 / 304.8, 0, 0, 0, 0, out FamilySymbol symbol));
+            Assert.True(symbol.IsActive);
+        }
+    }
+}
