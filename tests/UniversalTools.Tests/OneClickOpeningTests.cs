@@ -1,13 +1,15 @@
+using System;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using MedicalAutoDesign.Test1.OneClickOpening.cmd;
+using MedicalAutoDesign.Test1.OneClickOpening.util;
 using Xunit;
 
 namespace UniversalTools.Tests
 {
     /// <summary>
-    /// One-click opening: the picked link, and the sleeve type it makes.
+    /// One-click opening: the picked link, the sleeve type it makes, and the view's walls and floors.
     /// </summary>
     public class OneClickOpeningTests
     {
@@ -37,6 +39,26 @@ namespace UniversalTools.Tests
 
             Assert.True(command.matchFamilySymbol("套管圆形", 32 / 304.8, 0, 0, 0, 0, out FamilySymbol symbol));
             Assert.True(symbol.IsActive);
+        }
+
+        [Fact]
+        public void GetAllWallAndGetAllFloor_LeaveOutInPlaceFamilies()
+        {
+            var model = new HostModel();
+            var wall = model.Doc.AddElement(new Wall(Line.CreateBound(XYZ.Zero, new XYZ(10, 0, 0)), 1, 10));
+            model.AddInstance(BuiltInCategory.OST_Walls, "内建墙");
+            model.AddInstance(BuiltInCategory.OST_Floors, "内建楼板");
+            // A 3D view to be the active view (a view family type is otherwise only Revit's own).
+            var viewType = model.Doc.AddElement((ViewFamilyType)Activator.CreateInstance(typeof(ViewFamilyType), true));
+            using (var transaction = new Transaction(model.Doc, "view"))
+            {
+                transaction.Start();
+                model.UIApp.ActiveUIDocument.ActiveView = View3D.CreateIsometric(model.Doc, viewType.Id);
+                transaction.Commit();
+            }
+
+            Assert.Equal(new[] { wall }, Util.GetAllWall(model.Doc));
+            Assert.Empty(Util.GetAllFloor(model.Doc));
         }
     }
 }

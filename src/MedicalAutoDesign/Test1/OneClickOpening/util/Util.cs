@@ -33,7 +33,7 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.util
 			}
 			
 			List<Floor> list = (from Floor x in
-									new FilteredElementCollector(Doc, Doc.ActiveView.Id).OfCategory(BuiltInCategory.OST_Floors).Cast<Floor>()
+									new FilteredElementCollector(Doc, Doc.ActiveView.Id).OfCategory(BuiltInCategory.OST_Floors).OfClass(typeof(Floor)).Cast<Floor>()
 								where x.get_Parameter(BuiltInParameter.FLOOR_PARAM_IS_STRUCTURAL).AsInteger() == num
 								select x).ToList();
 			return list;
@@ -60,7 +60,7 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.util
 		public static List<Wall> GetAllWall(Document Doc,bool stru=false)
 		{
 			List<Wall> list = (from Wall x in
-								   new FilteredElementCollector(Doc, Doc.ActiveView.Id).OfCategory(BuiltInCategory.OST_Walls).Cast<Wall>()
+								   new FilteredElementCollector(Doc, Doc.ActiveView.Id).OfCategory(BuiltInCategory.OST_Walls).OfClass(typeof(Wall)).Cast<Wall>()
 							   select x).ToList();
 			return list;
 		}
