@@ -85,6 +85,7 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
                         string title = folderPath + "\\" + item.Name;
                         if (File.Exists(title))
                         {
+                            familyDoc.Close(false);
                             continue;
                         }
                         else
@@ -93,8 +94,14 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
                             // many were saved.
                             num++;
                             selectFile_WPF.Information_Info.Text = "正在获取目标文件的第"+num+"个"+ family;
-                            familyDoc.SaveAs(title);
-                            familyDoc.Close();
+                            try
+                            {
+                                familyDoc.SaveAs(title);
+                            }
+                            finally
+                            {
+                                familyDoc.Close(false);
+                            }
                             paths.Add(title);
                         }
                     }
@@ -133,6 +140,12 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
             catch (Exception ex)
             {
                 TaskDialog.Show("1", ex.Message + "\n" + ex.StackTrace);
+            }
+            finally
+            {
+                // The model was opened only to copy its families out.
+                fileDoc?.Close(false);
+                fileDoc = null;
             }
 
         }
