@@ -127,10 +127,9 @@ namespace MedicalModelAutoDesign.TestAAA
                         width1.Set(width);
 
                     }
-                    // This dialog shows before Commit, so a failed commit still follows the
-                    // completion message.
-                    TaskDialog.Show("X", "添加完成！");
-                    transaction.Commit();
+                    // The completion message shows only once the types are committed.
+                    if (transaction.Commit() == TransactionStatus.Committed)
+                        TaskDialog.Show("X", "添加完成！");
                 }
                 
             }
