@@ -89,9 +89,8 @@ namespace UniversalTools.TransferParameter.cmd
                 ObnoRex.Common.Entity.DebugLog.DebugLog debugLog = new ObnoRex.Common.Entity.DebugLog.DebugLog("FamilyParameter.log", "D:\\");
                 int sheetIndex = 0;
                 int sheetStart = 2;
-                // Each column is read on its own and empty cells are skipped, so one blank cell
-                // shifts the rest of that column up against the others. Rows are paired purely by
-                // list position.
+                // Each column is read on its own; an empty cell reads as "", so every list holds one
+                // entry a row and rows are paired by list position.
                 List<string> lstName = GetExcelColumnValue(path, sheetIndex, 1, sheetStart);
                 List<string> lstGroup = GetExcelColumnValue(path, sheetIndex, 2, sheetStart);
                 List<string> lstType = GetExcelColumnValue(path, sheetIndex, 3, sheetStart);
@@ -99,10 +98,11 @@ namespace UniversalTools.TransferParameter.cmd
                 List<string> lstRules = GetExcelColumnValue(path, sheetIndex, 5, sheetStart);
                 List<string> lstValue = GetExcelColumnValue(path, sheetIndex, 6, sheetStart);
                 List<ParameterEntity> parameters = new List<ParameterEntity>();
-                // Driven by the name column. When another column is shorter, the index goes out of
-                // range and that row is silently dropped by the empty catch.
+                // Driven by the name column: a row with no name adds nothing.
                 for (int i = 0; i < lstName.Count; i++)
                 {
+                    if (lstName[i].Length == 0)
+                        continue;
                     try
                     {
                         parameters.Add(new ParameterEntity(lstName[i], lstGroup[i], lstType[i], lstInstanceOrSymbol[i], lstRules[i], lstValue[i]));
@@ -232,9 +232,7 @@ namespace UniversalTools.TransferParameter.cmd
                 for (int i = start; i <= sheet.Dimension.End.Row; i++)
                 {
                     var cell = sheet.Cells[i, columnIndex];
-                    if (cell == null || cell.Value == null)
-                        continue;
-                    results.Add(cell.Value.ToString());
+                    results.Add(cell?.Value?.ToString() ?? "");
                 }
             }
             catch
