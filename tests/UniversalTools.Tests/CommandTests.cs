@@ -60,6 +60,22 @@ namespace UniversalTools.Tests
         }
 
         [Fact]
+        public void FireAuto_IsInArcCountsEachCrossingOfTheRay()
+        {
+            var fire = new FireAuto();
+            // A diamond whose top vertex lies on the ray from its centre; a circle but for the arc
+            // below the chord y = -4, whose arc the ray from (4, -3.5) crosses twice.
+            var diamond = new List<Curve> { Line.CreateBound(new XYZ(5, 0, 0), new XYZ(10, 5, 0)), Line.CreateBound(new XYZ(10, 5, 0), new XYZ(5, 10, 0)),
+                Line.CreateBound(new XYZ(5, 10, 0), new XYZ(0, 5, 0)), Line.CreateBound(new XYZ(0, 5, 0), new XYZ(5, 0, 0)) };
+            var cut = new List<Curve> { Arc.Create(new XYZ(-3, -4, 0), new XYZ(3, -4, 0), new XYZ(0, 5, 0)), Line.CreateBound(new XYZ(3, -4, 0), new XYZ(-3, -4, 0)) };
+
+            Assert.True(fire.IsInArc(new XYZ(5, 5, 0), diamond));
+            Assert.False(fire.IsInArc(new XYZ(10, -1, 0), diamond));
+            Assert.False(fire.IsInArc(new XYZ(4, -3.5, 0), cut));
+            Assert.True(fire.IsInArc(new XYZ(4, 0, 0), cut));
+        }
+
+        [Fact]
         public void AddFamilyParmeter_AddsTypeAndParametersAfterExistingOnesThenRefusesASecondRun()
         {
             var model = new HostModel(@"D:\族\摄像机.rfa", true);

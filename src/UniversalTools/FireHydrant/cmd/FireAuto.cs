@@ -47,15 +47,21 @@ namespace UniversalTools.FireHydrant.cmd
 
         #region 射线判断
         public bool IsInArc(XYZ point, List<Curve> curves) {
-            // Casts a long ray in +Y from the point. An odd count of boundary curves hit means the
-            // point is inside; each hit curve counts once, however many times it is crossed.
+            // Casts a long ray in +Y from the point. An odd count of crossings means the point is
+            // inside; a curve crossed twice counts twice. A hit on a curve's end counts only when
+            // the curve runs on from it to +X, so a vertex shared by two curves counts once where
+            // the boundary crosses the ray and zero or two times where it only touches it.
             Line vLine = Line.CreateBound(point, point + new XYZ(0, 1, 0) * 999999);
             int num = 0;
             foreach (Curve item in curves) {
                 IntersectionResultArray intersectionResults;
                 var set = vLine.Intersect(item, out intersectionResults);
                 if (intersectionResults != null) {
-                    num++;
+                    foreach (IntersectionResult hit in intersectionResults) {
+                        bool atStart = hit.XYZPoint.IsAlmostEqualTo(item.GetEndPoint(0));
+                        if ((!atStart && !hit.XYZPoint.IsAlmostEqualTo(item.GetEndPoint(1))) || item.Evaluate(atStart ? 0.001 : 0.999, true).X > point.X)
+                            num++;
+                    }
                 }
             }
             if (num % 2 == 1)
