@@ -65,9 +65,10 @@ namespace UniversalTools
             //将原线终点添加到插入点集合
             insters.Add(p2);
 
-            // Sorting by X, then by Y, orders collinear points along the line. For a vertical line
-            // every X is equal, so Y decides. Example: for line (0,0)-(10,0) with split point
-            // (4,0), the sorted points are 0, 4, 10 and the result is 0-4 and 4-10.
+            // Sorting by the coordinate along which the points spread most orders collinear points
+            // along the line, so on a vertical line Y decides whatever rounding noise X carries.
+            // Example: for line (0,0)-(10,0) with split point (4,0), the sorted points are 0, 4, 10
+            // and the result is 0-4 and 4-10.
             insters = SortByOrderByThenBy(insters);//对绘制可分割线的关键点进行排序
 
             List<Line> Alllines = new List<Line>();
@@ -101,7 +102,8 @@ namespace UniversalTools
         /// </summary>
         public static List<XYZ> SortByOrderByThenBy(List<XYZ> points)
         {
-            List<XYZ> pnts = points.OrderBy(x => x.X).ThenBy(y => y.Y).ToList();
+            bool byX = points.Max(p => p.X) - points.Min(p => p.X) >= points.Max(p => p.Y) - points.Min(p => p.Y);
+            List<XYZ> pnts = byX ? points.OrderBy(x => x.X).ThenBy(y => y.Y).ToList() : points.OrderBy(y => y.Y).ThenBy(x => x.X).ToList();
             return pnts;
         }
 

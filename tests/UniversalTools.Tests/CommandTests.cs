@@ -76,6 +76,14 @@ namespace UniversalTools.Tests
         }
 
         [Fact]
+        public void SplitFloor_SplitsAVerticalLineInOrderDespiteNoiseInX()
+        {
+            var pieces = SplitFloor.SplitLine(Line.CreateBound(XYZ.Zero, new XYZ(0, 10, 0)), new List<XYZ> { new XYZ(1e-9, 4, 0) });
+
+            Assert.Equal(new[] { 0.0, 4, 4, 10 }, pieces.SelectMany(l => new[] { l.GetEndPoint(0).Y, l.GetEndPoint(1).Y }).Select(y => Math.Round(y, 6)));
+        }
+
+        [Fact]
         public void AddFamilyParmeter_AddsTypeAndParametersAfterExistingOnesThenRefusesASecondRun()
         {
             var model = new HostModel(@"D:\族\摄像机.rfa", true);
