@@ -291,7 +291,7 @@ namespace UniversalTools.TransferParameter.cmd
                             }
                             else if (type == ParameterType.Text)
                             {
-                                string value = currType.AsValueString(param);
+                                string value = currType.AsString(param);
                                 currFamilyManager.Set(famParam, value);
                             }
                             transSet.Commit();

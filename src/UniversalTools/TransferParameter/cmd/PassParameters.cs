@@ -69,8 +69,6 @@ namespace UniversalTools.TransferParameter.cmd
                         {
                             transSet.Start();
                             // Only Length and Text values are copied; other types are added empty.
-                            // Text goes through AsValueString, so it carries the display-formatted
-                            // string.
                             if (type == ParameterType.Length)
                             {
                                 double douval = (double)currType.AsDouble(param);
@@ -78,7 +76,7 @@ namespace UniversalTools.TransferParameter.cmd
                             }
                             else if (type == ParameterType.Text)
                             {
-                                string value = currType.AsValueString(param);
+                                string value = currType.AsString(param);
                                 currFamilyManager.Set(famParam, value);
                             }
                             transSet.Commit();
