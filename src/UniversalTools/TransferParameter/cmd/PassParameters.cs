@@ -33,13 +33,14 @@ namespace UniversalTools.TransferParameter.cmd
         /// </summary>
         public void SetValue()
         {
+            Document sourceFamilyDoc = null;
             try
             {
                 FamilyManager currFamilyManager = this.Doc.FamilyManager;
                 FamilyParameterSet familyParameterSet;
                 FamilyType currType;
-                // Opens the source file chosen in the window; it is not closed afterwards.
-                familyParameterSet = ReadValue(out currType);
+                // Opens the source file chosen in the window; it is closed again at the end.
+                familyParameterSet = ReadValue(out currType, out sourceFamilyDoc);
                 if (currType == null)
                 {
                     Autodesk.Revit.UI.TaskDialog.Show("Sunset Gallery", "目标族或当前族不存在族类型，请添加！");
@@ -103,11 +104,16 @@ namespace UniversalTools.TransferParameter.cmd
             {
                 RevitShowMessage.ShowExceptionMessage(e);
             }
+            finally
+            {
+                // The source is only read, so it closes without saving.
+                sourceFamilyDoc?.Close(false);
+            }
         }
-        public FamilyParameterSet ReadValue(out FamilyType currType)
+        public FamilyParameterSet ReadValue(out FamilyType currType, out Document currFamilyDoc)
         {
             string familyFilePath = selectionFile.filePath;
-            Document currFamilyDoc = ((Autodesk.Revit.UI.ExternalCommandData)this.commandData).Application.Application.OpenDocumentFile(familyFilePath);
+            currFamilyDoc = ((Autodesk.Revit.UI.ExternalCommandData)this.commandData).Application.Application.OpenDocumentFile(familyFilePath);
             FamilyManager currFamilyManager = currFamilyDoc.FamilyManager;
             FamilyParameterSet currParameters = currFamilyManager.Parameters;
             currType = currFamilyManager.CurrentType;
