@@ -248,15 +248,16 @@ namespace UniversalTools.TransferParameter.cmd
             return results;
         }
         //修改rfa文件参数的值
-        public void SetValue(Document familyDoc)
+        public void SetValue(Document familyDoc, string familyFilePath)
         {
+            Document sourceFamilyDoc = null;
             try
             {
                 FamilyManager currFamilyManager = familyDoc.FamilyManager;
                 FamilyParameterSet familyParameterSet;
                 FamilyType currType;
-                // Passes an empty path, so OpenDocumentFile has no file to open.
-                familyParameterSet = ReadValue("", out currType);
+                // Reads the source family file the caller names; it is closed again at the end.
+                familyParameterSet = ReadValue(familyFilePath, out currType, out sourceFamilyDoc);
                 // With no current type there are no values to copy from, so nothing is added.
                 if (currType == null)
                 {
@@ -316,11 +317,16 @@ namespace UniversalTools.TransferParameter.cmd
             {
                 RevitShowMessage.ShowExceptionMessage(e);
             }
+            finally
+            {
+                // The source is only read, so it closes without saving.
+                sourceFamilyDoc?.Close(false);
+            }
         }
         //读取rfa文件参数的值
-        public FamilyParameterSet ReadValue(string familyFilePath, out FamilyType currType)
+        public FamilyParameterSet ReadValue(string familyFilePath, out FamilyType currType, out Document currFamilyDoc)
         {
-            Document currFamilyDoc = ((Autodesk.Revit.UI.ExternalCommandData)this.commandData).Application.Application.OpenDocumentFile(familyFilePath);
+            currFamilyDoc = ((Autodesk.Revit.UI.ExternalCommandData)this.commandData).Application.Application.OpenDocumentFile(familyFilePath);
             FamilyManager currFamilyManager = currFamilyDoc.FamilyManager;
             FamilyParameterSet currParameters = currFamilyManager.Parameters;
             currType = currFamilyManager.CurrentType;
