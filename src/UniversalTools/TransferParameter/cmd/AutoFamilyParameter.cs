@@ -115,11 +115,12 @@ namespace UniversalTools.TransferParameter.cmd
                 string[] files = GetFamilyFiles(fileRead.filePaths);//Get the family files under the folder
                 foreach (string file in files)
                 {
+                    Document currFamilyDoc = null;
                     try
                     {
                         debugLog.Error("\n" + file);
-                        // Opens the file in the background; it is saved but never closed here.
-                        Document currFamilyDoc = commandData.Application.Application.OpenDocumentFile(file);
+                        // Opens the file in the background; it is saved, then closed below.
+                        currFamilyDoc = commandData.Application.Application.OpenDocumentFile(file);
                         // Groups the per-parameter transactions so each family gets one undo
                         // entry; one failing parameter only loses its own transaction.
                         using (TransactionGroup transGroup = new TransactionGroup(currFamilyDoc, "参数"))
@@ -207,6 +208,11 @@ namespace UniversalTools.TransferParameter.cmd
                     catch (Exception)
                     {
                         debugLog.Error(file + "，该族文件添加数据失败");
+                    }
+                    finally
+                    {
+                        // Saved above when it got that far; closing does not save again.
+                        currFamilyDoc?.Close(false);
                     }
                 }
                 // Shown even after per-file failures; the log holds the detail.
