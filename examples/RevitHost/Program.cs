@@ -63,7 +63,7 @@ namespace RevitHost
             }
             Selection.Picks.Enqueue(picks.Select(p => faces[int.Parse(p)].Reference).ToList());
             if (type.Name == "SplitFloor")
-                WriteWordFile("C:/Users/designer/Desktop/00 《方案设计规范应用管理办法（景观篇）》-加域版.docx");
+                WriteWordFile(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "00 《方案设计规范应用管理办法（景观篇）》-加域版.docx"));
 
             Dictionary<string, string> before = Snapshot(active);
             Result result;
@@ -178,7 +178,7 @@ namespace RevitHost
 
         private static IEnumerable<Element> All(this Document doc) => new FilteredElementCollector(doc);
 
-        /// <summary>SplitFloor's Word file (under MONO_IOMAP=all its C:\ path is the folder C: below the working folder): a minimal .docx of two paragraphs, unless it is there.</summary>
+        /// <summary>SplitFloor's Word file (on the current user's desktop): a minimal .docx of two paragraphs, unless it is there.</summary>
         private static void WriteWordFile(string path)
         {
             if (File.Exists(path))

@@ -15,8 +15,8 @@ namespace UniversalTools
     {
         
         /// <summary>
-        /// Opens the document at a fixed path in Word and shows the trimmed text of its first
-        /// paragraph in a task dialog. Word paragraph indices start at 1.
+        /// Opens the document of a fixed name on the current user's desktop in Word and shows the
+        /// trimmed text of its first paragraph in a task dialog. Word paragraph indices start at 1.
         /// </summary>
         public override Result DoWork(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
@@ -32,7 +32,7 @@ namespace UniversalTools
 
 
             Microsoft.Office.Interop.Word.Documents docs = app.Documents;
-            object filepath = @"C:\Users\designer\Desktop\00 《方案设计规范应用管理办法（景观篇）》-加域版.docx";
+            object filepath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "00 《方案设计规范应用管理办法（景观篇）》-加域版.docx");
 
             Microsoft.Office.Interop.Word.Document doc = docs.Open(ref filepath, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing
                 , ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);

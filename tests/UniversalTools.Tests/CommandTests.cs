@@ -112,8 +112,8 @@ namespace UniversalTools.Tests
         [Fact]
         public void SplitFloor_ShowsTheDocumentsFirstParagraphTrimmed()
         {
-            // Under MONO_IOMAP=all the command's C:\ path opens the folder C: below the working folder.
-            string path = Path.Combine("C:", "Users", "designer", "Desktop", "00 《方案设计规范应用管理办法（景观篇）》-加域版.docx");
+            // The command opens the file of that name on the current user's desktop.
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "00 《方案设计规范应用管理办法（景观篇）》-加域版.docx");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.Delete(path);
             using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
