@@ -33,10 +33,10 @@ namespace UniversalTools.TransferParameter.form
             try
             {
                 System.Windows.Forms.FolderBrowserDialog m_Dialog = new System.Windows.Forms.FolderBrowserDialog();
-                // The dialog result is not checked, so SelectedPath is read whether the user
-                // confirms or cancels.
-                m_Dialog.ShowDialog();
-                filePaths = m_Dialog.SelectedPath;
+                // SelectedPath is taken only when the user confirms; a cancel keeps the folder
+                // chosen before.
+                if (m_Dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                    filePaths = m_Dialog.SelectedPath;
             }
             catch (Exception ex)
             {
