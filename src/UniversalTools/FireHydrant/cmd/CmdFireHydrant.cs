@@ -197,6 +197,7 @@ namespace UniversalTools.FireHydrant.cmd
                 }
                 catch (Exception er)
                 {
+                    Process_Schedule.CloseProcess();
                     ObnoRex.Common.Bim.RevitTools.JtCADCath.CADErrorHandling(er);
                     return;
                 }
