@@ -249,8 +249,7 @@ namespace UniversalTools
 
             var y1_ = (b2 * x + ab * x1 - a * df + a * cf) / a2_b2;
             var x1_ = (a2 * x1 + ab * x - b * cf + b * df) / a2_b2;
-            // The coordinates are narrowed to float, which keeps about 7 significant digits.
-            XYZ point = new XYZ((float)x1_, (float)y1_, p1.Z);
+            XYZ point = new XYZ(x1_, y1_, p1.Z);
             return point;
         }
 
