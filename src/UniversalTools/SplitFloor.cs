@@ -15,8 +15,8 @@ namespace UniversalTools
     {
         
         /// <summary>
-        /// Opens the document at a fixed path in Word and shows the trimmed text of its first
-        /// paragraph in a task dialog. Word paragraph indices start at 1.
+        /// Opens the document of a fixed name on the current user's desktop in Word and shows the
+        /// trimmed text of its first paragraph in a task dialog. Word paragraph indices start at 1.
         /// </summary>
         public override Result DoWork(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
@@ -32,7 +32,7 @@ namespace UniversalTools
 
 
             Microsoft.Office.Interop.Word.Documents docs = app.Documents;
-            object filepath = @"C:\Users\designer\Desktop\00 《方案设计规范应用管理办法（景观篇）》-加域版.docx";
+            object filepath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "00 《方案设计规范应用管理办法（景观篇）》-加域版.docx");
 
             Microsoft.Office.Interop.Word.Document doc = docs.Open(ref filepath, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing
                 , ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
@@ -65,9 +65,10 @@ namespace UniversalTools
             //将原线终点添加到插入点集合
             insters.Add(p2);
 
-            // Sorting by X, then by Y, orders collinear points along the line. For a vertical line
-            // every X is equal, so Y decides. Example: for line (0,0)-(10,0) with split point
-            // (4,0), the sorted points are 0, 4, 10 and the result is 0-4 and 4-10.
+            // Sorting by the coordinate along which the points spread most orders collinear points
+            // along the line, so on a vertical line Y decides whatever rounding noise X carries.
+            // Example: for line (0,0)-(10,0) with split point (4,0), the sorted points are 0, 4, 10
+            // and the result is 0-4 and 4-10.
             insters = SortByOrderByThenBy(insters);//对绘制可分割线的关键点进行排序
 
             List<Line> Alllines = new List<Line>();
@@ -101,7 +102,8 @@ namespace UniversalTools
         /// </summary>
         public static List<XYZ> SortByOrderByThenBy(List<XYZ> points)
         {
-            List<XYZ> pnts = points.OrderBy(x => x.X).ThenBy(y => y.Y).ToList();
+            bool byX = points.Max(p => p.X) - points.Min(p => p.X) >= points.Max(p => p.Y) - points.Min(p => p.Y);
+            List<XYZ> pnts = byX ? points.OrderBy(x => x.X).ThenBy(y => y.Y).ToList() : points.OrderBy(y => y.Y).ThenBy(x => x.X).ToList();
             return pnts;
         }
 
@@ -247,8 +249,7 @@ namespace UniversalTools
 
             var y1_ = (b2 * x + ab * x1 - a * df + a * cf) / a2_b2;
             var x1_ = (a2 * x1 + ab * x - b * cf + b * df) / a2_b2;
-            // The coordinates are narrowed to float, which keeps about 7 significant digits.
-            XYZ point = new XYZ((float)x1_, (float)y1_, p1.Z);
+            XYZ point = new XYZ(x1_, y1_, p1.Z);
             return point;
         }
 

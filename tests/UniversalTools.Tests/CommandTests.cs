@@ -60,6 +60,30 @@ namespace UniversalTools.Tests
         }
 
         [Fact]
+        public void FireAuto_IsInArcCountsEachCrossingOfTheRay()
+        {
+            var fire = new FireAuto();
+            // A diamond whose top vertex lies on the ray from its centre; a circle but for the arc
+            // below the chord y = -4, whose arc the ray from (4, -3.5) crosses twice.
+            var diamond = new List<Curve> { Line.CreateBound(new XYZ(5, 0, 0), new XYZ(10, 5, 0)), Line.CreateBound(new XYZ(10, 5, 0), new XYZ(5, 10, 0)),
+                Line.CreateBound(new XYZ(5, 10, 0), new XYZ(0, 5, 0)), Line.CreateBound(new XYZ(0, 5, 0), new XYZ(5, 0, 0)) };
+            var cut = new List<Curve> { Arc.Create(new XYZ(-3, -4, 0), new XYZ(3, -4, 0), new XYZ(0, 5, 0)), Line.CreateBound(new XYZ(3, -4, 0), new XYZ(-3, -4, 0)) };
+
+            Assert.True(fire.IsInArc(new XYZ(5, 5, 0), diamond));
+            Assert.False(fire.IsInArc(new XYZ(10, -1, 0), diamond));
+            Assert.False(fire.IsInArc(new XYZ(4, -3.5, 0), cut));
+            Assert.True(fire.IsInArc(new XYZ(4, 0, 0), cut));
+        }
+
+        [Fact]
+        public void SplitFloor_SplitsAVerticalLineInOrderDespiteNoiseInX()
+        {
+            var pieces = SplitFloor.SplitLine(Line.CreateBound(XYZ.Zero, new XYZ(0, 10, 0)), new List<XYZ> { new XYZ(1e-9, 4, 0) });
+
+            Assert.Equal(new[] { 0.0, 4, 4, 10 }, pieces.SelectMany(l => new[] { l.GetEndPoint(0).Y, l.GetEndPoint(1).Y }).Select(y => Math.Round(y, 6)));
+        }
+
+        [Fact]
         public void AddFamilyParmeter_AddsTypeAndParametersAfterExistingOnesThenRefusesASecondRun()
         {
             var model = new HostModel(@"D:\族\摄像机.rfa", true);
@@ -88,8 +112,8 @@ namespace UniversalTools.Tests
         [Fact]
         public void SplitFloor_ShowsTheDocumentsFirstParagraphTrimmed()
         {
-            // Under MONO_IOMAP=all the command's C:\ path opens the folder C: below the working folder.
-            string path = Path.Combine("C:", "Users", "designer", "Desktop", "00 《方案设计规范应用管理办法（景观篇）》-加域版.docx");
+            // The command opens the file of that name on the current user's desktop.
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "00 《方案设计规范应用管理办法（景观篇）》-加域版.docx");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.Delete(path);
             using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))

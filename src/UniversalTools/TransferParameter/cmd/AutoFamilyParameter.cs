@@ -89,9 +89,8 @@ namespace UniversalTools.TransferParameter.cmd
                 ObnoRex.Common.Entity.DebugLog.DebugLog debugLog = new ObnoRex.Common.Entity.DebugLog.DebugLog("FamilyParameter.log", "D:\\");
                 int sheetIndex = 0;
                 int sheetStart = 2;
-                // Each column is read on its own and empty cells are skipped, so one blank cell
-                // shifts the rest of that column up against the others. Rows are paired purely by
-                // list position.
+                // Each column is read on its own; an empty cell reads as "", so every list holds one
+                // entry a row and rows are paired by list position.
                 List<string> lstName = GetExcelColumnValue(path, sheetIndex, 1, sheetStart);
                 List<string> lstGroup = GetExcelColumnValue(path, sheetIndex, 2, sheetStart);
                 List<string> lstType = GetExcelColumnValue(path, sheetIndex, 3, sheetStart);
@@ -99,10 +98,11 @@ namespace UniversalTools.TransferParameter.cmd
                 List<string> lstRules = GetExcelColumnValue(path, sheetIndex, 5, sheetStart);
                 List<string> lstValue = GetExcelColumnValue(path, sheetIndex, 6, sheetStart);
                 List<ParameterEntity> parameters = new List<ParameterEntity>();
-                // Driven by the name column. When another column is shorter, the index goes out of
-                // range and that row is silently dropped by the empty catch.
+                // Driven by the name column: a row with no name adds nothing.
                 for (int i = 0; i < lstName.Count; i++)
                 {
+                    if (lstName[i].Length == 0)
+                        continue;
                     try
                     {
                         parameters.Add(new ParameterEntity(lstName[i], lstGroup[i], lstType[i], lstInstanceOrSymbol[i], lstRules[i], lstValue[i]));
@@ -115,11 +115,12 @@ namespace UniversalTools.TransferParameter.cmd
                 string[] files = GetFamilyFiles(fileRead.filePaths);//Get the family files under the folder
                 foreach (string file in files)
                 {
+                    Document currFamilyDoc = null;
                     try
                     {
                         debugLog.Error("\n" + file);
-                        // Opens the file in the background; it is saved but never closed here.
-                        Document currFamilyDoc = commandData.Application.Application.OpenDocumentFile(file);
+                        // Opens the file in the background; it is saved, then closed below.
+                        currFamilyDoc = commandData.Application.Application.OpenDocumentFile(file);
                         // Groups the per-parameter transactions so each family gets one undo
                         // entry; one failing parameter only loses its own transaction.
                         using (TransactionGroup transGroup = new TransactionGroup(currFamilyDoc, "参数"))
@@ -208,6 +209,11 @@ namespace UniversalTools.TransferParameter.cmd
                     {
                         debugLog.Error(file + "，该族文件添加数据失败");
                     }
+                    finally
+                    {
+                        // Saved above when it got that far; closing does not save again.
+                        currFamilyDoc?.Close(false);
+                    }
                 }
                 // Shown even after per-file failures; the log holds the detail.
                 Autodesk.Revit.UI.TaskDialog.Show("R", "读取成功，全部录入");
@@ -232,9 +238,7 @@ namespace UniversalTools.TransferParameter.cmd
                 for (int i = start; i <= sheet.Dimension.End.Row; i++)
                 {
                     var cell = sheet.Cells[i, columnIndex];
-                    if (cell == null || cell.Value == null)
-                        continue;
-                    results.Add(cell.Value.ToString());
+                    results.Add(cell?.Value?.ToString() ?? "");
                 }
             }
             catch
@@ -250,15 +254,16 @@ namespace UniversalTools.TransferParameter.cmd
             return results;
         }
         //修改rfa文件参数的值
-        public void SetValue(Document familyDoc)
+        public void SetValue(Document familyDoc, string familyFilePath)
         {
+            Document sourceFamilyDoc = null;
             try
             {
                 FamilyManager currFamilyManager = familyDoc.FamilyManager;
                 FamilyParameterSet familyParameterSet;
                 FamilyType currType;
-                // Passes an empty path, so OpenDocumentFile has no file to open.
-                familyParameterSet = ReadValue("", out currType);
+                // Reads the source family file the caller names; it is closed again at the end.
+                familyParameterSet = ReadValue(familyFilePath, out currType, out sourceFamilyDoc);
                 // With no current type there are no values to copy from, so nothing is added.
                 if (currType == null)
                 {
@@ -293,7 +298,7 @@ namespace UniversalTools.TransferParameter.cmd
                             }
                             else if (type == ParameterType.Text)
                             {
-                                string value = currType.AsValueString(param);
+                                string value = currType.AsString(param);
                                 currFamilyManager.Set(famParam, value);
                             }
                             transSet.Commit();
@@ -318,11 +323,16 @@ namespace UniversalTools.TransferParameter.cmd
             {
                 RevitShowMessage.ShowExceptionMessage(e);
             }
+            finally
+            {
+                // The source is only read, so it closes without saving.
+                sourceFamilyDoc?.Close(false);
+            }
         }
         //读取rfa文件参数的值
-        public FamilyParameterSet ReadValue(string familyFilePath, out FamilyType currType)
+        public FamilyParameterSet ReadValue(string familyFilePath, out FamilyType currType, out Document currFamilyDoc)
         {
-            Document currFamilyDoc = ((Autodesk.Revit.UI.ExternalCommandData)this.commandData).Application.Application.OpenDocumentFile(familyFilePath);
+            currFamilyDoc = ((Autodesk.Revit.UI.ExternalCommandData)this.commandData).Application.Application.OpenDocumentFile(familyFilePath);
             FamilyManager currFamilyManager = currFamilyDoc.FamilyManager;
             FamilyParameterSet currParameters = currFamilyManager.Parameters;
             currType = currFamilyManager.CurrentType;
