@@ -112,10 +112,11 @@ namespace UniversalTools.Tests
         [Fact]
         public void SplitFloor_ShowsTheDocumentsFirstParagraphTrimmed()
         {
-            // The command opens the file of that name on the current user's desktop.
+            // The command opens the file of that name on the current user's desktop; Mono takes the
+            // desktop from XDG_DESKTOP_DIR, here a new folder.
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
             string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "00 《方案设计规范应用管理办法（景观篇）》-加域版.docx");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.Delete(path);
             using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
             using (var writer = new StreamWriter(zip.CreateEntry("word/document.xml").Open()))
             {
@@ -125,6 +126,8 @@ namespace UniversalTools.Tests
 
             var model = new HostModel();
             Assert.Equal(Result.Succeeded, model.Run(new SplitFloor()));
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", null);
+            Directory.Delete(Path.GetDirectoryName(path), true);
 
             Assert.Contains("大风提示: 景观篇 总则\n", model.Shown);
         }

@@ -35,7 +35,6 @@ namespace Autodesk.Revit.DB
             AddParameter(BuiltInParameter.VIEW_DISCIPLINE, StorageType.Integer, 1);
             AddParameter(BuiltInParameter.VIEWER_MODE, StorageType.Integer, 0);
             AddParameter(BuiltInParameter.VIEWER_ANNOTATION_CROP_ACTIVE, StorageType.Integer, 0);
-            AddParameter(BuiltInParameter.VIEW_CAMERA_ACTIVE, StorageType.Integer, 0);
         }
 
         public ViewType ViewType { get; }

@@ -22,11 +22,10 @@ namespace Autodesk.Revit.DB
         OST_Windows = -100015,
     }
 
-    /// <summary>Built-in parameters (the members the add-ins name); values are this stand-in's own, except VIEW_CAMERA_ACTIVE, which a caller also names by its raw id.</summary>
+    /// <summary>Built-in parameters (the members the add-ins name); values are this stand-in's own.</summary>
     public enum BuiltInParameter
     {
         INVALID = -1,
-        FAMILY_LEVEL_OFFSET_PARAM = -200001,
         FLOOR_PARAM_IS_STRUCTURAL = -200002,
         FUNCTION_PARAM = -200003,
         INSTANCE_ELEVATION_PARAM = -200004,
@@ -41,7 +40,6 @@ namespace Autodesk.Revit.DB
         STAIRS_TOP_OFFSET = -200013,
         VIEWER_ANNOTATION_CROP_ACTIVE = -200014,
         VIEWER_MODE = -200015,
-        VIEW_CAMERA_ACTIVE = -1005091,
         VIEW_DISCIPLINE = -200017,
         WALL_BASE_CONSTRAINT = -200019,
         WALL_BASE_OFFSET = -200020,
