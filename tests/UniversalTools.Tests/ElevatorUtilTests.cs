@@ -11,7 +11,7 @@ namespace UniversalTools.Tests
     public class ElevatorUtilTests
     {
         [Fact]
-        public void GetExcelColumnValue_ReadsFirstSheetFromRowThree_SkippingOrKeepingEmptyCells()
+        public void GetExcelColumnValue_ReadsFirstSheetFromRowThree_KeepingEmptyCells()
         {
             string path = Path.Combine(Path.GetTempPath(), "elevator-" + Path.GetRandomFileName() + ".xlsx");
             using (var package = new ExcelPackage())
@@ -25,9 +25,8 @@ namespace UniversalTools.Tests
                 package.SaveAs(new FileInfo(path));
             }
 
-            Assert.Equal(new[] { "DT_A", "42" }, ElevatorUtil.GetExcelColumnValue(path, 0, 2));
             // Kept empty cells line the column up by row with the others, for the importers.
-            Assert.Equal(new[] { "DT_A", "", "42" }, ElevatorUtil.GetExcelColumnValue(path, 0, 2, true));
+            Assert.Equal(new[] { "DT_A", "", "42" }, ElevatorUtil.GetExcelColumnValue(path, 0, 2));
             File.Delete(path);
         }
 

@@ -58,7 +58,7 @@ namespace UniversalTools.ElevatorParameters.Cmd
                 // Reads columns 1 to 28, so the file is opened 28 times.
                 for (int columnIndex = 1; columnIndex < 29; columnIndex++) 
                 {
-                    List<string> cvalue = ElevatorUtil.GetExcelColumnValue(filePath, sheetIndex, columnIndex, true);
+                    List<string> cvalue = ElevatorUtil.GetExcelColumnValue(filePath, sheetIndex, columnIndex);
                     columnValues.Add(columnIndex, cvalue);
                 }
                 

@@ -62,7 +62,7 @@ namespace UniversalTools.ElevatorParameters.Cmd
                 // cells are kept as "", so every column has as many rows as column 1.
                 for (var jj = 1; jj < columnCount; jj++)
                 {
-                    var values = ElevatorUtil.GetExcelColumnValue(filePath, sheetIndex, jj, true);
+                    var values = ElevatorUtil.GetExcelColumnValue(filePath, sheetIndex, jj);
                     allValue.Add(jj, values);
                 }
 

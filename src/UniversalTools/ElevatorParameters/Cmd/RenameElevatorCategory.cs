@@ -52,7 +52,8 @@ namespace UniversalTools.ElevatorParameters.Cmd
                     {
                         for (var i = 0; i < componentTypes.Count; i++)
                         {
-                            if (ElevatorUtil.IsEqualsCategory(componentTypes[i], instance.Symbol.Name))
+                            // A row with no component type names no type.
+                            if (componentTypes[i] != "" && ElevatorUtil.IsEqualsCategory(componentTypes[i], instance.Symbol.Name))
                             {
                                 instance.Symbol.Name = componentTypeNames[i];
                                 break;

@@ -8,10 +8,10 @@ namespace UniversalTools.ElevatorParameters.Util
     public class ElevatorUtil
     {
         /// <summary>
-        /// Returns the non-empty values of one column from row 3 down, as strings; rows 1 and 2 are
-        /// skipped. With keepEmpty an empty cell gives "", so columns read alike line up by row.
+        /// Returns the values of one column from row 3 down, as strings; rows 1 and 2 are skipped.
+        /// An empty cell gives "", so the columns a caller reads line up by row.
         /// </summary>
-        public static List<String> GetExcelColumnValue(string path, int sheetIndex, int columnIndex, bool keepEmpty = false)
+        public static List<String> GetExcelColumnValue(string path, int sheetIndex, int columnIndex)
         {
             List<String> list = new List<string>();
             // The file is opened read-only, so a file open in Excel with an exclusive lock makes
@@ -29,7 +29,7 @@ namespace UniversalTools.ElevatorParameters.Util
                     var cell = worksheet.Cells[rowNumber, columnIndex];
                     if (cell != null && cell.Value != null )
                         list.Add(cell.Value.ToString());
-                    else if (keepEmpty)
+                    else
                         list.Add("");
                 }
             }
