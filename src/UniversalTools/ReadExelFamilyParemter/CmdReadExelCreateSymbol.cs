@@ -224,7 +224,9 @@ namespace UniversalTools.ReadExelFamilyParemter
                         NewTrunkingType = baseType.Duplicate(TypeNme) as CableTrayType;
 
                         // The height is a length parameter: the sheet's millimetres are set in feet.
-                        NewTrunkingType.get_Parameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM).Set(Convert.ToDouble(height).MM2FOOT());
+                        // A blank height cell keeps the height copied from the base type.
+                        if (height != "")
+                            NewTrunkingType.get_Parameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM).Set(Convert.ToDouble(height).MM2FOOT());
 
                         transction.Commit();
                     }
