@@ -57,7 +57,7 @@ namespace CreateGarageCard
                 // types.
                 string chooseType = form.cmb_ChooseCard.SelectedItem.ToString();//选择的哪一种类型
                 List<Reference> genList = UIDoc.Selection.PickObjects(ObjectType.Element, new selectgenericModel()).ToList();//选择的车位
-                List<Element> genList2 = genList.ConvertAll(x => Doc.GetElement(x));//将选择的车位ID转为element
+                List<Element> genElements = genList.ConvertAll(x => Doc.GetElement(x));//将选择的车位ID转为element
                 //通过选择的类型名称，获取族类型，并激活类型
                 FamilySymbol fmlSymbol = new FilteredElementCollector(Doc).OfClass(typeof(FamilySymbol)).Where(x => x.Name.Equals(chooseType)).First() as FamilySymbol;
 
@@ -74,10 +74,10 @@ namespace CreateGarageCard
                     t.Start();
                     // The cast assumes every picked element is a FamilyInstance; the selection
                     // filter lets only generic-model bays through.
-                    foreach (FamilyInstance famIns in genList2)
+                    foreach (FamilyInstance famIns in genElements)
                     {
                         XYZ centerPoint = null;
-                        double rotation = ((famIns).Location as LocationPoint).Rotation;//旋转角度
+                        double rotation = (famIns.Location as LocationPoint).Rotation;//旋转角度
                         getcenterPoint(famIns, view, ref centerPoint);
                         if (centerPoint != null)
                         {
@@ -101,7 +101,7 @@ namespace CreateGarageCard
                 }
                 // Reports the number of bays picked, which can exceed the signs created when a bay
                 // yields no centre point.
-                TaskDialog.Show("提示", "生成" + genList2.Count.ToString() + "个");//提示一共布置了几个
+                TaskDialog.Show("提示", "生成" + genElements.Count.ToString() + "个");//提示一共布置了几个
             }
             catch (Exception ex)
             {
@@ -115,12 +115,10 @@ namespace CreateGarageCard
         {
             BoundingBoxXYZ boundBox = element.get_BoundingBox(view);//图纸元素的边界框
             XYZ boundmax = boundBox.Max;//获取最大点
-            XYZ boundmix = new XYZ(boundBox.Min.X, boundBox.Min.Y, boundmax.Z);
-            XYZ boundxMaxymaxz = new XYZ(boundmax.X, boundmix.Y, boundmax.Z);
-            XYZ boundxMinymaxz = new XYZ(boundmix.X, boundmax.Y, boundmax.Z);
+            XYZ boundmin = new XYZ(boundBox.Min.X, boundBox.Min.Y, boundmax.Z);
             // Evaluate(0.5, true) uses the normalized parameter, so 0.5 is exactly halfway between
             // the max corner and the flattened min corner.
-            centerPoint = Autodesk.Revit.DB.Line.CreateBound(boundmax, boundmix).Evaluate(0.5, true);//获取中心点
+            centerPoint = Autodesk.Revit.DB.Line.CreateBound(boundmax, boundmin).Evaluate(0.5, true);//获取中心点
         }
 
 
@@ -133,14 +131,13 @@ namespace CreateGarageCard
         {
             public bool AllowElement(Element elem)
             {
-                Element element = elem as Element;//先转成element，才可以获得Category信息
                 // Name is read before the null check, so a null element would throw here rather
                 // than be skipped.
-                if (element.Name.Contains("标准车位"))//名称为标准车位的车位
+                if (elem.Name.Contains("标准车位"))//名称为标准车位的车位
                 {
-                    if (element != null)
+                    if (elem != null)
                     {
-                        BuiltInCategory category = (BuiltInCategory)element.Category.Id.IntegerValue;
+                        BuiltInCategory category = (BuiltInCategory)elem.Category.Id.IntegerValue;
                         if (category == BuiltInCategory.OST_GenericModel)//为常规模型类型的均可以被捕捉到
                         {
                             return true;

@@ -24,7 +24,6 @@ namespace CreateGarageCard.extEvent
             {
                 return;
             }
-            var doc = uiDoc.Document;
         }
     }
 

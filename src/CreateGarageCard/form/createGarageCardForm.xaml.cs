@@ -32,7 +32,8 @@ namespace CreateGarageCard.form
             InitializeComponent();
             // The command instance is kept so the button can hand its CreateCard method to the
             // external event.
-            this.createCardcmd = createCard_cmd;            this.ExtEvent = Ext_Event;
+            this.createCardcmd = createCard_cmd;
+            this.ExtEvent = Ext_Event;
             this.UIDoc = UIDoc;
             this.Doc = UIDoc.Document;
             // Topmost keeps the modeless window above the Revit main window while the user picks
