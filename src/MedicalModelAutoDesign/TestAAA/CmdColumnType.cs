@@ -57,7 +57,6 @@ namespace MedicalModelAutoDesign.TestAAA
                 // Only structural column families are searched; if either name is absent, family
                 // or family2 stays null and the loops below throw.
                 IEnumerable<Element> items = fec.OfClass(typeof(Family)).Where(x => (x as Family).FamilyCategory.Id.IntegerValue == (int)BuiltInCategory.OST_StructuralColumns);//列族那里筛选出来的结构柱族
-                List<Element> itemList = items.ToList();
                 foreach (Element i in items)
                 {
                     if (i.Name.Equals(kousuName))
@@ -71,21 +70,15 @@ namespace MedicalModelAutoDesign.TestAAA
                 }
                 List<FamilySymbol> familySymbols = new List<FamilySymbol>();//获取口宿类型集合
                 List<FamilySymbol> familySymbols2 = new List<FamilySymbol>();//获取立柱类型集合
-                List<string> name1 = new List<string>();//获取口宿类型名称集合
-                List<string> name2 = new List<string>();//获取立柱类型名称集合
-                // Type names are gathered from both families so that types already present in "族1"
+                // Types are gathered from both families so that types already present in "族1"
                 // can be skipped.
                 foreach (ElementId elementId in family.GetFamilySymbolIds())
                 {
-                    FamilySymbol test = doc.GetElement(elementId) as FamilySymbol;
-                    familySymbols.Add(test);
-                    name1.Add(test.Name);
+                    familySymbols.Add(doc.GetElement(elementId) as FamilySymbol);
                 }
                 foreach (ElementId elementId in family2.GetFamilySymbolIds())
                 {
-                    FamilySymbol test = doc.GetElement(elementId) as FamilySymbol;
-                    familySymbols2.Add(test);
-                    name2.Add(test.Name);
+                    familySymbols2.Add(doc.GetElement(elementId) as FamilySymbol);
                 }
                 List<FamilySymbol> familySymbols3 = new List<FamilySymbol>();
                 // Matches on type name: every column type that already has a same-named type in
@@ -101,7 +94,6 @@ namespace MedicalModelAutoDesign.TestAAA
                     }
                 }
                 TaskDialog.Show("x", familySymbols3.Count.ToString());
-                StringBuilder stringBuilder = new StringBuilder();//多余对象
                 foreach (FamilySymbol familySymbol in familySymbols3)
                 {
                     familySymbols2.Remove(familySymbol);
@@ -117,12 +109,12 @@ namespace MedicalModelAutoDesign.TestAAA
                         // First() throws if a column type lacks "柱宽b" or "柱高h"; the values are
                         // internal units (feet) and are copied unchanged.
                         double width = familySymbol.GetParameters("柱宽b").First().AsDouble();
-                        double heightt = familySymbol.GetParameters("柱高h").First().AsDouble();
+                        double height = familySymbol.GetParameters("柱高h").First().AsDouble();
                         // Duplicate throws if the name is already taken, which the removal above
                         // is meant to avoid.
                         ElementType elementType1 = familySymbol1.Duplicate(familySymbol.Name);//定义新类型
-                        Parameter name = elementType1.GetParameters("深度").First();//获取新类型的深度
-                        name.Set(heightt);
+                        Parameter depth = elementType1.GetParameters("深度").First();//获取新类型的深度
+                        depth.Set(height);
                         Parameter width1 = elementType1.GetParameters("宽度").First();//获取新类型的宽度
                         width1.Set(width);
 
@@ -145,7 +137,7 @@ namespace MedicalModelAutoDesign.TestAAA
                 FamilyInstance familyInstance = elem as FamilyInstance;
                 if (familyInstance != null)
                 {
-                    var cat = (BuiltInCategory)(familyInstance.Category.Id.IntegerValue);
+                    var cat = (BuiltInCategory)familyInstance.Category.Id.IntegerValue;
                     if (cat == BuiltInCategory.OST_StructuralColumns)
                     {
                         return true;
@@ -180,16 +172,16 @@ namespace MedicalModelAutoDesign.TestAAA
                     using (Transaction transaction = new Transaction(doc, "ss"))
                     {
                         transaction.Start();
-                        FamilyInstance cmdata = doc.GetElement(i.ElementId) as FamilyInstance;
+                        FamilyInstance column = doc.GetElement(i.ElementId) as FamilyInstance;
                         foreach (Element element in collector.ToList())
                         {
 
                             FamilySymbol symbol = element as FamilySymbol;
                             if (symbol.Family.Name.Equals("族1"))
                             {
-                                if (cmdata.Symbol.Name.Equals(symbol.Name))
+                                if (column.Symbol.Name.Equals(symbol.Name))
                                 {
-                                    cmdata.Symbol = symbol;
+                                    column.Symbol = symbol;
                                 }
                             }
                         }
@@ -218,16 +210,16 @@ namespace MedicalModelAutoDesign.TestAAA
                 foreach (Reference i in reference)
                 {
 
-                    FamilyInstance cmdata = doc.GetElement(i.ElementId) as FamilyInstance;
+                    FamilyInstance column = doc.GetElement(i.ElementId) as FamilyInstance;
                     using (Transaction transaction = new Transaction(doc, "ss"))
                     {
                         transaction.Start();
-                        string number = formColumn.txt_number.Text.ToString();
-                        string number2 = formColumn.txt_number_Copy.Text.ToString();
-                        if ((!number.Equals("")) && (!number2.Equals("")))
+                        string zoneLetter = formColumn.txt_zoneLetter.Text;
+                        string floorNumber = formColumn.txt_floorNumber.Text;
+                        if ((!zoneLetter.Equals("")) && (!floorNumber.Equals("")))
                         {
-                            cmdata.GetParameters("分区字母").First().Set(number);
-                            cmdata.GetParameters("分层编号").First().Set(number2);
+                            column.GetParameters("分区字母").First().Set(zoneLetter);
+                            column.GetParameters("分层编号").First().Set(floorNumber);
                         }
                         else
                         {
@@ -236,18 +228,18 @@ namespace MedicalModelAutoDesign.TestAAA
                             // columns are not processed.
                             return;
                         }
-                        string color = formColumn.cb_color.Text.ToString();
+                        string color = formColumn.cb_color.Text;
                         // Only the two listed colours set a material; any other text leaves
                         // "柱上下颜色" unchanged.
                         if (color.Equals("绿色"))
                         {
                             ElementId id = columnmedia(color);
-                            cmdata.GetParameters("柱上下颜色").First().Set(id);
+                            column.GetParameters("柱上下颜色").First().Set(id);
                         }
                         if (color.Equals("蓝色"))
                         {
                             ElementId id = columnmedia(color);
-                            cmdata.GetParameters("柱上下颜色").First().Set(id);
+                            column.GetParameters("柱上下颜色").First().Set(id);
                         }
 
                         transaction.Commit();
@@ -273,15 +265,15 @@ namespace MedicalModelAutoDesign.TestAAA
                 // color null.
                 if (colorName.Equals("绿色"))
                 {
-                    color = new Color((byte)(0), (byte)(128), (byte)(64));
+                    color = new Color(0, 128, 64);
                 }
                 else if (colorName.Equals("蓝色"))
                 {
-                    color = new Color((byte)(0), (byte)(128), (byte)(255));
+                    color = new Color(0, 128, 255);
                 }
                 string colorNameall = colorName + "柱子编号";
-                List<Material> test3 = new FilteredElementCollector(Doc).OfCategory(BuiltInCategory.OST_Materials).OfClass(typeof(Material)).Cast<Material>().ToList();
-                foreach (Material m in test3)
+                List<Material> materials = new FilteredElementCollector(Doc).OfCategory(BuiltInCategory.OST_Materials).OfClass(typeof(Material)).Cast<Material>().ToList();
+                foreach (Material m in materials)
                 {
                     if (m.Name == colorNameall)
                     {
