@@ -58,10 +58,10 @@ namespace UniversalTools.ChartConversionType.cmd
         {
             // Beam families are gathered from the structural framing types, one entry per family
             // name, so a family with many types is listed once.
-            List<FamilySymbol> elementIds = new FilteredElementCollector(Doc)
+            List<FamilySymbol> symbols = new FilteredElementCollector(Doc)
                 .OfCategory(BuiltInCategory.OST_StructuralFraming).OfClass(typeof(FamilySymbol)).Cast<FamilySymbol>().ToList();
 
-            foreach (var item in elementIds)
+            foreach (var item in symbols)
             {
                 var b = false;
                 if (bemaTypes.Count > 0)
@@ -168,8 +168,8 @@ namespace UniversalTools.ChartConversionType.cmd
             cadFile = CADRead.GetCADPath(Doc.GetElement(pickedref).GetTypeId(), Doc);
             instance = Doc.GetElement(pickedref) as ImportInstance;
             //隐藏创建的梁符号线图层
-            var uiview = Doc.ActiveView;
-            View plan = JtView.GetViewPlanFilter(uiview, Doc);
+            var activeView = Doc.ActiveView;
+            View plan = JtView.GetViewPlanFilter(activeView, Doc);
             // The picked layer is hidden so the next pick lands on a different layer; ShowLayerAll
             // restores it.
             CADLayerGet.HideLayer(Doc, layerEntity_Size.CADCategory, plan);
@@ -230,8 +230,8 @@ namespace UniversalTools.ChartConversionType.cmd
                 }
             }
             //隐藏创建的梁符号线图层
-            var uiview = Doc.ActiveView;
-            View plan = JtView.GetViewPlanFilter(uiview, Doc);
+            var activeView = Doc.ActiveView;
+            View plan = JtView.GetViewPlanFilter(activeView, Doc);
             CADLayerGet.HideLayer(Doc, layerEntity_Table.CADCategory, plan);
 
 
@@ -251,17 +251,15 @@ namespace UniversalTools.ChartConversionType.cmd
                 //打开全部图层
                 ShowLayerAll();
 
-                string[] tp;
 
 
                 // Only these two layers are read from the CAD file. Both Pick methods must have
                 // run first, or a null layer entity throws here.
-                string[] tn = new string[2] { layerEntity_Size.LayerName, layerEntity_Table.LayerName };
-                tp = tn;
+                string[] layerNames = new string[2] { layerEntity_Size.LayerName, layerEntity_Table.LayerName };
 
                 try
                 {
-                    CADRead.GetCADEntity(cadFile, ref models, tp);
+                    CADRead.GetCADEntity(cadFile, ref models, layerNames);
                 }
                 catch (Exception ex)
                 {
@@ -277,9 +275,9 @@ namespace UniversalTools.ChartConversionType.cmd
                 foreach (var item in models)
                 {
                     string code = item.LayerName;
-                    List<CADTextTag> model = item.CADTextTags;
-                    if (model.Count > 0)
-                        text.Add(code, model);
+                    List<CADTextTag> textTags = item.CADTextTags;
+                    if (textTags.Count > 0)
+                        text.Add(code, textTags);
                     List<CADModel> cADModels = item.CADModels;
                     if (cADModels.Count > 0)
                         cadLevels.Add(code, cADModels);
@@ -293,7 +291,6 @@ namespace UniversalTools.ChartConversionType.cmd
                 //获取文本 然后把文本加到字典里面
                 foreach (var item in text)
                 {
-                    string layer = item.Key;
                     List<CADTextTag> value = item.Value;
                     
                     foreach (var item_Text in value)
@@ -322,7 +319,6 @@ namespace UniversalTools.ChartConversionType.cmd
                 List<Line> linesD = new List<Line>();
                 foreach (var item in cadLevels)
                 {
-                    string layer = item.Key;
                     List<CADModel> cADModels = item.Value;
 
                     
@@ -400,7 +396,7 @@ namespace UniversalTools.ChartConversionType.cmd
                 
                 #region  筛选
                 //长度相等并且坐标相等（主要在x方向上坐标相等）
-                List<List<Line>> lines_x = new List<List<Line>>();
+                List<List<Line>> lineGroups = new List<List<Line>>();
                 foreach (var item in keyValuePairs)
                 {
                     List<Line> pairs = new List<Line>();
@@ -415,7 +411,7 @@ namespace UniversalTools.ChartConversionType.cmd
                             
                         }
                     }
-                    lines_x.Add(pairs);
+                    lineGroups.Add(pairs);
                 }
                
              #endregion
@@ -423,7 +419,7 @@ namespace UniversalTools.ChartConversionType.cmd
                 //对分好的两根线根据y值排序，r然后取最大的进行交点的查询
                 tableInfos = new List<TableInfo>();
                 List<List<Curve>> curves_XY = new List<List<Curve>>();
-                foreach (var item in lines_x)
+                foreach (var item in lineGroups)
                 {
                     List<Line> lines1 = item.OrderByDescending(x => x.GetEvaluate().Y).ToList();
                     var line1 = lines1.First();
@@ -470,8 +466,8 @@ namespace UniversalTools.ChartConversionType.cmd
                                 
                             }
                             line1 = lines1[i];
-                            var liness = GetCurvesByPoints(XYZ_intersections);
-                            curves_XY.Add(liness);
+                            var edges = GetCurvesByPoints(XYZ_intersections);
+                            curves_XY.Add(edges);
                         }
                         else
                         {
@@ -632,14 +628,14 @@ namespace UniversalTools.ChartConversionType.cmd
                         }
 
                         //检查一下是否有一样的名字
-                        FamilySymbol symbol1 = null;
+                        FamilySymbol existing = null;
                         var symbolIds = family.GetFamilySymbolIds().ToList();
                         foreach (var item1 in symbolIds)
                             {
-                                var symboll = Doc.GetElement(item1) as FamilySymbol;
-                                if (symboll.Name.Equals(typeName))
+                                var candidate = Doc.GetElement(item1) as FamilySymbol;
+                                if (candidate.Name.Equals(typeName))
                                 {
-                                    symbol1 = symboll;
+                                    existing = candidate;
                                     break;
                                 }
                             }
@@ -665,7 +661,7 @@ namespace UniversalTools.ChartConversionType.cmd
                         string[] temp = beamSize.Split(c);
                         // Only a type name not already present in the family is created; an
                         // existing type of the same name is left unchanged and not counted.
-                        if (symbol1 == null)
+                        if (existing == null)
                         {
                             //创建一个新的类型
                             using (Transaction transaction = new Transaction(Doc,"创建梁类型"))
@@ -909,8 +905,8 @@ namespace UniversalTools.ChartConversionType.cmd
         /// </summary>
         public void ShowLayerAll()
         {
-            var uiview = Doc.ActiveView;
-            View plan = JtView.GetViewPlanFilter(uiview, Doc);
+            var activeView = Doc.ActiveView;
+            View plan = JtView.GetViewPlanFilter(activeView, Doc);
             CADLayerGet.ShowLayerAll(Doc, plan, new List<LayerEntity>() { layerEntity_Table, layerEntity_Size });
         }
         /// <summary>
@@ -1014,9 +1010,8 @@ namespace UniversalTools.ChartConversionType.cmd
             int tw = symbol.GetParameters("tw").Count();
             int tf = symbol.GetParameters("tf").Count();
 
-            // The variables t1 and t2 count the "tf1" and "tf2" parameters, not "t1" and "t2".
-            int t1 = symbol.GetParameters("tf1").Count();
-            int t2 = symbol.GetParameters("tf2").Count();
+            int tf1 = symbol.GetParameters("tf1").Count();
+            int tf2 = symbol.GetParameters("tf2").Count();
 
             int h1 = symbol.GetParameters("h1").Count();
             int h2 = symbol.GetParameters("h2").Count();
@@ -1027,7 +1022,7 @@ namespace UniversalTools.ChartConversionType.cmd
             int d = symbol.GetParameters("d").Count();
             int t = symbol.GetParameters("t").Count();
             // A tube's thickness is one parameter t or the pair t1 and t2.
-            int tt = symbol.GetParameters("t1").Count();
+            int t1 = symbol.GetParameters("t1").Count();
 
             // Tests run from the most specific parameter set to the least. The H welded check
             // comes first because a family with h, b, tw and tf would also satisfy the rectangular
@@ -1038,11 +1033,11 @@ namespace UniversalTools.ChartConversionType.cmd
             {
                 beamFamilyType = BeamFamilyType.HWeldedSteel;
             }
-            else if (h1 != 0 && h2 != 0 && tw != 0 && b1 != 0 && b2 != 0 && t1 != 0 && t2 != 0)
+            else if (h1 != 0 && h2 != 0 && tw != 0 && b1 != 0 && b2 != 0 && tf1 != 0 && tf2 != 0)
             {
                 beamFamilyType = BeamFamilyType.HDeformedSectionSteelBeam;
             }
-            else if (h != 0 && b != 0 && (t != 0 || tt != 0))
+            else if (h != 0 && b != 0 && (t != 0 || t1 != 0))
             {
                 beamFamilyType = BeamFamilyType.RectangularSteelTube;
             }
