@@ -73,32 +73,32 @@ namespace UniversalTools.ChartConversionType.form
                     // remaining rows.
                     try
                     {
-                        string str1 = "";
-                        string str2 = "";
-                        string str3 = "";
+                        string beamNum = "";
+                        string beamSize = "";
+                        string beamModel = "";
                         // Column order matters: columns 0, 1 and 2 map to BeamNum, BeamSize and
                         // BeamModel. Reordering the XAML columns changes this mapping.
-                        TextBlock one = this.DG.Columns[0].GetCellContent(DG.Items[i]) as TextBlock;
-                        if (one != null)
+                        TextBlock numCell = this.DG.Columns[0].GetCellContent(DG.Items[i]) as TextBlock;
+                        if (numCell != null)
                         {
-                            str1 = one.Text;
+                            beamNum = numCell.Text;
                         }
-                        TextBlock two = this.DG.Columns[1].GetCellContent(DG.Items[i]) as TextBlock;
-                        if (two != null)
+                        TextBlock sizeCell = this.DG.Columns[1].GetCellContent(DG.Items[i]) as TextBlock;
+                        if (sizeCell != null)
                         {
-                            str2 = two.Text;
+                            beamSize = sizeCell.Text;
                         }
-                        TextBlock three = this.DG.Columns[2].GetCellContent(DG.Items[i]) as TextBlock;
-                        if (three != null)
+                        TextBlock modelCell = this.DG.Columns[2].GetCellContent(DG.Items[i]) as TextBlock;
+                        if (modelCell != null)
                         {
-                            str3 = three.Text;
+                            beamModel = modelCell.Text;
                         }
                         TableInfo tableInfo = new TableInfo();
-                        tableInfo.BeamNum = str1;
-                        tableInfo.BeamSize = str2;
-                        if (str3 != "" || str3 != null)
+                        tableInfo.BeamNum = beamNum;
+                        tableInfo.BeamSize = beamSize;
+                        if (beamModel != "" || beamModel != null)
                         {
-                            tableInfo.BeamModel = str3;
+                            tableInfo.BeamModel = beamModel;
                         }
                         // Entries are added to whatever tableInfos_Create already holds.
                         tableInfos_Create.Add(tableInfo);
