@@ -26,7 +26,6 @@ namespace UniversalTools.ExtEvent
             var uidoc = base.UiApp.ActiveUIDocument;
             if (uidoc == null)
                 return;
-            var doc = uidoc.Document;
         }
     }
 }
