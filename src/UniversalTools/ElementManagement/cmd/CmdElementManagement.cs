@@ -34,7 +34,7 @@ namespace UniversalTools.ElementManagement.cmd
 
             View v = Doc.ActiveView;
             setView = ObnoRex.Common.Bim.RevitTools.JtView.GetViewPlanFilter(v, Doc);
-            GetViewComplete();
+            GetViewDetailLevel();
             GetViewDisplayStyle();
             elemMangerForm = new ElemMangerForm(eep, this);
             // Manual lets WPF use Left and Top as given instead of centering.
@@ -51,7 +51,7 @@ namespace UniversalTools.ElementManagement.cmd
         }
 
        
-        public void GetViewComplete()
+        public void GetViewDetailLevel()
         {            
             detailLevel = setView.DetailLevel;
         }
@@ -59,7 +59,7 @@ namespace UniversalTools.ElementManagement.cmd
         {          
             displayStyle = setView.DisplayStyle;
         }
-        public void SetViewComplete()
+        public void SetViewDetailLevel()
         {
             int index = elemMangerForm.ViewAccuracy.SelectedIndex;
             if (index >= 0)
@@ -77,7 +77,7 @@ namespace UniversalTools.ElementManagement.cmd
             using (Transaction transaction = new Transaction(Doc, "构件管理"))
             {
                 transaction.Start();
-                SetViewComplete();
+                SetViewDetailLevel();
                 SetViewDisplayStyle();
                 transaction.Commit();
             }
