@@ -62,33 +62,33 @@ namespace UniversalTools.ElevatorParameters.Cmd
                     columnValues.Add(columnIndex, cvalue);
                 }
                 
-                string value = "DT";
+                string marker = "DT";
                 BuiltInCategory[] builtInCategory = new BuiltInCategory[] { BuiltInCategory.OST_SpecialityEquipment };
                 // Empty cells are kept as "", so every column has one entry a row and index i is
                 // the same row in each.
                 int count = columnValues.First().Value.Count;
 
 
-                var familys = JtFilter.GetElementsByClassAndCategory<FamilyInstance>(Doc, BuiltInCategory.OST_SpecialityEquipment, null);
+                var instances = JtFilter.GetElementsByClassAndCategory<FamilyInstance>(Doc, BuiltInCategory.OST_SpecialityEquipment, null);
 
                 #region 获取表格中需要的数据
                 for (int i = 0;i< count;i++)
                 {
                     // Column 8 holds the type-name fragment; only rows containing "DT" are
                     // processed.
-                    var value_1 = columnValues[8][i];
-                    if (value_1.Contains(value)) 
+                    var typeFragment = columnValues[8][i];
+                    if (typeFragment.Contains(marker)) 
                     {
                         try
                         {
                             string columnValue_28 = columnValues[28][i];
                             // Column 28 holds lines of the form "key：value" after a two-character
                             // prefix.
-                            var array_28 = GetParmeterValue(columnValue_28);
+                            var keyValues = GetParmeterValue(columnValue_28);
 
                             
 
-                            foreach (var item in array_28)
+                            foreach (var item in keyValues)
                             {
                                 // Needs the parameter to exist before it is set.
                                 JtParameter.CreateSharInfo(commandData.Application.Application, Doc, item.Key, builtInCategory, ParameterType.Text, BuiltInParameterGroup.PG_TEXT, SoftWareType.Revit, out StringBuilder _, true);
@@ -100,14 +100,14 @@ namespace UniversalTools.ElevatorParameters.Cmd
                                 {
                                     trans.Start();
 
-                                    foreach (var famanly_1 in familys)
+                                    foreach (var instance in instances)
                                     {
                                         
                                             // Only the first instance whose type name contains the
                                             // fragment is updated.
-                                            if (famanly_1.Symbol.Name.Contains(value_1))
+                                            if (instance.Symbol.Name.Contains(typeFragment))
                                             {
-                                                famanly_1.GetParameter(item.Key).Set(item.Value);
+                                                instance.GetParameter(item.Key).Set(item.Value);
                                                 break;
                                             }
                                             

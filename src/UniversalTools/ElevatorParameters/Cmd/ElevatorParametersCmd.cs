@@ -128,14 +128,14 @@ namespace UniversalTools.ElevatorParameters.Cmd
                     fileName = @"机场货运站楼";
                 }
 
-                var el = JtFilter.GetElementsByClassAndCategory<FamilyInstance>(Doc, BuiltInCategory.OST_SpecialityEquipment);
+                var instances = JtFilter.GetElementsByClassAndCategory<FamilyInstance>(Doc, BuiltInCategory.OST_SpecialityEquipment);
 
                 using (var group = new TransactionGroup(Doc, "添加参数"))
                 {
                     group.Start();
                     // A failure on one instance only shows its id and moves on; the group still
                     // assimilates whatever earlier instances committed.
-                    foreach (var instance in el)
+                    foreach (var instance in instances)
                     {
                         try
                         {
@@ -167,17 +167,17 @@ namespace UniversalTools.ElevatorParameters.Cmd
         {
             // A type renamed for an earlier instance is matched by the name it had before, so
             // every instance of the type gets the same row.
-            if (!typeNames.TryGetValue(instance.Symbol.Id, out var instanceName))
+            if (!typeNames.TryGetValue(instance.Symbol.Id, out var typeName))
             {
-                instanceName = typeNames[instance.Symbol.Id] = Doc.GetElement(instance.Symbol.Id).Name;
+                typeName = typeNames[instance.Symbol.Id] = Doc.GetElement(instance.Symbol.Id).Name;
             }
 
             foreach (var item in dataInfos)
             {
                 // The match works both ways, so a short ComponentType can match many types; rows
                 // are therefore order sensitive. A row with no ComponentType matches none.
-                if (item.ComponentType != "" && (item.ComponentType.Contains(instanceName)
-                    || instanceName.Contains(item.ComponentType)))
+                if (item.ComponentType != "" && (item.ComponentType.Contains(typeName)
+                    || typeName.Contains(item.ComponentType)))
                 {
                     using (Transaction transaction = new Transaction(Doc, "修改构件类型"))
                     {
@@ -193,8 +193,8 @@ namespace UniversalTools.ElevatorParameters.Cmd
                         instance.GetParameter("单项工程").Set(@"新建示例民用机场工程电（扶）梯采购及安装项目");
                         instance.GetParameter("单位工程").Set(fileName);
                         // For example, unit "扶梯" and type "A1" give "扶梯A1".
-                        string temp = fileName + item.ComponentType;
-                        instance.GetParameter("子单位工程").Set(temp);
+                        string subUnitName = fileName + item.ComponentType;
+                        instance.GetParameter("子单位工程").Set(subUnitName);
                         instance.GetParameter("阶段").Set(@"施工准备");
                         transaction.Commit();
                     }
