@@ -35,7 +35,7 @@ namespace UniversalTools.ElevatorParameters.Form
             if (dialog.ShowDialog() == true)
             {
                 // The dialog allows a single file, so the first name is the chosen path.
-                filePath = dialog.FileNames.First().ToString();
+                filePath = dialog.FileNames.First();
                 directoryAddress.Text = filePath;
             }
         }
