@@ -176,15 +176,15 @@ namespace UniversalTools.FireHydrant.cmd
                 ShowLayerAll();
                 Process_Schedule.OpenProcess(fireHydrantForm, BPath.ProgramPath + "\\app\\MsgApp.exe");
                 Process_Schedule.SendTitleSetUp("开始读取数据......", 0, 0);
-                string[] strs = null;
+                string[] layerNames = null;
                 // When no extinguisher layer was picked, only the hydrant layer is read from the
                 // file.
                 if (layerEntity_FireExtinguisher == null)
                 {
-                    strs = new string[] { layerEntity_FireHydrant.LayerName }.ToArray();
+                    layerNames = new string[] { layerEntity_FireHydrant.LayerName };
                 }else
                 {
-                    strs = new string[] { layerEntity_FireHydrant.LayerName,  layerEntity_FireExtinguisher.LayerName }.ToArray();
+                    layerNames = new string[] { layerEntity_FireHydrant.LayerName,  layerEntity_FireExtinguisher.LayerName };
 
                 }
                 // Every block, including extinguisher blocks, is converted with the hydrant pick's
@@ -193,7 +193,7 @@ namespace UniversalTools.FireHydrant.cmd
                 var fire = JtFamily.Load(Doc, "消火栓-组合式消防柜-双栓", BPath.ProgramPath + "\\FireHydrant\\family\\消火栓-组合式消防柜-双栓.rfa");
                 try
                 {
-                    CADRead.GetCADEntity(cadFile, ref cadEntities, strs);
+                    CADRead.GetCADEntity(cadFile, ref cadEntities, layerNames);
                 }
                 catch (Exception er)
                 {
@@ -201,8 +201,8 @@ namespace UniversalTools.FireHydrant.cmd
                     ObnoRex.Common.Bim.RevitTools.JtCADCath.CADErrorHandling(er);
                     return;
                 }
-                Dictionary<string, List<Block_Base>> dics = new Dictionary<string, List<Block_Base>>();
-                Dictionary<string, List<Block_Base>> dicPoint = new Dictionary<string, List<Block_Base>>();
+                Dictionary<string, List<Block_Base>> hydrantBlocks = new Dictionary<string, List<Block_Base>>();
+                Dictionary<string, List<Block_Base>> extinguisherBlocks = new Dictionary<string, List<Block_Base>>();
                 // Blocks are grouped by layer name. A repeated layer name would throw on Add and
                 // abort the whole run.
                 foreach (var item in cadEntities)
@@ -213,24 +213,24 @@ namespace UniversalTools.FireHydrant.cmd
                         continue;
                     if (layerName.Equals(layerEntity_FireHydrant.LayerName) )
                     {
-                        dics.Add(layerName, blockBase);
+                        hydrantBlocks.Add(layerName, blockBase);
                     }
                     else if (layerName.Equals(layerEntity_FireExtinguisher.LayerName))
                     {
-                        dicPoint.Add(layerName, blockBase);
+                        extinguisherBlocks.Add(layerName, blockBase);
                     }
 
                 }
-                List<XYZ> xyzs = new List<XYZ>();
-                foreach (var item in dicPoint)
+                List<XYZ> extinguisherPoints = new List<XYZ>();
+                foreach (var item in extinguisherBlocks)
                 {
                     foreach (var item1 in item.Value)
                     {
                         XYZ point = CADPublicMethod.CADLocationCovert(new XYZ(item1.location.X, item1.location.Y, item1.location.Z), transform);
-                        xyzs.Add(point);
+                        extinguisherPoints.Add(point);
                     }
                 }
-                foreach (var item in dics)
+                foreach (var item in hydrantBlocks)
                 {
                     List<Block_Base> blockBases = item.Value;
                     int num = 0;
@@ -254,10 +254,10 @@ namespace UniversalTools.FireHydrant.cmd
                             // The type name encodes the block scales as height x width x length,
                             // for example "消火栓 - 1000x700x240", so types with equal sizes are
                             // reused.
-                            String strs1 = "消火栓 - " + Proportion_Z + "x" + Proportion_Y + "x" + Proportion_X;
+                            String typeName = "消火栓 - " + Proportion_Z + "x" + Proportion_Y + "x" + Proportion_X;
                             foreach (var element in familyTypes)
                             {
-                                if (element.Name.Equals(strs1))
+                                if (element.Name.Equals(typeName))
                                 {
                                     familySymbol = element;
                                     break;
@@ -273,7 +273,7 @@ namespace UniversalTools.FireHydrant.cmd
                                     // A new type is copied from the family's first type; the scale
                                     // values are read as millimetres and divided by 304.8 to give
                                     // Revit's internal feet, so 700 becomes about 2.297.
-                                    familySymbol = familyTypes.First().Duplicate(strs1) as FamilySymbol;
+                                    familySymbol = familyTypes.First().Duplicate(typeName) as FamilySymbol;
                                     double 尺寸乘系数 = 304.8;
                                     familySymbol.GetParameters("消火栓箱宽度").First().Set(Proportion_Y / 尺寸乘系数);
                                     familySymbol.GetParameters("消火栓箱长度").First().Set(Proportion_X / 尺寸乘系数);
@@ -286,11 +286,11 @@ namespace UniversalTools.FireHydrant.cmd
                             // With extinguishers present, the cabinet is turned by the flat angle
                             // between -Y and the direction towards the nearest extinguisher pair;
                             // otherwise the block's own rotation is used.
-                            if (xyzs.Count != 0)
+                            if (extinguisherPoints.Count != 0)
                             {
-                                XYZ xYZ = GetPoint_Distnce(xyz, xyzs);
+                                XYZ target = GetPoint_Distnce(xyz, extinguisherPoints);
                                 Line line1 = Line.CreateBound(xyz, xyz + new XYZ(0, -1, 0));
-                                Line line2 = Line.CreateBound(xyz, xYZ);
+                                Line line2 = Line.CreateBound(xyz, target);
                                 rot = JtUnitConversion.AngleToRadian(JtLine.GetFlatAngle(line1, line2));
                             }else
                             {
@@ -309,8 +309,8 @@ namespace UniversalTools.FireHydrant.cmd
                                 {
                                     // The rotation axis is vertical through the insertion point,
                                     // so the cabinet turns in place.
-                                    Line aa = Line.CreateBound(xyz, xyz + new XYZ(0, 0, 1));
-                                    ElementTransformUtils.RotateElement(Doc, instance.Id, aa, rot);
+                                    Line axis = Line.CreateBound(xyz, xyz + new XYZ(0, 0, 1));
+                                    ElementTransformUtils.RotateElement(Doc, instance.Id, axis, rot);
                                 }
                                 transaction.Commit();
                             }
@@ -355,32 +355,31 @@ namespace UniversalTools.FireHydrant.cmd
         /// </summary>
         public XYZ GetPoint_Distnce(XYZ point, List<XYZ> xYZs)
         {
-            Dictionary<XYZ, double> dict1 = new Dictionary<XYZ, double>();
+            Dictionary<XYZ, double> distances = new Dictionary<XYZ, double>();
             foreach (var item in xYZs)
             {
                 // Distances are rounded to 3 decimals so nearly equal distances count as ties.
                 double distance = Math.Round(item.DistanceTo(point) , 3);
                 // Equal XYZ points are separate objects, so coincident extinguishers can each
                 // appear as a key here.
-                dict1.Add(item, distance);
+                distances.Add(item, distance);
             }
-            Dictionary<XYZ, double> test = dict1.OrderBy(enity => enity.Value).ToDictionary(pair => pair.Key, pair => pair.Value);
-            XYZ xYZ = test.First().Key;
-            double dis = test.First().Value;
-            XYZ pr = null;
-            foreach (var item in test)
+            Dictionary<XYZ, double> sorted = distances.OrderBy(enity => enity.Value).ToDictionary(pair => pair.Key, pair => pair.Value);
+            XYZ nearest = sorted.First().Key;
+            double dis = sorted.First().Value;
+            XYZ tie = null;
+            foreach (var item in sorted)
             {
-                if (item.Value.Equals(dis) && !item.Key.IsEqual(xYZ, 0.01))
+                if (item.Value.Equals(dis) && !item.Key.IsEqual(nearest, 0.01))
                 {
-                    pr = item.Key;
+                    tie = item.Key;
                     break;
                 }
             }
             // With no second point at the same distance, the nearest one is the target.
-            if (pr == null)
-                return xYZ;
-            XYZ EV = Line.CreateBound(xYZ, pr).GetEvaluate();
-            return EV;
+            if (tie == null)
+                return nearest;
+            return Line.CreateBound(nearest, tie).GetEvaluate();
         }
     }
 }
