@@ -40,8 +40,7 @@ namespace UniversalTools.FireHydrant.cmd
             }
             double dx = System.Math.Sin(angle) * ora.Y + System.Math.Cos(angle) * ora.X;
             double dy = System.Math.Cos(angle) * ora.Y - System.Math.Sin(angle) * ora.X;
-            XYZ gg = new XYZ(dx, dy, 0);
-            return gg;
+            return new XYZ(dx, dy, 0);
         }
         #endregion
 
@@ -55,7 +54,7 @@ namespace UniversalTools.FireHydrant.cmd
             int num = 0;
             foreach (Curve item in curves) {
                 IntersectionResultArray intersectionResults;
-                var set = vLine.Intersect(item, out intersectionResults);
+                vLine.Intersect(item, out intersectionResults);
                 if (intersectionResults != null) {
                     foreach (IntersectionResult hit in intersectionResults) {
                         bool atStart = hit.XYZPoint.IsAlmostEqualTo(item.GetEndPoint(0));
@@ -176,12 +175,12 @@ namespace UniversalTools.FireHydrant.cmd
                 IntersectionResultArray intersetPoint;
                 line.Intersect(lineHeat, out intersetPoint);
                 if (intersetPoint != null) {
-                    var judge1 = (intersetPoint.get_Item(0)).XYZPoint.IsAlmostEqualTo(itselfDot);
-                    var judge2 = (intersetPoint.get_Item(0)).XYZPoint.IsAlmostEqualTo(adjacentDot);
+                    var atItselfDot = (intersetPoint.get_Item(0)).XYZPoint.IsAlmostEqualTo(itselfDot);
+                    var atAdjacentDot = (intersetPoint.get_Item(0)).XYZPoint.IsAlmostEqualTo(adjacentDot);
 
                     // A crossing that falls on either end of the joining line does not count as
                     // crossing.
-                    if (judge1 || judge2) {
+                    if (atItselfDot || atAdjacentDot) {
                         figure = false;
                     }
                     else {
@@ -206,7 +205,6 @@ namespace UniversalTools.FireHydrant.cmd
             // Finish gives the boundary on the wall finish faces rather than at wall centrelines.
             options.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Finish;
             IList<IList<BoundarySegment>> sblist = room.GetBoundarySegments(options);
-            List<ElementId> listWallId = new List<ElementId>();
             foreach (IList<BoundarySegment> sb in sblist) {
                 foreach (BoundarySegment x in sb) {
                     curves.Add(x.GetCurve());
@@ -229,7 +227,6 @@ namespace UniversalTools.FireHydrant.cmd
             SpatialElementBoundaryOptions options = new SpatialElementBoundaryOptions();
             options.SpatialElementBoundaryLocation = SpatialElementBoundaryLocation.Finish;
             IList<IList<BoundarySegment>> sblist = area.GetBoundarySegments(options);
-            List<ElementId> listWallId = new List<ElementId>();
             foreach (IList<BoundarySegment> sb in sblist) {
                 foreach (BoundarySegment x in sb) {
                     curves.Add(x.GetCurve());
@@ -264,27 +261,27 @@ namespace UniversalTools.FireHydrant.cmd
                                 arrayLine.Append(areaItem);
                             }
                         }
-                        Arc arc21 = null;
-                        Arc arc22 = null;
-                        XYZ point1 = point + new XYZ(radius, 0, 0);
-                        XYZ point2 = point + new XYZ(-radius, 0, 0);
-                        XYZ point3 = point + new XYZ(0, radius, 0);
-                        XYZ point4 = point + new XYZ(0, -radius, 0);
+                        Arc northArc = null;
+                        Arc southArc = null;
+                        XYZ east = point + new XYZ(radius, 0, 0);
+                        XYZ west = point + new XYZ(-radius, 0, 0);
+                        XYZ north = point + new XYZ(0, radius, 0);
+                        XYZ south = point + new XYZ(0, -radius, 0);
                         // Two half-circles through the east and west points, one bulging north and
                         // one south, together form the full circle of the given radius around the
                         // point.
-                        arc21 = Arc.Create(point1, point2, point3);
-                        arc22 = Arc.Create(point1, point2, point4);
-                        arrayLine.Append(arc21);
-                        arrayLine.Append(arc22);
+                        northArc = Arc.Create(east, west, north);
+                        southArc = Arc.Create(east, west, south);
+                        arrayLine.Append(northArc);
+                        arrayLine.Append(southArc);
                         using (Transaction transaction = new Transaction(Doc, "获取公共区域")) {
                             transaction.Start();
                             // Boundary lines from the zone edges and both half-circles enclose the
                             // overlap of zone and circle; the room placed at the centre fills that
                             // overlap, and its boundary becomes the result.
                             Doc.Create.NewRoomBoundaryLines(Doc.ActiveView.SketchPlane, arrayLine, UIDoc.ActiveView);
-                            UV point5 = new UV(point.X, point.Y);
-                            Autodesk.Revit.DB.Architecture.Room room = Doc.Create.NewRoom(Doc.ActiveView.GenLevel, point5);
+                            UV centre = new UV(point.X, point.Y);
+                            Autodesk.Revit.DB.Architecture.Room room = Doc.Create.NewRoom(Doc.ActiveView.GenLevel, centre);
                             transaction.Commit();
                             curves = FireAuto.Get_RoomCurve(room);
                         }
@@ -308,18 +305,18 @@ namespace UniversalTools.FireHydrant.cmd
         {
             if (view != null) {
 
-                FilteredElementCollector e = new FilteredElementCollector(Doc, view.Id);
+                FilteredElementCollector collector = new FilteredElementCollector(Doc, view.Id);
 
                 AreaFilter areaFilter = new AreaFilter();
 
                 if (typeof(T) == typeof(Area)) {
                     // A fire zone is recognised by "防火" in its name; area elements are found
                     // through AreaFilter instead of OfClass.
-                    var alist = e.WherePasses(areaFilter).Where(x => x.Name.Contains("防火")).Cast<T>().ToList();
+                    var alist = collector.WherePasses(areaFilter).Where(x => x.Name.Contains("防火")).Cast<T>().ToList();
                     return alist;
                 }
                 else {
-                    return e.OfClass(typeof(T)).Where(x => x.Name.Contains("防火")).Cast<T>().ToList();
+                    return collector.OfClass(typeof(T)).Where(x => x.Name.Contains("防火")).Cast<T>().ToList();
                 }
             }
 
