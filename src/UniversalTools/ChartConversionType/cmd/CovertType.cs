@@ -63,20 +63,20 @@ namespace UniversalTools.ChartConversionType.cmd
 
             foreach (var item in symbols)
             {
-                var b = false;
+                var listed = false;
                 if (bemaTypes.Count > 0)
                 {
                     foreach (var itemType in bemaTypes)
                     {
                         if (itemType.Name.Equals(item.Family.Name))
                         {
-                            b = true;
+                            listed = true;
                             break;
                         }
                     }
                 }
                 
-                if (b==true)
+                if (listed==true)
                 {
                     continue;
                 }
@@ -357,26 +357,26 @@ namespace UniversalTools.ChartConversionType.cmd
                 List<Line> line_X = new List<Line>();
                 List<Line> line_Y = new List<Line>();
                 //记录X坐标值和长度的值
-                Dictionary<double, double> keyValuePairs = new Dictionary<double, double>();
+                Dictionary<double, double> lengthByMidX = new Dictionary<double, double>();
                 foreach (var item in linesD)
                 {
                     //横线
                     if (JtXYZ.IsEqual(item.Direction, XYZ.BasisX, 0.01) || JtXYZ.IsEqual(item.Direction, XYZ.BasisX.Negate(), 0.01))
                     {
                         line_X.Add(item);
-                        if (keyValuePairs.Count > 0)
+                        if (lengthByMidX.Count > 0)
                         {
-                            bool b = false;
-                            foreach (var key in keyValuePairs)
+                            bool seen = false;
+                            foreach (var key in lengthByMidX)
                             {
                                 // Keys are compared with exact double equality, so midpoints that
                                 // differ by rounding become separate groups.
                                 if (key.Key.Equals(item.GetEvaluate().X))
                                 {
-                                    b = true;
+                                    seen = true;
                                 }
                             }
-                            if (b)
+                            if (seen)
                             {
                                 continue;
                             }
@@ -385,7 +385,7 @@ namespace UniversalTools.ChartConversionType.cmd
                         // One entry per distinct midpoint X, holding the length of the first line
                         // found there. Lines at that X with another length are left out of the
                         // grouping below.
-                        keyValuePairs.Add(item.GetEvaluate().X,item.Length);
+                        lengthByMidX.Add(item.GetEvaluate().X,item.Length);
 
                     }
                     else if(JtXYZ.IsEqual(item.Direction, XYZ.BasisY, 0.01) || JtXYZ.IsEqual(item.Direction, XYZ.BasisY.Negate(), 0.01))
@@ -397,9 +397,9 @@ namespace UniversalTools.ChartConversionType.cmd
                 #region  筛选
                 //长度相等并且坐标相等（主要在x方向上坐标相等）
                 List<List<Line>> lineGroups = new List<List<Line>>();
-                foreach (var item in keyValuePairs)
+                foreach (var item in lengthByMidX)
                 {
-                    List<Line> pairs = new List<Line>();
+                    List<Line> group = new List<Line>();
                     foreach (var line in line_X)
                     {
                         // Lines are grouped by exact length and exact midpoint X, the shape of
@@ -407,11 +407,11 @@ namespace UniversalTools.ChartConversionType.cmd
                         if (line.Length.Equals(item.Value)&&line.GetEvaluate().X.Equals(item.Key))
                         {
                             
-                            pairs.Add(line);
+                            group.Add(line);
                             
                         }
                     }
-                    lineGroups.Add(pairs);
+                    lineGroups.Add(group);
                 }
                
              #endregion
