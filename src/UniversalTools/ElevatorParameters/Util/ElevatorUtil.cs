@@ -61,17 +61,17 @@ namespace UniversalTools.ElevatorParameters.Util
             for (int i = 1; i < value_1_array.Length; i++)
             {
                 string str_1 = value_1_array[i];
-                bool result_1 = false;
+                bool found = false;
                 for (int j = 0; j < value_2_array.Length; j++)
                 {
                     string str_2 = value_2_array[j];
                     if (str_1.Equals(str_2))
                     {
-                        result_1 = true;
+                        found = true;
                         break;
                     }
                 }
-                if(result_1 == false)
+                if(found == false)
                 {
                     result = false;
                     break;
