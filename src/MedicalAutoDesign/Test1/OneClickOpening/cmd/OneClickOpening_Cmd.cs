@@ -75,16 +75,16 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
             casingStandard.Add(900, 1000);
 
             //PickObject
-            Reference reference0 = sel.PickObject(ObjectType.Element);
-            RevitLinkInstance document0 = Doc.GetElement(reference0) as RevitLinkInstance;
-            if (document0 == null)
+            Reference reference = sel.PickObject(ObjectType.Element);
+            RevitLinkInstance linkInstance = Doc.GetElement(reference) as RevitLinkInstance;
+            if (linkInstance == null)
             {
                 TaskDialog.Show("提示", "请选择链接模型！");
                 return Autodesk.Revit.UI.Result.Failed;
             }
 
             //Test
-            List<FamilyInstance> fis = CarriedOut(document0, casingStandard);
+            List<FamilyInstance> fis = CarriedOut(linkInstance, casingStandard);
 
             return Autodesk.Revit.UI.Result.Succeeded;
         }
@@ -299,7 +299,7 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
 
             foreach (var item in pipes)
             {
-                var dir = item.intersection;
+                var point = item.intersection;
 
                 var pipe = item.element as Pipe;
 
@@ -321,14 +321,14 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
                 else
                 {
                     //提示框
-                    AddCasingStandard_WPF aaa = new AddCasingStandard_WPF(this);
+                    AddCasingStandard_WPF dialog = new AddCasingStandard_WPF(this);
 
-                    aaa.Node.Text = "您需要指定 管径为" + diameter + ",类型名称的管道指定 [套管] 直径,请您在下方输入:";
-                    aaa.Num.Tag = (int)diameter;
+                    dialog.Node.Text = "您需要指定 管径为" + diameter + ",类型名称的管道指定 [套管] 直径,请您在下方输入:";
+                    dialog.Num.Tag = (int)diameter;
 
                     wpfD_info = 0;
-                    ParentWPFOwner.SetWinOwner(aaa);
-                    aaa.ShowDialog();
+                    ParentWPFOwner.SetWinOwner(dialog);
+                    dialog.ShowDialog();
                     d = wpfD_info / 304.8;
                 }
 
@@ -357,8 +357,8 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
                         // The insertion point is lowered by the sleeve radius plus the family's
                         // 管壁厚度 value. For example, with d = 32 mm and t = 3 mm, the point moves 19
                         // mm down from the wall-centre crossing point.
-                        dir = dir - (new XYZ(0, 0, d / 2 + t));
-                        var newFamilyInstance = Doc.Create.NewFamilyInstance(dir, fs_OpenCasing, item.wall, Doc.ActiveView.GenLevel, StructuralType.NonStructural);
+                        point = point - (new XYZ(0, 0, d / 2 + t));
+                        var newFamilyInstance = Doc.Create.NewFamilyInstance(point, fs_OpenCasing, item.wall, Doc.ActiveView.GenLevel, StructuralType.NonStructural);
 
                         //传入长度
                         newFamilyInstance.GetParameters("L").First().Set(l);
@@ -396,33 +396,33 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
 
                 if (item.element is Duct)
                 {
-                    var d = item.element as Duct;
+                    var duct = item.element as Duct;
                     bool isYJ = false;
                     // A duct with no 直径 parameter is treated as rectangular and sized from its
                     // width and height parameters. Otherwise it is treated as round and its
                     // diameter is used for both sides.
-                    if (d.GetParameters("直径").Count == 0)
+                    if (duct.GetParameters("直径").Count == 0)
                     {
                         isYJ = true;
                     }
 
                     if (isYJ)
                     {
-                        width = d.get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM).AsDouble();
-                        highet = d.get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM).AsDouble();
+                        width = duct.get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM).AsDouble();
+                        highet = duct.get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM).AsDouble();
                     }
                     else
                     {
-                        width = d.Diameter;
-                        highet = d.Diameter;
+                        width = duct.Diameter;
+                        highet = duct.Diameter;
                     }
                 }
                 else if (item.element is CableTray)
                 {
-                    var d = item.element as CableTray;
+                    var cableTray = item.element as CableTray;
 
-                    width = d.get_Parameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM).AsDouble();
-                    highet = d.get_Parameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM).AsDouble();
+                    width = cableTray.get_Parameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM).AsDouble();
+                    highet = cableTray.get_Parameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM).AsDouble();
                 }
 
                 //定位墙路径, 拿到 单位方向向量
@@ -567,9 +567,9 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
         public List<FamilySymbol> getFamilies(string name)
         {
             //1.拿到族
-            var family = new FilteredElementCollector(Doc).OfClass(typeof(Family)).Cast<Family>().Where(x => x.Name.Contains(name)).ToList();
+            var families = new FilteredElementCollector(Doc).OfClass(typeof(Family)).Cast<Family>().Where(x => x.Name.Contains(name)).ToList();
             Family f;
-            if (family == null || family.Count == 0)
+            if (families == null || families.Count == 0)
             {
                 //加载族
                 using (Transaction transaction = new Transaction(Doc, "加载族"))
@@ -581,7 +581,7 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
             }
             else
             {
-                f = family.First();
+                f = families.First();
             }
 
             //2.拿到族类型列表
@@ -594,13 +594,13 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
         {
             var line = getLineForElement(ele);
 
-            var startpointd = line.GetEndPoint(0);
+            var startPoint = line.GetEndPoint(0);
             var endpoint = line.GetEndPoint(1);
 
-            startpointd = transform.OfPoint(startpointd);
+            startPoint = transform.OfPoint(startPoint);
             endpoint = transform.OfPoint(endpoint);
 
-            line = Line.CreateBound(startpointd, endpoint);
+            line = Line.CreateBound(startPoint, endpoint);
 
             IntersectionResultArray resultArray;
             SetComparisonResult result = wallFace.Intersect(line, out resultArray);
@@ -633,8 +633,8 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
             start = new XYZ(start.X, start.Y, z);
             end = new XYZ(end.X, end.Y, z);
 
-            var line2 = Line.CreateBound(start, end);
-            return line2;
+            var horizontalLine = Line.CreateBound(start, end);
+            return horizontalLine;
         }
 
         //拿到Faces
