@@ -84,7 +84,7 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
             }
 
             //Test
-            List<FamilyInstance> fis = CarriedOut(linkInstance, casingStandard);
+            CarriedOut(linkInstance, casingStandard);
 
             return Autodesk.Revit.UI.Result.Succeeded;
         }
@@ -122,7 +122,6 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
             double height = Doc.ActiveView.GenLevel.Elevation;
             Level level = null;
 
-            StringBuilder sb = new StringBuilder();
             levels.ForEach(x =>
             {
                 // Levels are matched by elevation rounded to 5 decimal places, in feet. If several
@@ -451,7 +450,7 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
                 {
                     transaction.Start();
 
-                    var opening = Doc.Create.NewOpening(item.wall, top, bottom);
+                    Doc.Create.NewOpening(item.wall, top, bottom);
 
                     index++; pb.Index_Now.Content = index.ToString(); pb.update(index);
                     transaction.Commit();
@@ -526,7 +525,7 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
                 //匹配指定直径族类型
                 foreach (var item in families)
                 {
-                    var wd = item.GetParameters("D").First().AsDouble();
+                    item.GetParameters("D").First().AsDouble();
                     if (item.Name == name + " - " + (d * 304.8).ToString() + "mm")
                     {
                         fs = item;
@@ -542,7 +541,7 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
                     // A new type is duplicated from the first symbol of the family, and its D
                     // parameter is set to the required diameter in feet.
                     var type = families.First().Duplicate(name + " - " + (d * 304.8).ToString() + "mm") as FamilySymbol;
-                    var D = type.GetParameters("D").First().Set(d);
+                    type.GetParameters("D").First().Set(d);
 
                     fs = type;
 
@@ -603,7 +602,7 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
             line = Line.CreateBound(startPoint, endpoint);
 
             IntersectionResultArray resultArray;
-            SetComparisonResult result = wallFace.Intersect(line, out resultArray);
+            wallFace.Intersect(line, out resultArray);
 
             if (resultArray != null && resultArray.Size > 0)
             {
