@@ -84,12 +84,12 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.util
 		public static List<Element> GetAllPipe(Document Doc)
 		{
 			// Pipes come first in the result, then ducts.
-			List<Element> list1 = (from x in new FilteredElementCollector(Doc, Doc.ActiveView.Id).OfClass(typeof(Autodesk.Revit.DB.Plumbing.Pipe))
+			List<Element> pipes = (from x in new FilteredElementCollector(Doc, Doc.ActiveView.Id).OfClass(typeof(Autodesk.Revit.DB.Plumbing.Pipe))
 								  select x).ToList();
-			List<Element> list2 = (from x in new FilteredElementCollector(Doc, Doc.ActiveView.Id).OfClass(typeof(Autodesk.Revit.DB.Mechanical.Duct))
+			List<Element> ducts = (from x in new FilteredElementCollector(Doc, Doc.ActiveView.Id).OfClass(typeof(Autodesk.Revit.DB.Mechanical.Duct))
 								   select x).ToList();
-			list1.AddRange(list2);
-			return list1;
+			pipes.AddRange(ducts);
+			return pipes;
 		}
 	}
 }
