@@ -82,8 +82,8 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
                     foreach (Family item in familyList)
                     {
                         Document familyDoc = fileDoc.EditFamily(item);
-                        string title = folderPath + "\\" + item.Name;
-                        if (File.Exists(title))
+                        string familyPath = folderPath + "\\" + item.Name;
+                        if (File.Exists(familyPath))
                         {
                             familyDoc.Close(false);
                             continue;
@@ -96,13 +96,13 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
                             selectFile_WPF.Information_Info.Text = "正在获取目标文件的第"+num+"个"+ family;
                             try
                             {
-                                familyDoc.SaveAs(title);
+                                familyDoc.SaveAs(familyPath);
                             }
                             finally
                             {
                                 familyDoc.Close(false);
                             }
-                            paths.Add(title);
+                            paths.Add(familyPath);
                         }
                     }
                 }
@@ -119,8 +119,8 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
                     {
                         familynums++;
                         selectFile_WPF.Information_Info.Text = "正在载入第" + familynums + "个族" ;
-                        bool flags = Doc.LoadFamily(item);
-                        if(flags)
+                        bool loaded = Doc.LoadFamily(item);
+                        if(loaded)
                         {
                             successNum++;
                         }

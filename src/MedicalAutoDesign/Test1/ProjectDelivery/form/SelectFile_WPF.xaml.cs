@@ -19,7 +19,7 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.form
     /// </summary>
     public partial class SelectFile_WPF : Window
     {
-        private ProjectDelivery_Cmd projectDelivery_wpf;
+        private ProjectDelivery_Cmd projectDelivery;
         private Document Doc;
         /// <summary>
         /// Lookbehinds keep only the four-digit year after "Autodesk Revit " or "Format: ", so the
@@ -31,7 +31,7 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.form
         public SelectFile_WPF(ProjectDelivery_Cmd projectDelivery, Document doc)
         {
             Doc = doc;
-            this.projectDelivery_wpf = projectDelivery;
+            this.projectDelivery = projectDelivery;
             WindowStartupLocation = WindowStartupLocation.CenterScreen;
             InitializeComponent();
         }
@@ -104,7 +104,7 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.form
                 if(GetVersion(File_Name.Tag?.ToString() ?? "") == "2018" && Doc.Application.VersionNumber == "2016") { Information_Info.Text = "当前项目为2016版本,而您选择的项目文件为2018版本.\n因为族版本原因,您无法进行操作!"; return; }
                 if (File_Name.Text!=""&&File_Name.Text!=null)
                 {
-                    projectDelivery_wpf.filePath = File_Name.Tag?.ToString()??"";
+                    projectDelivery.filePath = File_Name.Tag?.ToString()??"";
                 }
                 else
                 {
@@ -121,8 +121,8 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.form
                 {
                     familyTypes.Add("窗");
                 }
-                projectDelivery_wpf.familyTypes = familyTypes;
-                projectDelivery_wpf.SaveFamilyAndLoadToDocument();
+                projectDelivery.familyTypes = familyTypes;
+                projectDelivery.SaveFamilyAndLoadToDocument();
                 
             }
             catch (Exception ex)
@@ -141,7 +141,7 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.form
             try
             {
                 Encoding encoding = Encoding.Unicode;
-                using (FileStream streamReader = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (FileStream stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     // Each pass starts one byte later (offsets 0 to 19). UTF-16 decoding depends
                     // on byte alignment, so odd starts catch text that even starts misread. Chunks
@@ -150,8 +150,8 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.form
                     for (int i = 0; i < 20; i++)
                     {
                         byte[] buffer = new byte[2000];
-                        streamReader.Seek(i, SeekOrigin.Begin);
-                        while (streamReader.Read(buffer, 0, buffer.Length) != 0)
+                        stream.Seek(i, SeekOrigin.Begin);
+                        while (stream.Read(buffer, 0, buffer.Length) != 0)
                         {
                             string context = encoding.GetString(buffer);
                             Regex reg = new Regex(MatchVersion);
@@ -159,12 +159,12 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.form
                             if (m.Success)
                             {
                                 version = m.ToString();
-                                streamReader.Close();
+                                stream.Close();
                                 return version;
                             }
                         }
                     }
-                    streamReader.Close();
+                    stream.Close();
                 }
                 return version;
 
