@@ -107,7 +107,7 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
                     }
                 }
                 int successNum = 0;
-                int ExceptionNum = 0;
+                int failedNum = 0;
                 int familynums = 0;
                 // All loads share one transaction and are committed together. LoadFamily returns
                 // false instead of throwing when a family is not loaded, so those are counted
@@ -126,12 +126,12 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
                         }
                         else
                         {
-                            ExceptionNum++;
+                            failedNum++;
                         }
                     }
                     tr.Commit();
                 }
-                selectFile_WPF.Information_Info.Text = "载入成功"+successNum+"个,载入失败"+ExceptionNum+"个!";          
+                selectFile_WPF.Information_Info.Text = "载入成功"+successNum+"个,载入失败"+failedNum+"个!";          
                 // Runs only when no exception occurs; an error earlier leaves the saved files in
                 // the folder.
                 Clear_Files(folderPath);
