@@ -82,8 +82,8 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
                     foreach (Family item in familyList)
                     {
                         Document familyDoc = fileDoc.EditFamily(item);
-                        string title = folderPath + "\\" + item.Name;
-                        if (File.Exists(title))
+                        string familyPath = folderPath + "\\" + item.Name;
+                        if (File.Exists(familyPath))
                         {
                             familyDoc.Close(false);
                             continue;
@@ -96,18 +96,18 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
                             selectFile_WPF.Information_Info.Text = "正在获取目标文件的第"+num+"个"+ family;
                             try
                             {
-                                familyDoc.SaveAs(title);
+                                familyDoc.SaveAs(familyPath);
                             }
                             finally
                             {
                                 familyDoc.Close(false);
                             }
-                            paths.Add(title);
+                            paths.Add(familyPath);
                         }
                     }
                 }
                 int successNum = 0;
-                int ExceptionNum = 0;
+                int failedNum = 0;
                 int familynums = 0;
                 // All loads share one transaction and are committed together. LoadFamily returns
                 // false instead of throwing when a family is not loaded, so those are counted
@@ -119,19 +119,19 @@ namespace MedicalAutoDesign.Test1.ProjectDelivery.cmd
                     {
                         familynums++;
                         selectFile_WPF.Information_Info.Text = "正在载入第" + familynums + "个族" ;
-                        bool flags = Doc.LoadFamily(item);
-                        if(flags)
+                        bool loaded = Doc.LoadFamily(item);
+                        if(loaded)
                         {
                             successNum++;
                         }
                         else
                         {
-                            ExceptionNum++;
+                            failedNum++;
                         }
                     }
                     tr.Commit();
                 }
-                selectFile_WPF.Information_Info.Text = "载入成功"+successNum+"个,载入失败"+ExceptionNum+"个!";          
+                selectFile_WPF.Information_Info.Text = "载入成功"+successNum+"个,载入失败"+failedNum+"个!";          
                 // Runs only when no exception occurs; an error earlier leaves the saved files in
                 // the folder.
                 Clear_Files(folderPath);
