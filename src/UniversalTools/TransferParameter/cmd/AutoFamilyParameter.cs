@@ -42,10 +42,10 @@ namespace UniversalTools.TransferParameter.cmd
         /// Returns the full paths of every file under the folder, searched recursively, whose name
         /// contains ".rfa".
         /// </summary>
-        public string[] GetFamilyFiles(string fileName)
+        public string[] GetFamilyFiles(string folderPath)
         {
             List<string> lstPathFile = new List<string>();
-            ForeachFile(fileName, ".rfa", ref lstPathFile);
+            ForeachFile(folderPath, ".rfa", ref lstPathFile);
             return lstPathFile.ToArray();
         }
 
@@ -53,23 +53,23 @@ namespace UniversalTools.TransferParameter.cmd
         /// Foreach all folder or files
         /// </summary>
         /// <param name="filePathByForeach">file directory main .</param>
-        /// <param name="split">file extensions</param>
+        /// <param name="extension">file extensions</param>
         /// <param name="results">it's all the files .</param>
-        public static void ForeachFile(string filePathByForeach, string split, ref List<string> results)
+        public static void ForeachFile(string filePathByForeach, string extension, ref List<string> results)
         {
             DirectoryInfo dirInfo = new DirectoryInfo(filePathByForeach);
-            DirectoryInfo[] dirt = dirInfo.GetDirectories();
+            DirectoryInfo[] subDirectories = dirInfo.GetDirectories();
             FileInfo[] fileArray = dirInfo.GetFiles();
             foreach (FileInfo file in fileArray)
             {
-                if (file.Name.Contains(split))
+                if (file.Name.Contains(extension))
                 {
                     results.Add(file.DirectoryName + "\\" + file.Name);
                 }
             }
-            foreach (DirectoryInfo item in dirt)
+            foreach (DirectoryInfo item in subDirectories)
             {
-                ForeachFile(item.FullName, split, ref results);
+                ForeachFile(item.FullName, extension, ref results);
             }
         }
 
@@ -112,7 +112,7 @@ namespace UniversalTools.TransferParameter.cmd
 
                     }
                 }
-                string[] files = GetFamilyFiles(fileRead.filePaths);//Get the family files under the folder
+                string[] files = GetFamilyFiles(fileRead.folderPath);//Get the family files under the folder
                 foreach (string file in files)
                 {
                     Document currFamilyDoc = null;
@@ -128,7 +128,6 @@ namespace UniversalTools.TransferParameter.cmd
                             transGroup.Start();
                             FamilyManager currFamilyManager = currFamilyDoc.FamilyManager;
                             FamilyParameterSet currParameters = currFamilyManager.Parameters;
-                            FamilyType currType = currFamilyManager.CurrentType;
                             foreach (var item in parameters)
                             {
                                 string name = item.Name;
@@ -232,7 +231,7 @@ namespace UniversalTools.TransferParameter.cmd
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
             ExcelPackage excelPackage = new ExcelPackage(fs);
             excelPackage.Compatibility.IsWorksheets1Based = false;
-            ExcelWorksheet sheet = excelPackage.Workbook.Worksheets[(sheetIndex)];
+            ExcelWorksheet sheet = excelPackage.Workbook.Worksheets[sheetIndex];
             try
             {
                 for (int i = start; i <= sheet.Dimension.End.Row; i++)
@@ -332,7 +331,7 @@ namespace UniversalTools.TransferParameter.cmd
         //读取rfa文件参数的值
         public FamilyParameterSet ReadValue(string familyFilePath, out FamilyType currType, out Document currFamilyDoc)
         {
-            currFamilyDoc = ((Autodesk.Revit.UI.ExternalCommandData)this.commandData).Application.Application.OpenDocumentFile(familyFilePath);
+            currFamilyDoc = this.commandData.Application.Application.OpenDocumentFile(familyFilePath);
             FamilyManager currFamilyManager = currFamilyDoc.FamilyManager;
             FamilyParameterSet currParameters = currFamilyManager.Parameters;
             currType = currFamilyManager.CurrentType;

@@ -113,7 +113,7 @@ namespace UniversalTools.TransferParameter.cmd
         public FamilyParameterSet ReadValue(out FamilyType currType, out Document currFamilyDoc)
         {
             string familyFilePath = selectionFile.filePath;
-            currFamilyDoc = ((Autodesk.Revit.UI.ExternalCommandData)this.commandData).Application.Application.OpenDocumentFile(familyFilePath);
+            currFamilyDoc = this.commandData.Application.Application.OpenDocumentFile(familyFilePath);
             FamilyManager currFamilyManager = currFamilyDoc.FamilyManager;
             FamilyParameterSet currParameters = currFamilyManager.Parameters;
             currType = currFamilyManager.CurrentType;

@@ -13,9 +13,9 @@ namespace UniversalTools.TransferParameter.form
     public partial class FileRead : Window
     {
         /// <summary>
-        /// Holds one folder path chosen in the folder dialog, despite the plural name.
+        /// Holds the folder path chosen in the folder dialog.
         /// </summary>
-        public string filePaths;       //rfa文件 路径
+        public string folderPath;       //rfa文件 路径
         public string excelfilePath;     //excel 路径
         private ExternalEventPro externalEvent;
         private AutoFamilyParameter autoFamilyParameter;
@@ -36,7 +36,7 @@ namespace UniversalTools.TransferParameter.form
                 // SelectedPath is taken only when the user confirms; a cancel keeps the folder
                 // chosen before.
                 if (m_Dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-                    filePaths = m_Dialog.SelectedPath;
+                    folderPath = m_Dialog.SelectedPath;
             }
             catch (Exception ex)
             {
@@ -67,7 +67,7 @@ namespace UniversalTools.TransferParameter.form
             {
                 // The dialog allows a single selection by default, so the first name is the chosen
                 // file.
-                excelfilePath = m_Dialog.FileNames.First().ToString();
+                excelfilePath = m_Dialog.FileNames.First();
             }
             }
             catch(Exception ex)

@@ -31,7 +31,7 @@ namespace UniversalTools.TransferParameter.form
             if (result == true)
             {
                 // The path is also shown in the text box so the user can see the choice.
-                filePath = m_Dialog.FileNames.First().ToString();
+                filePath = m_Dialog.FileNames.First();
                 directoryAddress.Text = filePath;
             }
         }
