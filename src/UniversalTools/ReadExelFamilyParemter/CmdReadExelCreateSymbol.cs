@@ -173,8 +173,8 @@ namespace UniversalTools.ReadExelFamilyParemter
                     {
                         continue;
                     }
-                    CableTrayType temp = CreateTrunking(colNum[i], colName[i], colSize[i], colHeight[i]);
-                    NewTrunkingTypes.Add(temp);
+                    CableTrayType trunkingType = CreateTrunking(colNum[i], colName[i], colSize[i], colHeight[i]);
+                    NewTrunkingTypes.Add(trunkingType);
                 }
                 // The reported count is the number of rows with a code. It includes entries where
                 // CreateTrunking returned null because the name already existed.
@@ -198,8 +198,8 @@ namespace UniversalTools.ReadExelFamilyParemter
         public CableTrayType CreateTrunking(string num, string name, string size, string height)
         {
             CableTrayType NewTrunkingType = null;
-            Type[] b = { typeof(CableTrayType) };
-            List<CableTrayType> types = JtFilter.GetFilter(Doc, b).Select(x => x as CableTrayType).ToList();
+            Type[] filterTypes = { typeof(CableTrayType) };
+            List<CableTrayType> types = JtFilter.GetFilter(Doc, filterTypes).Select(x => x as CableTrayType).ToList();
             //表格中的信息
             string TypeNme = num + "-" + name + "-" + size;
             if (types.Count > 0)
@@ -214,7 +214,6 @@ namespace UniversalTools.ReadExelFamilyParemter
                     // New types are duplicated from whichever cable tray type the filter returns
                     // first, so they inherit its other settings.
                     CableTrayType baseType = types.First();
-                    string[] type = size.Split('*');
                     // Each created type gets its own transaction, so types committed before a
                     // failure stay in the model.
                     using (Transaction transction = new Transaction(Doc, "复制类型"))
@@ -284,9 +283,9 @@ namespace UniversalTools.ReadExelFamilyParemter
                     string tableName = mSchemaTable.Rows[0][2].ToString();
                     string strExce = string.Format("SELECT * FROM [{0}]", tableName);
                     MessageBox.Show(tableName);
-                    OleDbDataAdapter Temp = new OleDbDataAdapter(strExce, connStr);
+                    OleDbDataAdapter adapter = new OleDbDataAdapter(strExce, connStr);
                     DataSet ds = new DataSet();
-                    Temp.Fill(ds);
+                    adapter.Fill(ds);
 
                     data = ds.Tables[0];
                 }

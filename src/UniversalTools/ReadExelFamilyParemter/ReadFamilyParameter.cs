@@ -51,11 +51,10 @@ namespace UniversalTools.ReadExelFamilyParemter
             try
             {
                 var excelPath = selectExel.filePath;
-                var familyName = Path.GetFileNameWithoutExtension(Doc.PathName);
-                var filePath = Path.GetDirectoryName(Doc.PathName);
+                var familyFolder = Path.GetDirectoryName(Doc.PathName);
 
                 // The asset-card template ships with the add-in under the program folder.
-                var path = BPath.ProgramPath + "\\ReadExelFamilyParemter\\TX-CCTV系统-XX设备.xls";
+                var templatePath = BPath.ProgramPath + "\\ReadExelFamilyParemter\\TX-CCTV系统-XX设备.xls";
 
                 #region 读取数据
                 int sheetNum = 0;
@@ -364,8 +363,8 @@ namespace UniversalTools.ReadExelFamilyParemter
 
                     // The output file goes beside the family file and is named from the system
                     // category and the family name. An existing file with that name is overwritten.
-                    var ExcelPathAddress = filePath + "\\TX-" + infoSystem + "-" + Path.GetFileNameWithoutExtension(Doc.PathName) + ".xls";
-                    WriteExcel(path, ExcelPathAddress, list);
+                    var ExcelPathAddress = familyFolder + "\\TX-" + infoSystem + "-" + Path.GetFileNameWithoutExtension(Doc.PathName) + ".xls";
+                    WriteExcel(templatePath, ExcelPathAddress, list);
 
                     RevitShowMessage.ShowDebug(TaskDialog, "提取参数成功！");
                     #endregion
@@ -412,9 +411,9 @@ namespace UniversalTools.ReadExelFamilyParemter
                             
                             // Dimension is null on a sheet with no cells, which makes this line
                             // throw.
-                            for (int value = 5; value <= worksheet.Dimension.End.Row; value++)
+                            for (int row = 5; row <= worksheet.Dimension.End.Row; row++)
                             {
-                              ExcelRange range = worksheet.Cells[value, columnIndex];
+                              ExcelRange range = worksheet.Cells[row, columnIndex];
                                 if (range != null && range.Value != null)//指定行不为空
                                 {
                                     listresult.Add(range.Value.ToString());//加到list<>中

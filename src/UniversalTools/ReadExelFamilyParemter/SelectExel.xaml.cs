@@ -28,11 +28,11 @@ namespace UniversalTools.ReadExelFamilyParemter
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            OpenFileDialog FBD = new OpenFileDialog();
-            FBD.Filter = "Excel文件|*.xls;*.xlsx";
-            if (FBD.ShowDialog() == true)
+            OpenFileDialog dialog = new OpenFileDialog();
+            dialog.Filter = "Excel文件|*.xls;*.xlsx";
+            if (dialog.ShowDialog() == true)
             {
-                filePath = FBD.FileNames.First().ToString();
+                filePath = dialog.FileNames.First();
                 directoryAddress.Text = filePath;
             }
         }

@@ -33,7 +33,7 @@ namespace UniversalTools.ReadExelCreateSymbol.form
             {
 
                 // Multiselect is off, so FileNames holds exactly one path after OK.
-                filePath = openFileDialog.FileNames.First().ToString();
+                filePath = openFileDialog.FileNames.First();
                 directoryAddress.Text = filePath;
 
             }
