@@ -35,7 +35,7 @@ namespace UniversalTools.ModelRefinement
             seleExcel = new SeleExcel(this, externalEvent)
             {
                 WindowStartupLocation = WindowStartupLocation.CenterScreen
-            }; ;
+            };
             seleExcel.SetWinOwner();
             // Show, not ShowDialog: DoWork returns at once and the window stays open; SetValue
             // runs later when the event fires.
@@ -57,30 +57,30 @@ namespace UniversalTools.ModelRefinement
                 int sheetIndex = 0;
 
                 //列编号
-                int columnIndex = 1;
+                int categoryColumn = 1;
 
-                int columnIndex2 = 2;
+                int nameColumn = 2;
 
-                int columnIndex3 = 3;
+                int valueColumn = 3;
 
-                int columnIndex4 = 4;
+                int conditionColumn = 4;
 
                 // All four columns are read independently; a blank cell reads as an empty string
                 // in its place, so index i is the same sheet row in every list.
-                List<string> categoryList = GetExcelColumnValue(path, sheetIndex, columnIndex);
+                List<string> categoryList = GetExcelColumnValue(path, sheetIndex, categoryColumn);
 
-                List<string> nameList = GetExcelColumnValue(path, sheetIndex, columnIndex2);
+                List<string> nameList = GetExcelColumnValue(path, sheetIndex, nameColumn);
 
-                List<string> valueList = GetExcelColumnValue(path, sheetIndex, columnIndex3);
+                List<string> valueList = GetExcelColumnValue(path, sheetIndex, valueColumn);
 
-                List<string> ConditionList = GetExcelColumnValue(path, sheetIndex, columnIndex4);
+                List<string> ConditionList = GetExcelColumnValue(path, sheetIndex, conditionColumn);
 
                 // Every list runs to the sheet's last used row, so all four have this count.
-                int xismaxrow = categoryList.Count;
+                int rowCount = categoryList.Count;
 
                 List<ParameterInformation> VOList = new List<ParameterInformation>();
 
-                for (int i = 0; i < xismaxrow; i++)
+                for (int i = 0; i < rowCount; i++)
                 {
                     // A row with a blank first column names no element and is left out.
                     if (categoryList[i] == "")
@@ -352,18 +352,18 @@ namespace UniversalTools.ModelRefinement
         public bool CreateParmValue(List<Element> elements, List<Category> elemCat, string name, string value)
         {
             //生成私有参数文件目录
-            string dirPath = @"D:\logPro.txt";
-            if (System.IO.File.Exists(dirPath))
+            string sharedParameterFile = @"D:\logPro.txt";
+            if (System.IO.File.Exists(sharedParameterFile))
             {
             }
             else
             {
                 // This file is set as the application's shared parameter file, replacing whatever
                 // the user had set; it must exist before opening.
-                System.IO.File.WriteAllLines(dirPath, new List<string>());
+                System.IO.File.WriteAllLines(sharedParameterFile, new List<string>());
             }
             Autodesk.Revit.ApplicationServices.Application app = UIDoc.Application.Application;
-            app.SharedParametersFilename = dirPath;
+            app.SharedParametersFilename = sharedParameterFile;
             using (TransactionGroup transGroup = new TransactionGroup(Doc, "项目参数"))
             {
                 transGroup.Start();
@@ -493,22 +493,22 @@ namespace UniversalTools.ModelRefinement
         /// </summary>
         /// <param name="parameterName"></param>
         /// <param name="parameterValue"></param>
-        /// <param name="elementType"></param>
+        /// <param name="element"></param>
         /// <returns></returns>
-        public void SetParamValue(string parameterName, string parameterValue, Element elementType)
+        public void SetParamValue(string parameterName, string parameterValue, Element element)
         {
             try
             {
                 // First throws when no parameter has this name; the catch shows the element id
                 // instead.
-                if (elementType.GetParameters(parameterName).First() != null && !elementType.GetParameters(parameterName).First().IsReadOnly)
+                if (element.GetParameters(parameterName).First() != null && !element.GetParameters(parameterName).First().IsReadOnly)
                 {
-                    elementType.GetParameters(parameterName).First().Set(parameterValue);
+                    element.GetParameters(parameterName).First().Set(parameterValue);
                 }
             }
             catch (Exception)
             {
-                TaskDialog.Show("Set Parameter Value Error", "不存在该参数：" + parameterName + "\n" + elementType.Id);
+                TaskDialog.Show("Set Parameter Value Error", "不存在该参数：" + parameterName + "\n" + element.Id);
 
             }
         }
@@ -537,7 +537,7 @@ namespace UniversalTools.ModelRefinement
                 package = new OfficeOpenXml.ExcelPackage(fs);
                 package.Compatibility.IsWorksheets1Based = false;
                 // Indexed by the sheetIndex passed in; the caller passes 0 for the first sheet.
-                sheet = (package.Workbook.Worksheets)[sheetIndex];
+                sheet = package.Workbook.Worksheets[sheetIndex];
                 // Data starts on row 3; rows 1-2 are headers. Dimension is null on an empty sheet
                 // and throws here.
                 for (int line = 3; line <= sheet.Dimension.End.Row; line++)

@@ -45,9 +45,9 @@ namespace UniversalTools.ModelRefinement
             if (dialog.ShowDialog() == true)
             {
                 //返回选中文件的路径
-                filePath = dialog.FileNames.First().ToString();
+                filePath = dialog.FileNames.First();
                 directoryAddress.Text = filePath;
-            };
+            }
 
         }
 
