@@ -67,12 +67,12 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
                 // as dimensions, are ignored.
                 if (Doc.GetElement(elementId) is DetailCurve)
                 {
-                    modelCurve_List.Add((Doc.GetElement(elementId)) as DetailCurve);
+                    detailCurves.Add(Doc.GetElement(elementId) as DetailCurve);
                 }
             }
         }
 
-        List<DetailCurve> modelCurve_List = new List<DetailCurve>();
+        List<DetailCurve> detailCurves = new List<DetailCurve>();
         /// <summary>
         /// 获取线
         /// </summary>
@@ -80,8 +80,8 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
         {
             // A fresh list per drawing session keeps curves from an earlier column out of the next
             // profile.
-            modelCurve_List = new List<DetailCurve>();
-            modelCurve_List.Clear();
+            detailCurves = new List<DetailCurve>();
+            detailCurves.Clear();
             // PostCommand only queues the line tool, which starts after this method returns, so
             // the DocumentChanged handler below is what captures the lines the user draws.
             commandData.Application.PostCommand(Autodesk.Revit.UI.RevitCommandId.LookupPostableCommandId(Autodesk.Revit.UI.PostableCommand.DetailLine));
@@ -104,16 +104,16 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
             try
             {
                 Family family = null;
-                FamilySymbol familySymbol2 = null;
+                FamilySymbol familySymbol = null;
                 // The profile is exactly the curves drawn since GetColumnLine; with no curves the
                 // extrusion call below throws and the catch reports it.
-                List<Autodesk.Revit.DB.Curve> families = modelCurve_List.Select(x => x.GetCurve()).ToList();
+                List<Autodesk.Revit.DB.Curve> curves = detailCurves.Select(x => x.GetCurve()).ToList();
 
                 string path = BPath.ProgramPath + @"\SpecialShapedColumnFamily\file\公制结构柱16.rft";
 
                 familyDoc = commandData.Application.Application.NewFamilyDocument(path);
                 FamilyManager familyManager = familyDoc.FamilyManager;
-                bool isFullAsset = false;
+                bool isInstance = false;
                 FamilyParameter familyParameter = null;
                 using (Transaction transaction2 = new Transaction(familyDoc, "创建异形柱"))
                 {
@@ -122,7 +122,7 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
 
                     // Created before the geometry so it can later be bound to the extrusion's
                     // material in the same family document.
-                    familyParameter = familyManager.AddParameter("材质", BuiltInParameterGroup.PG_MATERIALS, ParameterType.Material, isFullAsset);  //特性参数
+                    familyParameter = familyManager.AddParameter("材质", BuiltInParameterGroup.PG_MATERIALS, ParameterType.Material, isInstance);  //特性参数
 
                     transaction2.Commit();
                 }
@@ -130,13 +130,13 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
 
                 // The curves must form a closed, end-to-end loop for NewExtrusion, so they are
                 // reordered into drawing sequence first.
-                families.LineGroupSorting();
+                curves.LineGroupSorting();
 
                 CurveArrArray curveArrs = new CurveArrArray();
 
                 CurveArray curveArray = new CurveArray();
 
-                foreach (var item in families)
+                foreach (var item in curves)
                 {
                     curveArray.Append(item);
                 }
@@ -188,7 +188,7 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
                 }
 
                 //设置标注
-                Reference reference1 = null;
+                Reference topFaceReference = null;
                 Options opt = new Options();
                 opt.ComputeReferences = true;
                 opt.DetailLevel = ViewDetailLevel.Fine;
@@ -204,20 +204,20 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
                             // if several match, the last one wins.
                             if (face.ComputeNormal(new UV(0, 0)).IsAlmostEqualTo(new XYZ(0, 0, 1)))
                             {
-                                reference1 = face.Reference;
+                                topFaceReference = face.Reference;
                             }
 
                         }
                     }
                 }
-                Reference reference2 = new Reference(Ref_T);
+                Reference topLevelReference = new Reference(Ref_T);
                 using (Transaction transaction4 = new Transaction(familyDoc, "创建异形柱"))
                 {
                     transaction4.Start();
                     transaction4.HandleError();
 
                     //创建对齐尺寸,创建之前更新视图
-                    Dimension dimension = familyDoc.FamilyCreate.NewAlignment(Ref_Front, reference2, reference1);
+                    Dimension dimension = familyDoc.FamilyCreate.NewAlignment(Ref_Front, topLevelReference, topFaceReference);
                     dimension.IsLocked = true;
                     familyDoc.Regenerate();
                     transaction4.Commit();
@@ -255,8 +255,7 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
                 {
                     familiesCount++;
                 }
-                string nameNum = familiesCount.ToString();
-                string name = "异形柱 - " + nameNum;
+                string name = "异形柱 - " + familiesCount;
 
 
 
@@ -267,13 +266,13 @@ namespace UniversalTools.SpecialShapedColumnFamily.cmd
 
                     family.Name = name;
 
-                    familySymbol2 = (Doc.GetElement(family.GetFamilySymbolIds().First()) as FamilySymbol);
+                    familySymbol = Doc.GetElement(family.GetFamilySymbolIds().First()) as FamilySymbol;
 
-                    familySymbol2.Name = name;
+                    familySymbol.Name = name;
 
                     // The sketch lines are deleted only after the family is loaded, so they are
                     // kept if any earlier step fails.
-                    Doc.Delete(modelCurve_List.Select(x => x.Id).ToList());
+                    Doc.Delete(detailCurves.Select(x => x.Id).ToList());
 
                     transaction.Commit();
                 }
