@@ -231,8 +231,8 @@ namespace UniversalTools
             var d = p1.X;
             var e = p2.Y;
             var f = p2.X;
-            var x = p.Y;
-            var x1 = p.X;
+            var py = p.Y;
+            var px = p.X;
 
             var a2 = Math.Pow(a, 2);
             var b2 = Math.Pow(b, 2);
@@ -247,8 +247,8 @@ namespace UniversalTools
             var cf = c * f;
             var ab = a * b;
 
-            var y1_ = (b2 * x + ab * x1 - a * df + a * cf) / a2_b2;
-            var x1_ = (a2 * x1 + ab * x - b * cf + b * df) / a2_b2;
+            var y1_ = (b2 * py + ab * px - a * df + a * cf) / a2_b2;
+            var x1_ = (a2 * px + ab * py - b * cf + b * df) / a2_b2;
             XYZ point = new XYZ(x1_, y1_, p1.Z);
             return point;
         }
@@ -340,9 +340,9 @@ namespace UniversalTools
             }
             return flag;
         }
-        private Element br(Reference x)
+        private Element GetElement(Reference reference)
         {
-            return Doc.GetElement(x);
+            return Doc.GetElement(reference);
         }
 
         public class DetailCurveSelectionFilter : ISelectionFilter
