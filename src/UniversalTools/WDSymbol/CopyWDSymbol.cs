@@ -12,31 +12,18 @@ namespace UniversalTools.WDSymbol
     public class CopyWDSymbol : YjBaseCommand
     {
         /// <summary>
-        /// Collects every window instance and every door instance in the document.
+        /// Collects every window instance in the document.
         /// </summary>
         public override Result DoWork(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             List<FamilyInstance> windows =
                 new FilteredElementCollector(Doc).OfCategory(BuiltInCategory.OST_Windows).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().ToList<FamilyInstance>();
-            List<FamilyInstance> doors =
-                new FilteredElementCollector(Doc).OfCategory(BuiltInCategory.OST_Doors).OfClass(typeof(FamilyInstance)).Cast<FamilyInstance>().ToList<FamilyInstance>();
 
             //复制单扇窗,替换为双扇窗
             string nameSingleW = ObnoRex.RevitCommon.ElementFilters.Windows.WindowNames.Window1515;
-            string nameDoubleW1 = ObnoRex.RevitCommon.ElementFilters.Windows.WindowNames.Window21019;
-            string nameDoubleW2 = ObnoRex.RevitCommon.ElementFilters.Windows.WindowNames.Window21015;
 
             // First throws when no window has the single-window name.
-            FamilySymbol oldWindow = windows.Where(x => x.Name.Equals(nameSingleW)).Select(x => x.Symbol).First();
-
-            List<string> ss = new List<string>()
-            {
-                "M1616",
-                "M1616",
-                "M1616",
-                "M1616",
-                "M1616",
-            };
+            windows.Where(x => x.Name.Equals(nameSingleW)).Select(x => x.Symbol).First();
 
         return Result.Succeeded;
         }

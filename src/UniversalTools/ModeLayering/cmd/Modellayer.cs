@@ -14,9 +14,6 @@ namespace UniversalTools.ModeLayering.cmd
     {
         public override Result DoWork(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            Type[] types = new Type[] { typeof(Level) };
-            // Levels are collected but not used yet; the command changes nothing.
-            List<Level> levels = JtFilter.GetFilter(Doc, types).Select(x => x as Level).ToList();
             return Result.Succeeded;
         }
     }

@@ -176,8 +176,6 @@ namespace UniversalTools.RevitBaseInfo.Cmd
 
                     StringBuilder sb = new StringBuilder();
 
-                    Dictionary<string, string> CheckOKDict = new Dictionary<string, string>();
-
 
                     foreach (var item in projectInfoGUID2)
                     {
@@ -193,8 +191,6 @@ namespace UniversalTools.RevitBaseInfo.Cmd
 
                             if (item.Value != "" && item.Value.Equals(item1.Value))
                             {
-                                // Only the last match is kept for each file from the second set.
-                                CheckOKDict[item.Key] = item1.Key;
                                 sb.AddLine("\n文件名称：\n" + item.Key + "^^^" + item.Value + "\n" + item1.Key + "^^^" + item.Value + "\n");
                             }
 
