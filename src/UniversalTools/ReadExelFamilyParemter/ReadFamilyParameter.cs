@@ -311,25 +311,25 @@ namespace UniversalTools.ReadExelFamilyParemter
                         // Parameters are looked up by their definition's name (built-in parameters
                         // have no element). FirstOrDefault gives null when the family lacks that
                         // name, and FamilyManager.Set then fails inside the transaction.
-                        FamilyParameter param1 = lsFpsAll.Where(x => x.Definition.Name.Equals("物资编码")).FirstOrDefault();
-                        FamilyParameter param2 = lsFpsAll.Where(x => x.Definition.Name.Equals("构件名称")).FirstOrDefault();
-                        FamilyParameter param3 = lsFpsAll.Where(x => x.Definition.Name.Equals("规格、型号")).FirstOrDefault();
-                        FamilyParameter param4 = lsFpsAll.Where(x => x.Definition.Name.Equals("安装时间")).FirstOrDefault();
-                        FamilyParameter param5 = lsFpsAll.Where(x => x.Definition.Name.Equals("生产厂家")).FirstOrDefault();
-                        FamilyParameter param6 = lsFpsAll.Where(x => x.Definition.Name.Equals("设备供货商")).FirstOrDefault();
-                        FamilyParameter param7 = lsFpsAll.Where(x => x.Definition.Name.Equals("系统类别")).FirstOrDefault();
-                        FamilyParameter param8 = lsFpsAll.Where(x => x.Definition.Name.Equals("空间位置")).FirstOrDefault();
-                        FamilyParameter param9 = lsFpsAll.Where(x => x.Definition.Name.Equals("移交时间")).FirstOrDefault();
+                        FamilyParameter materialCodeParam = lsFpsAll.Where(x => x.Definition.Name.Equals("物资编码")).FirstOrDefault();
+                        FamilyParameter componentNameParam = lsFpsAll.Where(x => x.Definition.Name.Equals("构件名称")).FirstOrDefault();
+                        FamilyParameter modelParam = lsFpsAll.Where(x => x.Definition.Name.Equals("规格、型号")).FirstOrDefault();
+                        FamilyParameter installTimeParam = lsFpsAll.Where(x => x.Definition.Name.Equals("安装时间")).FirstOrDefault();
+                        FamilyParameter manufacturerParam = lsFpsAll.Where(x => x.Definition.Name.Equals("生产厂家")).FirstOrDefault();
+                        FamilyParameter supplierParam = lsFpsAll.Where(x => x.Definition.Name.Equals("设备供货商")).FirstOrDefault();
+                        FamilyParameter systemCategoryParam = lsFpsAll.Where(x => x.Definition.Name.Equals("系统类别")).FirstOrDefault();
+                        FamilyParameter locationParam = lsFpsAll.Where(x => x.Definition.Name.Equals("空间位置")).FirstOrDefault();
+                        FamilyParameter handoverTimeParam = lsFpsAll.Where(x => x.Definition.Name.Equals("移交时间")).FirstOrDefault();
 
-                        famMgr.Set(param1, Box);
-                        famMgr.Set(param2, Name);
-                        famMgr.Set(param3, num);
-                        famMgr.Set(param4, ZJTime);
-                        famMgr.Set(param5, ManagerFjs);
-                        famMgr.Set(param6, ManagerSwr);
-                        famMgr.Set(param7, infoSystem);
-                        famMgr.Set(param8, Location);
-                        famMgr.Set(param9, ZJUnit);
+                        famMgr.Set(materialCodeParam, Box);
+                        famMgr.Set(componentNameParam, Name);
+                        famMgr.Set(modelParam, num);
+                        famMgr.Set(installTimeParam, ZJTime);
+                        famMgr.Set(manufacturerParam, ManagerFjs);
+                        famMgr.Set(supplierParam, ManagerSwr);
+                        famMgr.Set(systemCategoryParam, infoSystem);
+                        famMgr.Set(locationParam, Location);
+                        famMgr.Set(handoverTimeParam, ZJUnit);
 
                         transaction.Commit();
                     }
