@@ -155,7 +155,7 @@ namespace UniversalTools.ModelRefinement
                                 //筛选满足条件的房间
                                 roomList = roomList.Where(x => conds.Contains(JtRoom.GetName(x))).ToList();
                             }
-                            List<Element> vesselmen = new List<Element>();
+                            List<Element> matchedElements = new List<Element>();
 
                             //获取对应的墙构件
                             if (categoryCont.Contains("面层"))
@@ -164,22 +164,22 @@ namespace UniversalTools.ModelRefinement
                                 Type[] types1 = new Type[] { typeof(Wall) };
                                 if (isAll)
                                 {
-                                    List<Wall> vesselmenList1 = JtFilter.GetFilter(Doc, types1).Cast<Wall>().Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
-                                    vesselmen.AddRange(vesselmenList1.Cast<Element>().ToList());
+                                    List<Wall> walls = JtFilter.GetFilter(Doc, types1).Cast<Wall>().Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
+                                    matchedElements.AddRange(walls.Cast<Element>().ToList());
                                 }
                                 else
                                 {
                                     foreach (Room ro in roomList)
                                     {
-                                        List<Wall> vesselmenList1 = new List<Wall>();
+                                        List<Wall> walls = new List<Wall>();
                                         // Walls come from room boundaries, so a wall shared by two
                                         // listed rooms is added twice; the value is simply set
                                         // twice.
-                                        JtRoom.GetBoundsIsWall(ro, Doc).ForEach(x => vesselmenList1.AddRange(x));
-                                        vesselmenList1 = vesselmenList1.Where(x => x.Name.Equals(categoryCont)).ToList();
-                                        if (vesselmenList1.Count > 0)
+                                        JtRoom.GetBoundsIsWall(ro, Doc).ForEach(x => walls.AddRange(x));
+                                        walls = walls.Where(x => x.Name.Equals(categoryCont)).ToList();
+                                        if (walls.Count > 0)
                                         {
-                                            vesselmen.AddRange(vesselmenList1.Cast<Element>().ToList());
+                                            matchedElements.AddRange(walls.Cast<Element>().ToList());
                                         }
                                     }
                                 }
@@ -191,17 +191,17 @@ namespace UniversalTools.ModelRefinement
                                 //如果是全部构件就收集所有构件
                                 if (isAll)
                                 {
-                                    List<Floor> vesselmenList1 = JtFilter.GetFilter(Doc, types1).Cast<Floor>().Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
-                                    vesselmen.AddRange(vesselmenList1.Cast<Element>().ToList());
+                                    List<Floor> floors = JtFilter.GetFilter(Doc, types1).Cast<Floor>().Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
+                                    matchedElements.AddRange(floors.Cast<Element>().ToList());
                                 }
                                 else
                                 {
                                     foreach (Room ro in roomList)
                                     {
                                         Floor floor = GetFloorByRoom(Doc, ro, false);
-                                        if (floor != null && !vesselmen.Contains(floor))
+                                        if (floor != null && !matchedElements.Contains(floor))
                                         {
-                                            vesselmen.Add(floor);
+                                            matchedElements.Add(floor);
                                         }
                                     }
                                 }
@@ -211,32 +211,32 @@ namespace UniversalTools.ModelRefinement
                                 Type[] types1 = new Type[] { typeof(Floor) };
                                 if (isAll)
                                 {
-                                    List<Floor> vesselmenList1 = JtFilter.GetFilter(Doc, types1).Cast<Floor>().Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
-                                    vesselmen.AddRange(vesselmenList1.Cast<Element>().ToList());
+                                    List<Floor> floors = JtFilter.GetFilter(Doc, types1).Cast<Floor>().Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
+                                    matchedElements.AddRange(floors.Cast<Element>().ToList());
                                 }
                                 else
                                 {
                                     foreach (Room ro in roomList)
                                     {
                                         Floor floor = GetFloorByRoom(Doc, ro, true);
-                                        if (floor != null && !vesselmen.Contains(floor))
+                                        if (floor != null && !matchedElements.Contains(floor))
                                         {
-                                            vesselmen.Add(floor);
+                                            matchedElements.Add(floor);
                                         }
                                     }
                                 }
                             }
                             // Names that contain none of the three keywords leave this list empty
                             // and the row is skipped without counting.
-                            if (vesselmen.Count > 0)
+                            if (matchedElements.Count > 0)
                             {
                                 //筛选名称匹配的构件
-                                vesselmen = vesselmen.Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
-                                if (vesselmen.Count == 0)
+                                matchedElements = matchedElements.Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
+                                if (matchedElements.Count == 0)
                                 {
                                     continue;
                                 }
-                                CreateParmValue(vesselmen, new List<Category>() { vesselmen.First().Category }, name, value);
+                                CreateParmValue(matchedElements, new List<Category>() { matchedElements.First().Category }, name, value);
                                 number++;
                             }
                         }
