@@ -35,7 +35,7 @@ namespace UniversalTools.ModelRefinement
             seleExcel = new SeleExcel(this, externalEvent)
             {
                 WindowStartupLocation = WindowStartupLocation.CenterScreen
-            }; ;
+            };
             seleExcel.SetWinOwner();
             // Show, not ShowDialog: DoWork returns at once and the window stays open; SetValue
             // runs later when the event fires.
@@ -57,30 +57,30 @@ namespace UniversalTools.ModelRefinement
                 int sheetIndex = 0;
 
                 //列编号
-                int columnIndex = 1;
+                int categoryColumn = 1;
 
-                int columnIndex2 = 2;
+                int nameColumn = 2;
 
-                int columnIndex3 = 3;
+                int valueColumn = 3;
 
-                int columnIndex4 = 4;
+                int conditionColumn = 4;
 
                 // All four columns are read independently; a blank cell reads as an empty string
                 // in its place, so index i is the same sheet row in every list.
-                List<string> categoryList = GetExcelColumnValue(path, sheetIndex, columnIndex);
+                List<string> categoryList = GetExcelColumnValue(path, sheetIndex, categoryColumn);
 
-                List<string> nameList = GetExcelColumnValue(path, sheetIndex, columnIndex2);
+                List<string> nameList = GetExcelColumnValue(path, sheetIndex, nameColumn);
 
-                List<string> valueList = GetExcelColumnValue(path, sheetIndex, columnIndex3);
+                List<string> valueList = GetExcelColumnValue(path, sheetIndex, valueColumn);
 
-                List<string> ConditionList = GetExcelColumnValue(path, sheetIndex, columnIndex4);
+                List<string> ConditionList = GetExcelColumnValue(path, sheetIndex, conditionColumn);
 
                 // Every list runs to the sheet's last used row, so all four have this count.
-                int xismaxrow = categoryList.Count;
+                int rowCount = categoryList.Count;
 
                 List<ParameterInformation> VOList = new List<ParameterInformation>();
 
-                for (int i = 0; i < xismaxrow; i++)
+                for (int i = 0; i < rowCount; i++)
                 {
                     // A row with a blank first column names no element and is left out.
                     if (categoryList[i] == "")
@@ -155,7 +155,7 @@ namespace UniversalTools.ModelRefinement
                                 //筛选满足条件的房间
                                 roomList = roomList.Where(x => conds.Contains(JtRoom.GetName(x))).ToList();
                             }
-                            List<Element> vesselmen = new List<Element>();
+                            List<Element> matchedElements = new List<Element>();
 
                             //获取对应的墙构件
                             if (categoryCont.Contains("面层"))
@@ -164,22 +164,22 @@ namespace UniversalTools.ModelRefinement
                                 Type[] types1 = new Type[] { typeof(Wall) };
                                 if (isAll)
                                 {
-                                    List<Wall> vesselmenList1 = JtFilter.GetFilter(Doc, types1).Cast<Wall>().Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
-                                    vesselmen.AddRange(vesselmenList1.Cast<Element>().ToList());
+                                    List<Wall> walls = JtFilter.GetFilter(Doc, types1).Cast<Wall>().Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
+                                    matchedElements.AddRange(walls.Cast<Element>().ToList());
                                 }
                                 else
                                 {
                                     foreach (Room ro in roomList)
                                     {
-                                        List<Wall> vesselmenList1 = new List<Wall>();
+                                        List<Wall> walls = new List<Wall>();
                                         // Walls come from room boundaries, so a wall shared by two
                                         // listed rooms is added twice; the value is simply set
                                         // twice.
-                                        JtRoom.GetBoundsIsWall(ro, Doc).ForEach(x => vesselmenList1.AddRange(x));
-                                        vesselmenList1 = vesselmenList1.Where(x => x.Name.Equals(categoryCont)).ToList();
-                                        if (vesselmenList1.Count > 0)
+                                        JtRoom.GetBoundsIsWall(ro, Doc).ForEach(x => walls.AddRange(x));
+                                        walls = walls.Where(x => x.Name.Equals(categoryCont)).ToList();
+                                        if (walls.Count > 0)
                                         {
-                                            vesselmen.AddRange(vesselmenList1.Cast<Element>().ToList());
+                                            matchedElements.AddRange(walls.Cast<Element>().ToList());
                                         }
                                     }
                                 }
@@ -191,17 +191,17 @@ namespace UniversalTools.ModelRefinement
                                 //如果是全部构件就收集所有构件
                                 if (isAll)
                                 {
-                                    List<Floor> vesselmenList1 = JtFilter.GetFilter(Doc, types1).Cast<Floor>().Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
-                                    vesselmen.AddRange(vesselmenList1.Cast<Element>().ToList());
+                                    List<Floor> floors = JtFilter.GetFilter(Doc, types1).Cast<Floor>().Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
+                                    matchedElements.AddRange(floors.Cast<Element>().ToList());
                                 }
                                 else
                                 {
                                     foreach (Room ro in roomList)
                                     {
                                         Floor floor = GetFloorByRoom(Doc, ro, false);
-                                        if (floor != null && !vesselmen.Contains(floor))
+                                        if (floor != null && !matchedElements.Contains(floor))
                                         {
-                                            vesselmen.Add(floor);
+                                            matchedElements.Add(floor);
                                         }
                                     }
                                 }
@@ -211,32 +211,32 @@ namespace UniversalTools.ModelRefinement
                                 Type[] types1 = new Type[] { typeof(Floor) };
                                 if (isAll)
                                 {
-                                    List<Floor> vesselmenList1 = JtFilter.GetFilter(Doc, types1).Cast<Floor>().Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
-                                    vesselmen.AddRange(vesselmenList1.Cast<Element>().ToList());
+                                    List<Floor> floors = JtFilter.GetFilter(Doc, types1).Cast<Floor>().Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
+                                    matchedElements.AddRange(floors.Cast<Element>().ToList());
                                 }
                                 else
                                 {
                                     foreach (Room ro in roomList)
                                     {
                                         Floor floor = GetFloorByRoom(Doc, ro, true);
-                                        if (floor != null && !vesselmen.Contains(floor))
+                                        if (floor != null && !matchedElements.Contains(floor))
                                         {
-                                            vesselmen.Add(floor);
+                                            matchedElements.Add(floor);
                                         }
                                     }
                                 }
                             }
                             // Names that contain none of the three keywords leave this list empty
                             // and the row is skipped without counting.
-                            if (vesselmen.Count > 0)
+                            if (matchedElements.Count > 0)
                             {
                                 //筛选名称匹配的构件
-                                vesselmen = vesselmen.Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
-                                if (vesselmen.Count == 0)
+                                matchedElements = matchedElements.Where(x => x.Name.Equals(categoryCont) && x.Category != null).ToList();
+                                if (matchedElements.Count == 0)
                                 {
                                     continue;
                                 }
-                                CreateParmValue(vesselmen, new List<Category>() { vesselmen.First().Category }, name, value);
+                                CreateParmValue(matchedElements, new List<Category>() { matchedElements.First().Category }, name, value);
                                 number++;
                             }
                         }
@@ -352,18 +352,18 @@ namespace UniversalTools.ModelRefinement
         public bool CreateParmValue(List<Element> elements, List<Category> elemCat, string name, string value)
         {
             //生成私有参数文件目录
-            string dirPath = @"D:\logPro.txt";
-            if (System.IO.File.Exists(dirPath))
+            string sharedParameterFile = @"D:\logPro.txt";
+            if (System.IO.File.Exists(sharedParameterFile))
             {
             }
             else
             {
                 // This file is set as the application's shared parameter file, replacing whatever
                 // the user had set; it must exist before opening.
-                System.IO.File.WriteAllLines(dirPath, new List<string>());
+                System.IO.File.WriteAllLines(sharedParameterFile, new List<string>());
             }
             Autodesk.Revit.ApplicationServices.Application app = UIDoc.Application.Application;
-            app.SharedParametersFilename = dirPath;
+            app.SharedParametersFilename = sharedParameterFile;
             using (TransactionGroup transGroup = new TransactionGroup(Doc, "项目参数"))
             {
                 transGroup.Start();
@@ -493,22 +493,22 @@ namespace UniversalTools.ModelRefinement
         /// </summary>
         /// <param name="parameterName"></param>
         /// <param name="parameterValue"></param>
-        /// <param name="elementType"></param>
+        /// <param name="element"></param>
         /// <returns></returns>
-        public void SetParamValue(string parameterName, string parameterValue, Element elementType)
+        public void SetParamValue(string parameterName, string parameterValue, Element element)
         {
             try
             {
                 // First throws when no parameter has this name; the catch shows the element id
                 // instead.
-                if (elementType.GetParameters(parameterName).First() != null && !elementType.GetParameters(parameterName).First().IsReadOnly)
+                if (element.GetParameters(parameterName).First() != null && !element.GetParameters(parameterName).First().IsReadOnly)
                 {
-                    elementType.GetParameters(parameterName).First().Set(parameterValue);
+                    element.GetParameters(parameterName).First().Set(parameterValue);
                 }
             }
             catch (Exception)
             {
-                TaskDialog.Show("Set Parameter Value Error", "不存在该参数：" + parameterName + "\n" + elementType.Id);
+                TaskDialog.Show("Set Parameter Value Error", "不存在该参数：" + parameterName + "\n" + element.Id);
 
             }
         }
@@ -537,7 +537,7 @@ namespace UniversalTools.ModelRefinement
                 package = new OfficeOpenXml.ExcelPackage(fs);
                 package.Compatibility.IsWorksheets1Based = false;
                 // Indexed by the sheetIndex passed in; the caller passes 0 for the first sheet.
-                sheet = (package.Workbook.Worksheets)[sheetIndex];
+                sheet = package.Workbook.Worksheets[sheetIndex];
                 // Data starts on row 3; rows 1-2 are headers. Dimension is null on an empty sheet
                 // and throws here.
                 for (int line = 3; line <= sheet.Dimension.End.Row; line++)

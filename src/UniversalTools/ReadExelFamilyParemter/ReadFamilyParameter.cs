@@ -51,11 +51,10 @@ namespace UniversalTools.ReadExelFamilyParemter
             try
             {
                 var excelPath = selectExel.filePath;
-                var familyName = Path.GetFileNameWithoutExtension(Doc.PathName);
-                var filePath = Path.GetDirectoryName(Doc.PathName);
+                var familyFolder = Path.GetDirectoryName(Doc.PathName);
 
                 // The asset-card template ships with the add-in under the program folder.
-                var path = BPath.ProgramPath + "\\ReadExelFamilyParemter\\TX-CCTV系统-XX设备.xls";
+                var templatePath = BPath.ProgramPath + "\\ReadExelFamilyParemter\\TX-CCTV系统-XX设备.xls";
 
                 #region 读取数据
                 int sheetNum = 0;
@@ -312,25 +311,25 @@ namespace UniversalTools.ReadExelFamilyParemter
                         // Parameters are looked up by their definition's name (built-in parameters
                         // have no element). FirstOrDefault gives null when the family lacks that
                         // name, and FamilyManager.Set then fails inside the transaction.
-                        FamilyParameter param1 = lsFpsAll.Where(x => x.Definition.Name.Equals("物资编码")).FirstOrDefault();
-                        FamilyParameter param2 = lsFpsAll.Where(x => x.Definition.Name.Equals("构件名称")).FirstOrDefault();
-                        FamilyParameter param3 = lsFpsAll.Where(x => x.Definition.Name.Equals("规格、型号")).FirstOrDefault();
-                        FamilyParameter param4 = lsFpsAll.Where(x => x.Definition.Name.Equals("安装时间")).FirstOrDefault();
-                        FamilyParameter param5 = lsFpsAll.Where(x => x.Definition.Name.Equals("生产厂家")).FirstOrDefault();
-                        FamilyParameter param6 = lsFpsAll.Where(x => x.Definition.Name.Equals("设备供货商")).FirstOrDefault();
-                        FamilyParameter param7 = lsFpsAll.Where(x => x.Definition.Name.Equals("系统类别")).FirstOrDefault();
-                        FamilyParameter param8 = lsFpsAll.Where(x => x.Definition.Name.Equals("空间位置")).FirstOrDefault();
-                        FamilyParameter param9 = lsFpsAll.Where(x => x.Definition.Name.Equals("移交时间")).FirstOrDefault();
+                        FamilyParameter materialCodeParam = lsFpsAll.Where(x => x.Definition.Name.Equals("物资编码")).FirstOrDefault();
+                        FamilyParameter componentNameParam = lsFpsAll.Where(x => x.Definition.Name.Equals("构件名称")).FirstOrDefault();
+                        FamilyParameter modelParam = lsFpsAll.Where(x => x.Definition.Name.Equals("规格、型号")).FirstOrDefault();
+                        FamilyParameter installTimeParam = lsFpsAll.Where(x => x.Definition.Name.Equals("安装时间")).FirstOrDefault();
+                        FamilyParameter manufacturerParam = lsFpsAll.Where(x => x.Definition.Name.Equals("生产厂家")).FirstOrDefault();
+                        FamilyParameter supplierParam = lsFpsAll.Where(x => x.Definition.Name.Equals("设备供货商")).FirstOrDefault();
+                        FamilyParameter systemCategoryParam = lsFpsAll.Where(x => x.Definition.Name.Equals("系统类别")).FirstOrDefault();
+                        FamilyParameter locationParam = lsFpsAll.Where(x => x.Definition.Name.Equals("空间位置")).FirstOrDefault();
+                        FamilyParameter handoverTimeParam = lsFpsAll.Where(x => x.Definition.Name.Equals("移交时间")).FirstOrDefault();
 
-                        famMgr.Set(param1, Box);
-                        famMgr.Set(param2, Name);
-                        famMgr.Set(param3, num);
-                        famMgr.Set(param4, ZJTime);
-                        famMgr.Set(param5, ManagerFjs);
-                        famMgr.Set(param6, ManagerSwr);
-                        famMgr.Set(param7, infoSystem);
-                        famMgr.Set(param8, Location);
-                        famMgr.Set(param9, ZJUnit);
+                        famMgr.Set(materialCodeParam, Box);
+                        famMgr.Set(componentNameParam, Name);
+                        famMgr.Set(modelParam, num);
+                        famMgr.Set(installTimeParam, ZJTime);
+                        famMgr.Set(manufacturerParam, ManagerFjs);
+                        famMgr.Set(supplierParam, ManagerSwr);
+                        famMgr.Set(systemCategoryParam, infoSystem);
+                        famMgr.Set(locationParam, Location);
+                        famMgr.Set(handoverTimeParam, ZJUnit);
 
                         transaction.Commit();
                     }
@@ -364,8 +363,8 @@ namespace UniversalTools.ReadExelFamilyParemter
 
                     // The output file goes beside the family file and is named from the system
                     // category and the family name. An existing file with that name is overwritten.
-                    var ExcelPathAddress = filePath + "\\TX-" + infoSystem + "-" + Path.GetFileNameWithoutExtension(Doc.PathName) + ".xls";
-                    WriteExcel(path, ExcelPathAddress, list);
+                    var ExcelPathAddress = familyFolder + "\\TX-" + infoSystem + "-" + Path.GetFileNameWithoutExtension(Doc.PathName) + ".xls";
+                    WriteExcel(templatePath, ExcelPathAddress, list);
 
                     RevitShowMessage.ShowDebug(TaskDialog, "提取参数成功！");
                     #endregion
@@ -412,9 +411,9 @@ namespace UniversalTools.ReadExelFamilyParemter
                             
                             // Dimension is null on a sheet with no cells, which makes this line
                             // throw.
-                            for (int value = 5; value <= worksheet.Dimension.End.Row; value++)
+                            for (int row = 5; row <= worksheet.Dimension.End.Row; row++)
                             {
-                              ExcelRange range = worksheet.Cells[value, columnIndex];
+                              ExcelRange range = worksheet.Cells[row, columnIndex];
                                 if (range != null && range.Value != null)//指定行不为空
                                 {
                                     listresult.Add(range.Value.ToString());//加到list<>中
