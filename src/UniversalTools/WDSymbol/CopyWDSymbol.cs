@@ -23,7 +23,7 @@ namespace UniversalTools.WDSymbol
             string nameSingleW = ObnoRex.RevitCommon.ElementFilters.Windows.WindowNames.Window1515;
 
             // First throws when no window has the single-window name.
-            windows.Where(x => x.Name.Equals(nameSingleW)).Select(x => x.Symbol).First();
+            FamilySymbol oldWindow = windows.Where(x => x.Name.Equals(nameSingleW)).Select(x => x.Symbol).First();
 
         return Result.Succeeded;
         }

@@ -525,7 +525,7 @@ namespace MedicalAutoDesign.Test1.OneClickOpening.cmd
                 //匹配指定直径族类型
                 foreach (var item in families)
                 {
-                    item.GetParameters("D").First().AsDouble();
+                    var wd = item.GetParameters("D").First().AsDouble();
                     if (item.Name == name + " - " + (d * 304.8).ToString() + "mm")
                     {
                         fs = item;
