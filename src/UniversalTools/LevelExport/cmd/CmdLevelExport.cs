@@ -177,7 +177,6 @@ namespace UniversalTools.LevelExport.cmd
                         getelementafter.Remove(ele);
                     }
                     //楼板
-                    bool countout = true;
                     // Slab handling depends on the group naming convention: a slab group's name
                     // must contain both 楼板 and the name of the level it belongs to.
                     var bangandergroup = new FilteredElementCollector(document).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("楼板")).ToList();
@@ -264,7 +263,6 @@ namespace UniversalTools.LevelExport.cmd
                         }
                     }
                     //太阳能板
-                    bool taiyangerbool = true;
                     // Solar panel, air-conditioner slab and railing groups follow the same rule.
                     // The group whose name contains the level name is kept, every other group of
                     // that kind is deleted, and nothing happens when no group matches.
@@ -301,7 +299,6 @@ namespace UniversalTools.LevelExport.cmd
                         }
                     }
                     //空调板
-                    bool aircheckboard = true;
                     var aircheckboardgoup = new FilteredElementCollector(document).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("空调板")).ToList();
                     if (aircheckboardgoup.Count > 0)
                     {
@@ -334,11 +331,8 @@ namespace UniversalTools.LevelExport.cmd
                             }
                         }
                     }
-                    //窗台
-                    bool windowplatform = false;
 
                     //栏杆
-                    bool bannerrelang = true;
                     var bannerrelanggroup = new FilteredElementCollector(document).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("栏杆")).ToList();
                     if (bannerrelanggroup.Count > 0)
                     {
@@ -435,7 +429,6 @@ namespace UniversalTools.LevelExport.cmd
                         }
                     }
                     //跨层构件删除
-                    bool isdelete = true;
                     // Members of groups named 跨层构件 are deleted outright in every export, before
                     // the walls and stairs are clamped.
                     var isdeletegroup = new FilteredElementCollector(document).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("跨层构件")).ToList();
@@ -673,7 +666,6 @@ namespace UniversalTools.LevelExport.cmd
                         elementsIds.Remove(ele);
                     }
                     //楼板
-                    bool countout = true;
                     var bangandergroup = new FilteredElementCollector(Doc).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("楼板")).ToList();
                     if (bangandergroup.Count > 0)
                     {
@@ -749,7 +741,6 @@ namespace UniversalTools.LevelExport.cmd
                         }
                     }
                     //太阳能板
-                    bool taiyangerbool = true;
                     var taiyangergroup = new FilteredElementCollector(Doc).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("太阳能")).ToList();
                     if (taiyangergroup.Count > 0)
                     {
@@ -783,7 +774,6 @@ namespace UniversalTools.LevelExport.cmd
                         }
                     }
                     //空调板
-                    bool aircheckboard = true;
                     var aircheckboardgoup = new FilteredElementCollector(Doc).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("空调板")).ToList();
                     if (aircheckboardgoup.Count > 0)
                     {
@@ -816,11 +806,8 @@ namespace UniversalTools.LevelExport.cmd
                             }
                         }
                     }
-                    //窗台
-                    bool windowplatform = false;
 
                     //栏杆
-                    bool bannerrelang = true;
                     var bannerrelanggroup = new FilteredElementCollector(Doc).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("栏杆")).ToList();
                     if (bannerrelanggroup.Count > 0)
                     {
@@ -910,7 +897,6 @@ namespace UniversalTools.LevelExport.cmd
                         }
                     }
                     //跨层构件删除
-                    bool isdelete = true;
                     var isdeletegroup = new FilteredElementCollector(Doc).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("跨层构件")).ToList();
                     List<ElementId> deleteids = new List<ElementId>();
                     foreach (var group in isdeletegroup)
@@ -1054,15 +1040,11 @@ namespace UniversalTools.LevelExport.cmd
         /// </summary>
         public View3D CreateView3D(UIDocument uIDocument, Autodesk.Revit.DB.Document document)
         {
-            string uiDocument_Name = "";
             // The direction (-1, 1, -1) looks down from the upper left, toward -X and +Y.
             XYZ directionVector = new XYZ(-1, 1, -1);
             View3D view3D = null;
             try
             {
-                FilteredElementCollector collector = new FilteredElementCollector(document);
-                List<Element> views = collector.OfCategory(BuiltInCategory.OST_Views).OfClass(typeof(ViewPlan)).ToList();
-                bool temviewexist = true;
                 using (Transaction transaction = new Transaction(document, "sa"))
                 {
                     transaction.Start();
@@ -1436,7 +1418,7 @@ namespace UniversalTools.LevelExport.cmd
                 {
                     eids.Add(reference.ElementId);
                 }
-                List<ElementId> copyetids = Export_Element(Doc, document, eids);
+                Export_Element(Doc, document, eids);
                 // The copies are saved into the new file, which is then closed.
                 document.Close(true);
             }
