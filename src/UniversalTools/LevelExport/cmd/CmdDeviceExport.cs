@@ -614,7 +614,7 @@ namespace UniversalTools.LevelExport.cmd
 
             // Levels are matched by display name. When several levels share a name, the first one
             // found is used.
-            List<string> sels = ((IEnumerable<NativeDataInfo>)formDevice.comboxcontrol.ItemsSource).Where(x => x.IsSelect).ToList().ConvertAll(x => x.Name);
+            List<string> sels = formDevice.comboxcontrol.ItemsSource.Where(x => x.IsSelect).ToList().ConvertAll(x => x.Name);
 
             if (sels.Count > 0)
             {
@@ -750,7 +750,6 @@ namespace UniversalTools.LevelExport.cmd
         #region 重设管线端点
         private void chagnemeplen(MEPCurve mep, XYZ p1, XYZ p2)
         {
-            Line mepLine2 = ((mep.Location as LocationCurve).Curve as Line);
             (mep.Location as LocationCurve).Curve = Line.CreateBound(p1, p2);
         }
         #endregion

@@ -1326,8 +1326,7 @@ namespace UniversalTools.LevelExport.cmd
             List<Autodesk.Revit.DB.Level> levels = new List<Autodesk.Revit.DB.Level>();
             // The items source must be the NativeDataInfo list set by LoadLevel. Levels are
             // matched by name, so a name not found is skipped.
-            var selecteditems = (IEnumerable<NativeDataInfo>)formLevel.comboxcontrol.ItemsSource;
-            var items = selecteditems.Where(x => x.IsSelect).ToList().ConvertAll(x => x.Name);
+            var items = formLevel.comboxcontrol.ItemsSource.Where(x => x.IsSelect).ToList().ConvertAll(x => x.Name);
             if (items.Count > 0)
             {
                 List<Autodesk.Revit.DB.Level> level_list = new FilteredElementCollector(Doc).OfCategory(BuiltInCategory.OST_Levels).OfClass(typeof(Autodesk.Revit.DB.Level)).ToList().ConvertAll(x => x as Autodesk.Revit.DB.Level);
