@@ -231,8 +231,8 @@ namespace UniversalTools.LevelExport.cmd
                             var templevelindex = AllLevel.IndexOf(templevel);
                             // The index is taken in the elevation-sorted list, so index + 1 is the
                             // next level up. The top level has none, so no slab group is kept for it.
-                            var baseLevel = AllLevel.ElementAtOrDefault(templevelindex + 1);
-                            var seletegroup = bangandergroup.Where(x => baseLevel != null && x.Name.Contains(baseLevel.Name)).FirstOrDefault();
+                            var upperLevel = AllLevel.ElementAtOrDefault(templevelindex + 1);
+                            var seletegroup = bangandergroup.Where(x => upperLevel != null && x.Name.Contains(upperLevel.Name)).FirstOrDefault();
                             if (seletegroup != null)
                             {
                                 var memids = seletegroup.GetMemberIds().ToList();
@@ -244,7 +244,7 @@ namespace UniversalTools.LevelExport.cmd
                                 List<ElementId> tempremoveids = new List<ElementId>();
                                 foreach (var group in bangandergroup)
                                 {
-                                    if (!group.Name.Contains(baseLevel.Name))
+                                    if (!group.Name.Contains(upperLevel.Name))
                                     {
                                         tempremoveids.Add(group.Id);
                                     }
@@ -455,10 +455,10 @@ namespace UniversalTools.LevelExport.cmd
 
                         JtTransaction.HandleError(transaction);
                         #endregion
-                        // baselevel here is the next level above the current one, not the one
-                        // below. It is null for the topmost level, and the clamps below then throw
+                        // upperLevel is the next level above the current one.
+                        // It is null for the topmost level, and the clamps below then throw
                         // and are caught for each element.
-                        var baselevel = AllLevel.Where(m => m.Elevation > it_level.Elevation)?.OrderBy(m => m.Elevation)?.FirstOrDefault();
+                        var upperLevel = AllLevel.Where(m => m.Elevation > it_level.Elevation)?.OrderBy(m => m.Elevation)?.FirstOrDefault();
                         /*处理模型图元-跨层图元*/
                         foreach (var ele in getelementbefore)
                         {
@@ -475,9 +475,9 @@ namespace UniversalTools.LevelExport.cmd
                                     // A stair whose top runs past the next level is pinned to that
                                     // level and its top offset is reset, so it ends at the section
                                     // top.
-                                    if (toplevelparameter.Elevation > baselevel.Elevation)
+                                    if (toplevelparameter.Elevation > upperLevel.Elevation)
                                     {
-                                        fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).Set(new ElementId(baselevel.Id.IntegerValue));
+                                        fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).Set(new ElementId(upperLevel.Id.IntegerValue));
                                         // The offset is compared by its display string. Only a
                                         // value that shows exactly as "0" is left untouched; any
                                         // other text is overwritten with 0.
@@ -522,9 +522,9 @@ namespace UniversalTools.LevelExport.cmd
                                     }
                                     //墙顶标高限制
                                     var toplevelparameter = document.GetElement(wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).AsElementId()) as Autodesk.Revit.DB.Level;
-                                    if (toplevelparameter.Elevation > baselevel.Elevation)
+                                    if (toplevelparameter.Elevation > upperLevel.Elevation)
                                     {
-                                        wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).Set(new ElementId(baselevel.Id.IntegerValue));
+                                        wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).Set(new ElementId(upperLevel.Id.IntegerValue));
                                         if (!wall.get_Parameter(BuiltInParameter.WALL_TOP_OFFSET).AsValueString().Equals("0"))
                                         {
                                             wall.get_Parameter(BuiltInParameter.WALL_TOP_OFFSET).Set(0);
@@ -635,10 +635,10 @@ namespace UniversalTools.LevelExport.cmd
                             //创建三维视图
                             var templevel = alllevels.Where(x => x.Id.Equals(it_level.Id)).First();
                             var templevelindex = alllevels.IndexOf(templevel);
-                            // Despite its name, this is the level below, and it is passed as the
+                            // This is the level below, and it is passed as the
                             // section base; null (the level itself) when there is none below.
-                            var toplevel = alllevels.ElementAtOrDefault(templevelindex - 1);
-                            viewresult = CreateView3D(Doc, alllevels, it_level, toplevel, null);
+                            var baselevel = alllevels.ElementAtOrDefault(templevelindex - 1);
+                            viewresult = CreateView3D(Doc, alllevels, it_level, baselevel, null);
                         }
                         else
                         {
@@ -709,8 +709,8 @@ namespace UniversalTools.LevelExport.cmd
                         {
                             var templevel = alllevels.Where(x => x.Id.Equals(it_level.Id)).First();
                             var templevelindex = alllevels.IndexOf(templevel);
-                            var baseLevel = alllevels.ElementAtOrDefault(templevelindex + 1);
-                            var seletegroup = bangandergroup.Where(x => baseLevel != null && x.Name.Contains(baseLevel.Name)).FirstOrDefault();
+                            var upperLevel = alllevels.ElementAtOrDefault(templevelindex + 1);
+                            var seletegroup = bangandergroup.Where(x => upperLevel != null && x.Name.Contains(upperLevel.Name)).FirstOrDefault();
                             if (seletegroup != null)
                             {
                                 var memids = seletegroup.GetMemberIds().ToList();
@@ -722,7 +722,7 @@ namespace UniversalTools.LevelExport.cmd
                                 List<ElementId> tempremoveids = new List<ElementId>();
                                 foreach (var group in bangandergroup)
                                 {
-                                    if (!group.Name.Contains(baseLevel.Name))
+                                    if (!group.Name.Contains(upperLevel.Name))
                                     {
                                         tempremoveids.Add(group.Id);
                                     }
@@ -920,7 +920,7 @@ namespace UniversalTools.LevelExport.cmd
 
                         JtTransaction.HandleError(transaction);
                         #endregion
-                        var baselevel = alllevels.Where(m => m.Elevation > it_level.Elevation)?.OrderBy(m => m.Elevation)?.FirstOrDefault();
+                        var upperLevel = alllevels.Where(m => m.Elevation > it_level.Elevation)?.OrderBy(m => m.Elevation)?.FirstOrDefault();
                         /*处理模型图元-跨层图元*/
                         foreach (var ele in getelementbefore)
                         {
@@ -932,9 +932,9 @@ namespace UniversalTools.LevelExport.cmd
                                 {
                                     //顶标高限制
                                     var toplevelparameter = Doc.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
-                                    if (toplevelparameter.Elevation > baselevel.Elevation)
+                                    if (toplevelparameter.Elevation > upperLevel.Elevation)
                                     {
-                                        fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).Set(new ElementId(baselevel.Id.IntegerValue));
+                                        fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).Set(new ElementId(upperLevel.Id.IntegerValue));
                                         if (!fi.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).AsValueString().Equals("0"))
                                         {
                                             fi.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).Set(0);
@@ -973,9 +973,9 @@ namespace UniversalTools.LevelExport.cmd
                                     }
                                     //墙顶标高限制
                                     var toplevelparameter = Doc.GetElement(wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).AsElementId()) as Autodesk.Revit.DB.Level;
-                                    if (toplevelparameter.Elevation > baselevel.Elevation)
+                                    if (toplevelparameter.Elevation > upperLevel.Elevation)
                                     {
-                                        wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).Set(new ElementId(baselevel.Id.IntegerValue));
+                                        wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).Set(new ElementId(upperLevel.Id.IntegerValue));
                                         if (!wall.get_Parameter(BuiltInParameter.WALL_TOP_OFFSET).AsValueString().Equals("0"))
                                         {
                                             wall.get_Parameter(BuiltInParameter.WALL_TOP_OFFSET).Set(0);
