@@ -1093,11 +1093,11 @@ namespace UniversalTools.LevelExport.cmd
                 // view, only the direction and the up vector matter.
                 var eye = direction * 10;
                 XYZ viewDirection = direction;
-                var dup = new XYZ(direction.X, direction.Y, 0);
+                var side = new XYZ(direction.X, direction.Y, 0);
                 XYZ up;
                 // For a straight vertical direction, the horizontal part is zero and cannot define
                 // a rotation axis, so world Y is used as up.
-                if (dup.IsAlmostEqualTo(XYZ.Zero))
+                if (side.IsAlmostEqualTo(XYZ.Zero))
                 {
                     up = XYZ.BasisY;
                 }
@@ -1105,11 +1105,11 @@ namespace UniversalTools.LevelExport.cmd
                 {
                     // The horizontal part is turned -90° about Z to give a horizontal axis across
                     // the view. For (-1, 1, -1) that part is (-1, 1, 0), and it becomes (1, 1, 0).
-                    dup = RotateTo(dup, -Math.PI / 2, XYZ.BasisZ);
+                    side = RotateTo(side, -Math.PI / 2, XYZ.BasisZ);
                     // Turning the direction 90° about that axis gives an up vector that is
                     // perpendicular to the view and points upward. For (-1, 1, -1) it is parallel
                     // to (-1, 1, 2), and their dot product is 0.
-                    up = RotateTo(viewDirection, Math.PI / 2, dup);
+                    up = RotateTo(viewDirection, Math.PI / 2, side);
                 }
                 ViewOrientation3D viewOrientation3D = new ViewOrientation3D(eye, up, viewDirection);
                 view3D.SetOrientation(viewOrientation3D);
@@ -1270,18 +1270,18 @@ namespace UniversalTools.LevelExport.cmd
                 transaction.RollBack();
             }
             //计算框退一步
-            double v1 = baselevel1.Elevation;
+            double lowele = baselevel1.Elevation;
             // The top of the box is the next level's elevation. When there is no higher level, it
             // falls back to the model's top, so the roof still gets a closed box.
-            double v2 = toplevel1?.Elevation ?? temBox.Max.Z;
+            double highele = toplevel1?.Elevation ?? temBox.Max.Z;
             var temMin = temBox.Min;
             var temMax = temBox.Max;
             Autodesk.Revit.DB.BoundingBoxXYZ newbox = new Autodesk.Revit.DB.BoundingBoxXYZ();
             // The section box keeps the model's full X and Y extent and cuts only in Z. For
             // example, with a base level at 0 and the next level at 3000 the box runs from Z=0 to
             // Z=3000, in internal units.
-            newbox.Min = new XYZ(temMin.X, temMin.Y, v1);
-            newbox.Max = new XYZ(temMax.X, temMax.Y, v2);
+            newbox.Min = new XYZ(temMin.X, temMin.Y, lowele);
+            newbox.Max = new XYZ(temMax.X, temMax.Y, highele);
             //新建领域
             Autodesk.Revit.DB.View3D new3dview = null;
             // The view and its section box are created and committed before the box outline is
@@ -1300,18 +1300,18 @@ namespace UniversalTools.LevelExport.cmd
                 JtTransaction.HandleError(transaction);
                 #endregion
                 //剖面框
-                var eaveelements = new FilteredElementCollector(document, new3dview.Id).OfCategory(BuiltInCategory.OST_SectionBox).ToList();
-                Element eaveele = null;
-                foreach (var ele in eaveelements)
+                var sectionBoxes = new FilteredElementCollector(document, new3dview.Id).OfCategory(BuiltInCategory.OST_SectionBox).ToList();
+                Element sectionBox = null;
+                foreach (var ele in sectionBoxes)
                 {
                     if (ele.CanBeHidden(new3dview))
                     {
-                        eaveele = ele;
+                        sectionBox = ele;
                     }
                 }
                 List<ElementId> eids = new List<ElementId>();
-                eids.Add(eaveele.Id);
-                if (!eaveele.IsHidden(new3dview))
+                eids.Add(sectionBox.Id);
+                if (!sectionBox.IsHidden(new3dview))
                 {
                     new3dview.HideElements(eids);
                 }
