@@ -97,7 +97,7 @@ namespace UniversalTools.LevelExport.cmd
                     }
                     //创建三维视图
                     Autodesk.Revit.DB.View viewresult = null;
-                    bool iszerolevel = true;
+                    bool clampbase = true;
                     // The exact comparison with 0 triggers this only for a level whose elevation
                     // is exactly zero.
                     if (it_level.Elevation == 0)                     //0标高楼层
@@ -109,16 +109,16 @@ namespace UniversalTools.LevelExport.cmd
                         TaskDialogResult taskDialogResult = taskDialog.Show();
                         if (taskDialogResult == TaskDialogResult.CommandLink1)
                         {
-                            // Choosing 是 sets iszerolevel to false. This extends the bottom
+                            // Choosing 是 sets clampbase to false. This extends the bottom
                             // downward and also turns off base clamping for walls and stairs later
                             // on.
-                            iszerolevel = false;
+                            clampbase = false;
                         }
                         if (taskDialogResult == TaskDialogResult.CommandLink2)
                         {
-                            iszerolevel = true;
+                            clampbase = true;
                         }
-                        if (iszerolevel == false)
+                        if (clampbase == false)
                         {
                             //创建三维视图
                             var templevel = AllLevel.Where(x => x.Id.Equals(it_level.Id)).First();
@@ -487,7 +487,7 @@ namespace UniversalTools.LevelExport.cmd
                                         }
                                     }
                                     //底标高限制
-                                    if (iszerolevel)
+                                    if (clampbase)
                                     {
                                         var baselevelparameter = document.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
                                         // Only elements starting below the current level are moved
@@ -508,7 +508,7 @@ namespace UniversalTools.LevelExport.cmd
                                 if (wall != null)
                                 {
                                     //墙底标高限制
-                                    if (iszerolevel)
+                                    if (clampbase)
                                     {
                                         var baselevelparameter = document.GetElement(wall.get_Parameter(BuiltInParameter.WALL_BASE_CONSTRAINT).AsElementId()) as Autodesk.Revit.DB.Level;
                                         if (baselevelparameter.Elevation < it_level.Elevation)
@@ -614,7 +614,7 @@ namespace UniversalTools.LevelExport.cmd
                     Autodesk.Revit.DB.Level it_level = level;
                     //创建三维视图
                     Autodesk.Revit.DB.View viewresult = null;
-                    bool iszerolevel = true;
+                    bool clampbase = true;
                     if (it_level.Elevation == 0)                     //0标高楼层
                     {
                         TaskDialog taskDialog = new TaskDialog("青岩提示");
@@ -624,13 +624,13 @@ namespace UniversalTools.LevelExport.cmd
                         TaskDialogResult taskDialogResult = taskDialog.Show();
                         if (taskDialogResult == TaskDialogResult.CommandLink1)
                         {
-                            iszerolevel = false;
+                            clampbase = false;
                         }
                         if (taskDialogResult == TaskDialogResult.CommandLink2)
                         {
-                            iszerolevel = true;
+                            clampbase = true;
                         }
-                        if (iszerolevel == false)
+                        if (clampbase == false)
                         {
                             //创建三维视图
                             var templevel = alllevels.Where(x => x.Id.Equals(it_level.Id)).First();
@@ -941,7 +941,7 @@ namespace UniversalTools.LevelExport.cmd
                                         }
                                     }
                                     //底标高限制
-                                    if (iszerolevel)
+                                    if (clampbase)
                                     {
                                         var baselevelparameter = Doc.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
                                         if (baselevelparameter.Elevation < it_level.Elevation)
@@ -959,7 +959,7 @@ namespace UniversalTools.LevelExport.cmd
                                 if (wall != null)
                                 {
                                     //墙底标高限制
-                                    if (iszerolevel)
+                                    if (clampbase)
                                     {
                                         var baselevelparameter = Doc.GetElement(wall.get_Parameter(BuiltInParameter.WALL_BASE_CONSTRAINT).AsElementId()) as Autodesk.Revit.DB.Level;
                                         if (baselevelparameter.Elevation < it_level.Elevation)
