@@ -467,38 +467,38 @@ namespace UniversalTools.LevelExport.cmd
                                 //楼梯跨楼层
                                 // Stairs are not family instances; any element that carries the
                                 // stairs' level parameters is clamped, other elements are passed by.
-                                var fi = document.GetElement(ele);
-                                if (fi != null && fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM) != null)
+                                var stair = document.GetElement(ele);
+                                if (stair != null && stair.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM) != null)
                                 {
                                     //顶标高限制
-                                    var toplevelparameter = document.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
+                                    var toplevelparameter = document.GetElement(stair.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
                                     // A stair whose top runs past the next level is pinned to that
                                     // level and its top offset is reset, so it ends at the section
                                     // top.
                                     if (toplevelparameter.Elevation > upperLevel.Elevation)
                                     {
-                                        fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).Set(new ElementId(upperLevel.Id.IntegerValue));
+                                        stair.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).Set(new ElementId(upperLevel.Id.IntegerValue));
                                         // The offset is compared by its display string. Only a
                                         // value that shows exactly as "0" is left untouched; any
                                         // other text is overwritten with 0.
-                                        if (!fi.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).AsValueString().Equals("0"))
+                                        if (!stair.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).AsValueString().Equals("0"))
                                         {
-                                            fi.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).Set(0);
+                                            stair.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).Set(0);
                                         }
                                     }
                                     //底标高限制
                                     if (clampbase)
                                     {
-                                        var baselevelparameter = document.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
+                                        var baselevelparameter = document.GetElement(stair.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
                                         // Only elements starting below the current level are moved
                                         // up to it. Elements already starting at or above it keep
                                         // their base.
                                         if (baselevelparameter.Elevation < it_level.Elevation)
                                         {
-                                            fi.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).Set(new ElementId(it_level.Id.IntegerValue));
-                                            if (!fi.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).AsValueString().Equals("0"))
+                                            stair.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).Set(new ElementId(it_level.Id.IntegerValue));
+                                            if (!stair.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).AsValueString().Equals("0"))
                                             {
-                                                fi.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).Set(0);
+                                                stair.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).Set(0);
                                             }
                                         }
                                     }
@@ -927,29 +927,29 @@ namespace UniversalTools.LevelExport.cmd
                             try
                             {
                                 //楼梯跨楼层
-                                var fi = Doc.GetElement(ele);
-                                if (fi != null && fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM) != null)
+                                var stair = Doc.GetElement(ele);
+                                if (stair != null && stair.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM) != null)
                                 {
                                     //顶标高限制
-                                    var toplevelparameter = Doc.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
+                                    var toplevelparameter = Doc.GetElement(stair.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
                                     if (toplevelparameter.Elevation > upperLevel.Elevation)
                                     {
-                                        fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).Set(new ElementId(upperLevel.Id.IntegerValue));
-                                        if (!fi.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).AsValueString().Equals("0"))
+                                        stair.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).Set(new ElementId(upperLevel.Id.IntegerValue));
+                                        if (!stair.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).AsValueString().Equals("0"))
                                         {
-                                            fi.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).Set(0);
+                                            stair.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).Set(0);
                                         }
                                     }
                                     //底标高限制
                                     if (clampbase)
                                     {
-                                        var baselevelparameter = Doc.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
+                                        var baselevelparameter = Doc.GetElement(stair.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
                                         if (baselevelparameter.Elevation < it_level.Elevation)
                                         {
-                                            fi.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).Set(new ElementId(it_level.Id.IntegerValue));
-                                            if (!fi.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).AsValueString().Equals("0"))
+                                            stair.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).Set(new ElementId(it_level.Id.IntegerValue));
+                                            if (!stair.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).AsValueString().Equals("0"))
                                             {
-                                                fi.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).Set(0);
+                                                stair.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).Set(0);
                                             }
                                         }
                                     }
