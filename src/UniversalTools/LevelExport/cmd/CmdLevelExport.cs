@@ -149,7 +149,7 @@ namespace UniversalTools.LevelExport.cmd
                     // or replace the document's only open view, which keeps the later view switch
                     // and document close in order.
                     uIDocument.ActiveView = viewresult;
-                    // The eids field is never filled in the shown code, so this clears the
+                    // The eids field is never filled, so this clears the
                     // selection before collecting.
                     uIDocument.Selection.SetElementIds(eids);
                     List<ElementId> getelementbefore = new List<ElementId>();
@@ -1438,7 +1438,7 @@ namespace UniversalTools.LevelExport.cmd
             List<ElementId> copiedElementIds = new List<ElementId>();
             //这是你拷贝元素出来的视图
             Autodesk.Revit.DB.View view = Doc.GetElement(new ElementId(3269718)) as Autodesk.Revit.DB.View;
-            Autodesk.Revit.DB.View view_2 = newDoc.GetElement(new ElementId(3269718)) as Autodesk.Revit.DB.View;
+            Autodesk.Revit.DB.View newView = newDoc.GetElement(new ElementId(3269718)) as Autodesk.Revit.DB.View;
             //获取/创建坐标系，坐标系要求与目标文件的坐标系一至，这个坐标系是从另一个文件拷贝过来的3Dview，原点位置是一至的
             Element coordinateElement = thiDoc.GetElement(new ElementId(3518490));
             TaskDialog.Show("x", coordinateElement.Name ?? "");
@@ -1459,14 +1459,14 @@ namespace UniversalTools.LevelExport.cmd
                 JtTransaction.HandleError(transaction);
                 #endregion
                 //拷贝图元
-                foreach (var valelementsToCopy in elementsToCopy)
+                foreach (var elementId in elementsToCopy)
                 {
 
                     // Each element is copied in its own call, so one element that fails to copy
                     // does not stop the rest.
                     try
                     {
-                        copiedElementIds.AddRange(ElementTransformUtils.CopyElements(view, new List<ElementId>() { valelementsToCopy }, view_2, tempTransform, null));
+                        copiedElementIds.AddRange(ElementTransformUtils.CopyElements(view, new List<ElementId>() { elementId }, newView, tempTransform, null));
                     }
                     catch (Exception)
                     {
@@ -1494,8 +1494,8 @@ namespace UniversalTools.LevelExport.cmd
             Autodesk.Revit.DB.Transform tempTransform = null;
             foreach (var item in tempgele)
             {
-                var temp1 = item as GeometryInstance;
-                tempTransform = temp1.Transform;
+                var geometryInstance = item as GeometryInstance;
+                tempTransform = geometryInstance.Transform;
             }
             using (Transaction transaction = new Transaction(Doc, "复制新元素"))
             {
