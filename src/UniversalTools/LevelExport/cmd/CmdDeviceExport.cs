@@ -160,20 +160,20 @@ namespace UniversalTools.LevelExport.cmd
                                     continue;
                                 }
 
-                                XYZ nodouble = null;
+                                XYZ splitPoint = null;
                                 // If both ends lie above the upper level, the second check
                                 // overwrites the first and the split point is taken under p2.
                                 if (p1.Z > le_up.Elevation)
                                 {
-                                    nodouble = new XYZ(p1.X, p1.Y, le_up.Elevation);
+                                    splitPoint = new XYZ(p1.X, p1.Y, le_up.Elevation);
                                 }
                                 if (p2.Z > le_up.Elevation)
                                 {
-                                    nodouble = new XYZ(p2.X, p2.Y, le_up.Elevation);
+                                    splitPoint = new XYZ(p2.X, p2.Y, le_up.Elevation);
                                 }
-                                if (nodouble != null)
+                                if (splitPoint != null)
                                 {
-                                    MepCurveBreak(doc, item, nodouble);
+                                    MepCurveBreak(doc, item, splitPoint);
                                 }
                             }
                             catch (Exception)
@@ -210,21 +210,21 @@ namespace UniversalTools.LevelExport.cmd
                                 continue;
                             }
 
-                            XYZ xYZ = null;
+                            XYZ splitPoint = null;
                             // The split point is on the current storey's own elevation, so the
                             // part below the storey ends up outside the section box and is
                             // deleted.
                             if (p1.Z < le.Elevation)
                             {
-                                xYZ = new XYZ(p1.X, p1.Y, le.Elevation);
+                                splitPoint = new XYZ(p1.X, p1.Y, le.Elevation);
                             }
                             if (p2.Z < le.Elevation)
                             {
-                                xYZ = new XYZ(p2.X, p2.Y, le.Elevation);
+                                splitPoint = new XYZ(p2.X, p2.Y, le.Elevation);
                             }
-                            if (xYZ != null)
+                            if (splitPoint != null)
                             {
-                                MepCurveBreak(doc, item, xYZ);
+                                MepCurveBreak(doc, item, splitPoint);
                             }
 
                         }
@@ -239,27 +239,27 @@ namespace UniversalTools.LevelExport.cmd
                     // section-boxed view leave exactly what lies outside the storey. Those are
                     // then deleted.
                     List<Element> allele = new FilteredElementCollector(doc, newview3did).ToList();
-                    List<ElementId> allishidells = new List<ElementId>();
+                    List<ElementId> deleteIds = new List<ElementId>();
                     foreach (var item in allele)
                     {
-                        allishidells.Add(item.Id);
+                        deleteIds.Add(item.Id);
                     }
-                    List<ElementId> confilgs = new List<ElementId>();
-                    List<Element> cconfige = new FilteredElementCollector(doc, it_view.Id).ToList();
-                    foreach (var item in cconfige)
+                    List<ElementId> storeyIds = new List<ElementId>();
+                    List<Element> storeyElements = new FilteredElementCollector(doc, it_view.Id).ToList();
+                    foreach (var item in storeyElements)
                     {
-                        confilgs.Add(item.Id);
+                        storeyIds.Add(item.Id);
                     }
 
-                    foreach (var item in confilgs)
+                    foreach (var item in storeyIds)
                     {
-                        allishidells.Remove(item);
+                        deleteIds.Remove(item);
                     }
                     using (var t = new Transaction(doc, "事务"))
                     {
                         t.Start();
                         t.HandleError();
-                        foreach (var item in allishidells)
+                        foreach (var item in deleteIds)
                         {
                             try
                             {
@@ -298,10 +298,10 @@ namespace UniversalTools.LevelExport.cmd
                     // SaveAs has moved doc onto the exported file, so the source path saved before
                     // the loop is reopened to give the next storey an unmodified model. Closing
                     // with false drops doc without saving it again.
-                    var s = UIApp.OpenAndActivateDocument(targetfile);
-                    Document doc_target = s.Document;
+                    var uidoc_target = UIApp.OpenAndActivateDocument(targetfile);
+                    Document doc_target = uidoc_target.Document;
                     doc.Close(false);
-                    it_doc = s;
+                    it_doc = uidoc_target;
                     doc = doc_target;
 
 
@@ -570,14 +570,14 @@ namespace UniversalTools.LevelExport.cmd
                 tr.HandleError();
                 // The section box outline is hidden only in this view. The box itself still clips
                 // what the view shows, and that clipping drives the deletion step.
-                List<Element> ressss = new FilteredElementCollector(document, new3dview.Id).OfCategory(BuiltInCategory.OST_SectionBox).ToList();
+                List<Element> sectionBoxes = new FilteredElementCollector(document, new3dview.Id).OfCategory(BuiltInCategory.OST_SectionBox).ToList();
 
-                Element stenSection = null;
-                foreach (Element item in ressss)
+                Element sectionBox = null;
+                foreach (Element item in sectionBoxes)
                 {
                     if (item.CanBeHidden(new3dview))
                     {
-                        stenSection = item;
+                        sectionBox = item;
                     }
                     else
                     {
@@ -586,15 +586,15 @@ namespace UniversalTools.LevelExport.cmd
 
                 }
 
-                List<ElementId> stenLaySection = new List<ElementId>();
-                stenLaySection.Add(stenSection.Id);
-                if (stenSection.IsHidden(new3dview))
+                List<ElementId> hideIds = new List<ElementId>();
+                hideIds.Add(sectionBox.Id);
+                if (sectionBox.IsHidden(new3dview))
                 {
 
                 }
                 else
                 {
-                    new3dview.HideElements(stenLaySection);
+                    new3dview.HideElements(hideIds);
                 }
                 tr.Commit();
             }
