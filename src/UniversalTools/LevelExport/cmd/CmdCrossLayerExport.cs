@@ -80,10 +80,10 @@ namespace UniversalTools.LevelExport.cmd
 
                 // CreateView3D can return null, and View3D.Id would then throw into the outer
                 // catch, which logs the error, so nothing is deleted or saved.
-                View3D View3D = this.CreateView3D();
-                UIDoc.ActiveView = View3D;
+                View3D view3D = this.CreateView3D();
+                UIDoc.ActiveView = view3D;
 
-                ElementId viewid = View3D.Id;
+                ElementId viewid = view3D.Id;
                 // The collector is scoped to the new view, so only elements visible in it are
                 // candidates for deletion; elements hidden from this view survive into the saved
                 // file.
@@ -210,24 +210,24 @@ namespace UniversalTools.LevelExport.cmd
                 // Projecting the direction onto the XY plane gives a horizontal vector. For the
                 // default (-1, 1, -1) this is (-1, 1, 0), which is turned -90° about Z to (1, 1,
                 // 0) and serves as the axis for deriving the second vector.
-                XYZ up = new XYZ(direction.X, direction.Y, 0);
-                XYZ right = null;
+                XYZ side = new XYZ(direction.X, direction.Y, 0);
+                XYZ up = null;
 
                 // A vertical direction has no horizontal part, so a fixed Y basis is used instead
                 // of rotating about a zero axis.
-                if (up.IsAlmostEqualTo(XYZ.Zero))
+                if (side.IsAlmostEqualTo(XYZ.Zero))
                 {
-                    right = XYZ.BasisY;
+                    up = XYZ.BasisY;
                 }
                 else
                 {
-                    up = RotateTo(up, -Math.PI / 2, XYZ.BasisZ);
+                    side = RotateTo(side, -Math.PI / 2, XYZ.BasisZ);
                     // The forward vector is turned 90° about the horizontal axis. The result is
                     // passed to ViewOrientation3D in its up-direction slot.
-                    right = RotateTo(forward, Math.PI / 2, up);
+                    up = RotateTo(forward, Math.PI / 2, side);
                 }
 
-                ViewOrientation3D orientatin = new ViewOrientation3D(eye, right, forward);
+                ViewOrientation3D orientatin = new ViewOrientation3D(eye, up, forward);
 
                 view.SetOrientation(orientatin);
 
@@ -286,13 +286,13 @@ namespace UniversalTools.LevelExport.cmd
             List<Group> groups = new List<Group>();
             // Only rows checked in the list are used. Their IDs are the group element ids stored
             // by LoadMember.
-            List<int> IntegerValue = formCrossLayer.comboxcontrol.ItemsSource.Where(x => x.IsSelect == true).ToList().ConvertAll(x => x.ID);
+            List<int> selectedIds = formCrossLayer.comboxcontrol.ItemsSource.Where(x => x.IsSelect == true).ToList().ConvertAll(x => x.ID);
 
-            if (IntegerValue.Count > 0)
+            if (selectedIds.Count > 0)
             {
                 List<Group> group_list = new FilteredElementCollector(Doc).OfClass(typeof(Group)).Cast<Group>().ToList();
 
-                IntegerValue.ForEach(l =>
+                selectedIds.ForEach(l =>
                 {
                     // Ids that no longer match a group in the document are skipped, so the result
                     // can be shorter than the selection, including empty.
