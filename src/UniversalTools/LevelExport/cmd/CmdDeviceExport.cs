@@ -94,8 +94,8 @@ namespace UniversalTools.LevelExport.cmd
                     List<Level> levels = new List<Level>();
                     foreach (var item in all_id_list)
                     {
-                        var it_s_item = doc.GetElement(new ElementId(item)) as Level;
-                        levels.Add(it_s_item);
+                        var level = doc.GetElement(new ElementId(item)) as Level;
+                        levels.Add(level);
                     }
                     View it_view = null;
                     levels = levels.OrderBy(x => x.Elevation).ToList();
