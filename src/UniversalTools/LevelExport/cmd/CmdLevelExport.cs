@@ -97,7 +97,7 @@ namespace UniversalTools.LevelExport.cmd
                     }
                     //创建三维视图
                     Autodesk.Revit.DB.View viewresult = null;
-                    bool iszerolevel = true;
+                    bool clampbase = true;
                     // The exact comparison with 0 triggers this only for a level whose elevation
                     // is exactly zero.
                     if (it_level.Elevation == 0)                     //0标高楼层
@@ -109,16 +109,16 @@ namespace UniversalTools.LevelExport.cmd
                         TaskDialogResult taskDialogResult = taskDialog.Show();
                         if (taskDialogResult == TaskDialogResult.CommandLink1)
                         {
-                            // Choosing 是 sets iszerolevel to false. This extends the bottom
+                            // Choosing 是 sets clampbase to false. This extends the bottom
                             // downward and also turns off base clamping for walls and stairs later
                             // on.
-                            iszerolevel = false;
+                            clampbase = false;
                         }
                         if (taskDialogResult == TaskDialogResult.CommandLink2)
                         {
-                            iszerolevel = true;
+                            clampbase = true;
                         }
-                        if (iszerolevel == false)
+                        if (clampbase == false)
                         {
                             //创建三维视图
                             var templevel = AllLevel.Where(x => x.Id.Equals(it_level.Id)).First();
@@ -149,7 +149,7 @@ namespace UniversalTools.LevelExport.cmd
                     // or replace the document's only open view, which keeps the later view switch
                     // and document close in order.
                     uIDocument.ActiveView = viewresult;
-                    // The eids field is never filled in the shown code, so this clears the
+                    // The eids field is never filled, so this clears the
                     // selection before collecting.
                     uIDocument.Selection.SetElementIds(eids);
                     List<ElementId> getelementbefore = new List<ElementId>();
@@ -177,7 +177,6 @@ namespace UniversalTools.LevelExport.cmd
                         getelementafter.Remove(ele);
                     }
                     //楼板
-                    bool countout = true;
                     // Slab handling depends on the group naming convention: a slab group's name
                     // must contain both 楼板 and the name of the level it belongs to.
                     var bangandergroup = new FilteredElementCollector(document).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("楼板")).ToList();
@@ -232,8 +231,8 @@ namespace UniversalTools.LevelExport.cmd
                             var templevelindex = AllLevel.IndexOf(templevel);
                             // The index is taken in the elevation-sorted list, so index + 1 is the
                             // next level up. The top level has none, so no slab group is kept for it.
-                            var baseLevel = AllLevel.ElementAtOrDefault(templevelindex + 1);
-                            var seletegroup = bangandergroup.Where(x => baseLevel != null && x.Name.Contains(baseLevel.Name)).FirstOrDefault();
+                            var upperLevel = AllLevel.ElementAtOrDefault(templevelindex + 1);
+                            var seletegroup = bangandergroup.Where(x => upperLevel != null && x.Name.Contains(upperLevel.Name)).FirstOrDefault();
                             if (seletegroup != null)
                             {
                                 var memids = seletegroup.GetMemberIds().ToList();
@@ -245,7 +244,7 @@ namespace UniversalTools.LevelExport.cmd
                                 List<ElementId> tempremoveids = new List<ElementId>();
                                 foreach (var group in bangandergroup)
                                 {
-                                    if (!group.Name.Contains(baseLevel.Name))
+                                    if (!group.Name.Contains(upperLevel.Name))
                                     {
                                         tempremoveids.Add(group.Id);
                                     }
@@ -264,7 +263,6 @@ namespace UniversalTools.LevelExport.cmd
                         }
                     }
                     //太阳能板
-                    bool taiyangerbool = true;
                     // Solar panel, air-conditioner slab and railing groups follow the same rule.
                     // The group whose name contains the level name is kept, every other group of
                     // that kind is deleted, and nothing happens when no group matches.
@@ -301,7 +299,6 @@ namespace UniversalTools.LevelExport.cmd
                         }
                     }
                     //空调板
-                    bool aircheckboard = true;
                     var aircheckboardgoup = new FilteredElementCollector(document).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("空调板")).ToList();
                     if (aircheckboardgoup.Count > 0)
                     {
@@ -334,11 +331,8 @@ namespace UniversalTools.LevelExport.cmd
                             }
                         }
                     }
-                    //窗台
-                    bool windowplatform = false;
 
                     //栏杆
-                    bool bannerrelang = true;
                     var bannerrelanggroup = new FilteredElementCollector(document).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("栏杆")).ToList();
                     if (bannerrelanggroup.Count > 0)
                     {
@@ -435,7 +429,6 @@ namespace UniversalTools.LevelExport.cmd
                         }
                     }
                     //跨层构件删除
-                    bool isdelete = true;
                     // Members of groups named 跨层构件 are deleted outright in every export, before
                     // the walls and stairs are clamped.
                     var isdeletegroup = new FilteredElementCollector(document).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("跨层构件")).ToList();
@@ -462,10 +455,10 @@ namespace UniversalTools.LevelExport.cmd
 
                         JtTransaction.HandleError(transaction);
                         #endregion
-                        // baselevel here is the next level above the current one, not the one
-                        // below. It is null for the topmost level, and the clamps below then throw
+                        // upperLevel is the next level above the current one.
+                        // It is null for the topmost level, and the clamps below then throw
                         // and are caught for each element.
-                        var baselevel = AllLevel.Where(m => m.Elevation > it_level.Elevation)?.OrderBy(m => m.Elevation)?.FirstOrDefault();
+                        var upperLevel = AllLevel.Where(m => m.Elevation > it_level.Elevation)?.OrderBy(m => m.Elevation)?.FirstOrDefault();
                         /*处理模型图元-跨层图元*/
                         foreach (var ele in getelementbefore)
                         {
@@ -474,38 +467,38 @@ namespace UniversalTools.LevelExport.cmd
                                 //楼梯跨楼层
                                 // Stairs are not family instances; any element that carries the
                                 // stairs' level parameters is clamped, other elements are passed by.
-                                var fi = document.GetElement(ele);
-                                if (fi != null && fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM) != null)
+                                var stair = document.GetElement(ele);
+                                if (stair != null && stair.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM) != null)
                                 {
                                     //顶标高限制
-                                    var toplevelparameter = document.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
+                                    var toplevelparameter = document.GetElement(stair.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
                                     // A stair whose top runs past the next level is pinned to that
                                     // level and its top offset is reset, so it ends at the section
                                     // top.
-                                    if (toplevelparameter.Elevation > baselevel.Elevation)
+                                    if (toplevelparameter.Elevation > upperLevel.Elevation)
                                     {
-                                        fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).Set(new ElementId(baselevel.Id.IntegerValue));
+                                        stair.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).Set(new ElementId(upperLevel.Id.IntegerValue));
                                         // The offset is compared by its display string. Only a
                                         // value that shows exactly as "0" is left untouched; any
                                         // other text is overwritten with 0.
-                                        if (!fi.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).AsValueString().Equals("0"))
+                                        if (!stair.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).AsValueString().Equals("0"))
                                         {
-                                            fi.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).Set(0);
+                                            stair.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).Set(0);
                                         }
                                     }
                                     //底标高限制
-                                    if (iszerolevel)
+                                    if (clampbase)
                                     {
-                                        var baselevelparameter = document.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
+                                        var baselevelparameter = document.GetElement(stair.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
                                         // Only elements starting below the current level are moved
                                         // up to it. Elements already starting at or above it keep
                                         // their base.
                                         if (baselevelparameter.Elevation < it_level.Elevation)
                                         {
-                                            fi.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).Set(new ElementId(it_level.Id.IntegerValue));
-                                            if (!fi.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).AsValueString().Equals("0"))
+                                            stair.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).Set(new ElementId(it_level.Id.IntegerValue));
+                                            if (!stair.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).AsValueString().Equals("0"))
                                             {
-                                                fi.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).Set(0);
+                                                stair.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).Set(0);
                                             }
                                         }
                                     }
@@ -515,7 +508,7 @@ namespace UniversalTools.LevelExport.cmd
                                 if (wall != null)
                                 {
                                     //墙底标高限制
-                                    if (iszerolevel)
+                                    if (clampbase)
                                     {
                                         var baselevelparameter = document.GetElement(wall.get_Parameter(BuiltInParameter.WALL_BASE_CONSTRAINT).AsElementId()) as Autodesk.Revit.DB.Level;
                                         if (baselevelparameter.Elevation < it_level.Elevation)
@@ -529,9 +522,9 @@ namespace UniversalTools.LevelExport.cmd
                                     }
                                     //墙顶标高限制
                                     var toplevelparameter = document.GetElement(wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).AsElementId()) as Autodesk.Revit.DB.Level;
-                                    if (toplevelparameter.Elevation > baselevel.Elevation)
+                                    if (toplevelparameter.Elevation > upperLevel.Elevation)
                                     {
-                                        wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).Set(new ElementId(baselevel.Id.IntegerValue));
+                                        wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).Set(new ElementId(upperLevel.Id.IntegerValue));
                                         if (!wall.get_Parameter(BuiltInParameter.WALL_TOP_OFFSET).AsValueString().Equals("0"))
                                         {
                                             wall.get_Parameter(BuiltInParameter.WALL_TOP_OFFSET).Set(0);
@@ -621,7 +614,7 @@ namespace UniversalTools.LevelExport.cmd
                     Autodesk.Revit.DB.Level it_level = level;
                     //创建三维视图
                     Autodesk.Revit.DB.View viewresult = null;
-                    bool iszerolevel = true;
+                    bool clampbase = true;
                     if (it_level.Elevation == 0)                     //0标高楼层
                     {
                         TaskDialog taskDialog = new TaskDialog("青岩提示");
@@ -631,21 +624,21 @@ namespace UniversalTools.LevelExport.cmd
                         TaskDialogResult taskDialogResult = taskDialog.Show();
                         if (taskDialogResult == TaskDialogResult.CommandLink1)
                         {
-                            iszerolevel = false;
+                            clampbase = false;
                         }
                         if (taskDialogResult == TaskDialogResult.CommandLink2)
                         {
-                            iszerolevel = true;
+                            clampbase = true;
                         }
-                        if (iszerolevel == false)
+                        if (clampbase == false)
                         {
                             //创建三维视图
                             var templevel = alllevels.Where(x => x.Id.Equals(it_level.Id)).First();
                             var templevelindex = alllevels.IndexOf(templevel);
-                            // Despite its name, this is the level below, and it is passed as the
+                            // This is the level below, and it is passed as the
                             // section base; null (the level itself) when there is none below.
-                            var toplevel = alllevels.ElementAtOrDefault(templevelindex - 1);
-                            viewresult = CreateView3D(Doc, alllevels, it_level, toplevel, null);
+                            var baselevel = alllevels.ElementAtOrDefault(templevelindex - 1);
+                            viewresult = CreateView3D(Doc, alllevels, it_level, baselevel, null);
                         }
                         else
                         {
@@ -673,7 +666,6 @@ namespace UniversalTools.LevelExport.cmd
                         elementsIds.Remove(ele);
                     }
                     //楼板
-                    bool countout = true;
                     var bangandergroup = new FilteredElementCollector(Doc).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("楼板")).ToList();
                     if (bangandergroup.Count > 0)
                     {
@@ -717,8 +709,8 @@ namespace UniversalTools.LevelExport.cmd
                         {
                             var templevel = alllevels.Where(x => x.Id.Equals(it_level.Id)).First();
                             var templevelindex = alllevels.IndexOf(templevel);
-                            var baseLevel = alllevels.ElementAtOrDefault(templevelindex + 1);
-                            var seletegroup = bangandergroup.Where(x => baseLevel != null && x.Name.Contains(baseLevel.Name)).FirstOrDefault();
+                            var upperLevel = alllevels.ElementAtOrDefault(templevelindex + 1);
+                            var seletegroup = bangandergroup.Where(x => upperLevel != null && x.Name.Contains(upperLevel.Name)).FirstOrDefault();
                             if (seletegroup != null)
                             {
                                 var memids = seletegroup.GetMemberIds().ToList();
@@ -730,7 +722,7 @@ namespace UniversalTools.LevelExport.cmd
                                 List<ElementId> tempremoveids = new List<ElementId>();
                                 foreach (var group in bangandergroup)
                                 {
-                                    if (!group.Name.Contains(baseLevel.Name))
+                                    if (!group.Name.Contains(upperLevel.Name))
                                     {
                                         tempremoveids.Add(group.Id);
                                     }
@@ -749,7 +741,6 @@ namespace UniversalTools.LevelExport.cmd
                         }
                     }
                     //太阳能板
-                    bool taiyangerbool = true;
                     var taiyangergroup = new FilteredElementCollector(Doc).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("太阳能")).ToList();
                     if (taiyangergroup.Count > 0)
                     {
@@ -783,7 +774,6 @@ namespace UniversalTools.LevelExport.cmd
                         }
                     }
                     //空调板
-                    bool aircheckboard = true;
                     var aircheckboardgoup = new FilteredElementCollector(Doc).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("空调板")).ToList();
                     if (aircheckboardgoup.Count > 0)
                     {
@@ -816,11 +806,8 @@ namespace UniversalTools.LevelExport.cmd
                             }
                         }
                     }
-                    //窗台
-                    bool windowplatform = false;
 
                     //栏杆
-                    bool bannerrelang = true;
                     var bannerrelanggroup = new FilteredElementCollector(Doc).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("栏杆")).ToList();
                     if (bannerrelanggroup.Count > 0)
                     {
@@ -910,7 +897,6 @@ namespace UniversalTools.LevelExport.cmd
                         }
                     }
                     //跨层构件删除
-                    bool isdelete = true;
                     var isdeletegroup = new FilteredElementCollector(Doc).OfClass(typeof(Group)).Cast<Group>().Where(x => x.Name.Contains("跨层构件")).ToList();
                     List<ElementId> deleteids = new List<ElementId>();
                     foreach (var group in isdeletegroup)
@@ -934,36 +920,36 @@ namespace UniversalTools.LevelExport.cmd
 
                         JtTransaction.HandleError(transaction);
                         #endregion
-                        var baselevel = alllevels.Where(m => m.Elevation > it_level.Elevation)?.OrderBy(m => m.Elevation)?.FirstOrDefault();
+                        var upperLevel = alllevels.Where(m => m.Elevation > it_level.Elevation)?.OrderBy(m => m.Elevation)?.FirstOrDefault();
                         /*处理模型图元-跨层图元*/
                         foreach (var ele in getelementbefore)
                         {
                             try
                             {
                                 //楼梯跨楼层
-                                var fi = Doc.GetElement(ele);
-                                if (fi != null && fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM) != null)
+                                var stair = Doc.GetElement(ele);
+                                if (stair != null && stair.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM) != null)
                                 {
                                     //顶标高限制
-                                    var toplevelparameter = Doc.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
-                                    if (toplevelparameter.Elevation > baselevel.Elevation)
+                                    var toplevelparameter = Doc.GetElement(stair.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
+                                    if (toplevelparameter.Elevation > upperLevel.Elevation)
                                     {
-                                        fi.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).Set(new ElementId(baselevel.Id.IntegerValue));
-                                        if (!fi.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).AsValueString().Equals("0"))
+                                        stair.get_Parameter(BuiltInParameter.STAIRS_TOP_LEVEL_PARAM).Set(new ElementId(upperLevel.Id.IntegerValue));
+                                        if (!stair.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).AsValueString().Equals("0"))
                                         {
-                                            fi.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).Set(0);
+                                            stair.get_Parameter(BuiltInParameter.STAIRS_TOP_OFFSET).Set(0);
                                         }
                                     }
                                     //底标高限制
-                                    if (iszerolevel)
+                                    if (clampbase)
                                     {
-                                        var baselevelparameter = Doc.GetElement(fi.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
+                                        var baselevelparameter = Doc.GetElement(stair.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).AsElementId()) as Autodesk.Revit.DB.Level;
                                         if (baselevelparameter.Elevation < it_level.Elevation)
                                         {
-                                            fi.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).Set(new ElementId(it_level.Id.IntegerValue));
-                                            if (!fi.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).AsValueString().Equals("0"))
+                                            stair.get_Parameter(BuiltInParameter.STAIRS_BASE_LEVEL_PARAM).Set(new ElementId(it_level.Id.IntegerValue));
+                                            if (!stair.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).AsValueString().Equals("0"))
                                             {
-                                                fi.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).Set(0);
+                                                stair.get_Parameter(BuiltInParameter.STAIRS_BASE_OFFSET).Set(0);
                                             }
                                         }
                                     }
@@ -973,7 +959,7 @@ namespace UniversalTools.LevelExport.cmd
                                 if (wall != null)
                                 {
                                     //墙底标高限制
-                                    if (iszerolevel)
+                                    if (clampbase)
                                     {
                                         var baselevelparameter = Doc.GetElement(wall.get_Parameter(BuiltInParameter.WALL_BASE_CONSTRAINT).AsElementId()) as Autodesk.Revit.DB.Level;
                                         if (baselevelparameter.Elevation < it_level.Elevation)
@@ -987,9 +973,9 @@ namespace UniversalTools.LevelExport.cmd
                                     }
                                     //墙顶标高限制
                                     var toplevelparameter = Doc.GetElement(wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).AsElementId()) as Autodesk.Revit.DB.Level;
-                                    if (toplevelparameter.Elevation > baselevel.Elevation)
+                                    if (toplevelparameter.Elevation > upperLevel.Elevation)
                                     {
-                                        wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).Set(new ElementId(baselevel.Id.IntegerValue));
+                                        wall.get_Parameter(BuiltInParameter.WALL_HEIGHT_TYPE).Set(new ElementId(upperLevel.Id.IntegerValue));
                                         if (!wall.get_Parameter(BuiltInParameter.WALL_TOP_OFFSET).AsValueString().Equals("0"))
                                         {
                                             wall.get_Parameter(BuiltInParameter.WALL_TOP_OFFSET).Set(0);
@@ -1054,15 +1040,11 @@ namespace UniversalTools.LevelExport.cmd
         /// </summary>
         public View3D CreateView3D(UIDocument uIDocument, Autodesk.Revit.DB.Document document)
         {
-            string uiDocument_Name = "";
             // The direction (-1, 1, -1) looks down from the upper left, toward -X and +Y.
             XYZ directionVector = new XYZ(-1, 1, -1);
             View3D view3D = null;
             try
             {
-                FilteredElementCollector collector = new FilteredElementCollector(document);
-                List<Element> views = collector.OfCategory(BuiltInCategory.OST_Views).OfClass(typeof(ViewPlan)).ToList();
-                bool temviewexist = true;
                 using (Transaction transaction = new Transaction(document, "sa"))
                 {
                     transaction.Start();
@@ -1111,11 +1093,11 @@ namespace UniversalTools.LevelExport.cmd
                 // view, only the direction and the up vector matter.
                 var eye = direction * 10;
                 XYZ viewDirection = direction;
-                var dup = new XYZ(direction.X, direction.Y, 0);
+                var side = new XYZ(direction.X, direction.Y, 0);
                 XYZ up;
                 // For a straight vertical direction, the horizontal part is zero and cannot define
                 // a rotation axis, so world Y is used as up.
-                if (dup.IsAlmostEqualTo(XYZ.Zero))
+                if (side.IsAlmostEqualTo(XYZ.Zero))
                 {
                     up = XYZ.BasisY;
                 }
@@ -1123,11 +1105,11 @@ namespace UniversalTools.LevelExport.cmd
                 {
                     // The horizontal part is turned -90° about Z to give a horizontal axis across
                     // the view. For (-1, 1, -1) that part is (-1, 1, 0), and it becomes (1, 1, 0).
-                    dup = RotateTo(dup, -Math.PI / 2, XYZ.BasisZ);
+                    side = RotateTo(side, -Math.PI / 2, XYZ.BasisZ);
                     // Turning the direction 90° about that axis gives an up vector that is
                     // perpendicular to the view and points upward. For (-1, 1, -1) it is parallel
                     // to (-1, 1, 2), and their dot product is 0.
-                    up = RotateTo(viewDirection, Math.PI / 2, dup);
+                    up = RotateTo(viewDirection, Math.PI / 2, side);
                 }
                 ViewOrientation3D viewOrientation3D = new ViewOrientation3D(eye, up, viewDirection);
                 view3D.SetOrientation(viewOrientation3D);
@@ -1288,18 +1270,18 @@ namespace UniversalTools.LevelExport.cmd
                 transaction.RollBack();
             }
             //计算框退一步
-            double v1 = baselevel1.Elevation;
+            double lowele = baselevel1.Elevation;
             // The top of the box is the next level's elevation. When there is no higher level, it
             // falls back to the model's top, so the roof still gets a closed box.
-            double v2 = toplevel1?.Elevation ?? temBox.Max.Z;
+            double highele = toplevel1?.Elevation ?? temBox.Max.Z;
             var temMin = temBox.Min;
             var temMax = temBox.Max;
             Autodesk.Revit.DB.BoundingBoxXYZ newbox = new Autodesk.Revit.DB.BoundingBoxXYZ();
             // The section box keeps the model's full X and Y extent and cuts only in Z. For
             // example, with a base level at 0 and the next level at 3000 the box runs from Z=0 to
             // Z=3000, in internal units.
-            newbox.Min = new XYZ(temMin.X, temMin.Y, v1);
-            newbox.Max = new XYZ(temMax.X, temMax.Y, v2);
+            newbox.Min = new XYZ(temMin.X, temMin.Y, lowele);
+            newbox.Max = new XYZ(temMax.X, temMax.Y, highele);
             //新建领域
             Autodesk.Revit.DB.View3D new3dview = null;
             // The view and its section box are created and committed before the box outline is
@@ -1318,18 +1300,18 @@ namespace UniversalTools.LevelExport.cmd
                 JtTransaction.HandleError(transaction);
                 #endregion
                 //剖面框
-                var eaveelements = new FilteredElementCollector(document, new3dview.Id).OfCategory(BuiltInCategory.OST_SectionBox).ToList();
-                Element eaveele = null;
-                foreach (var ele in eaveelements)
+                var sectionBoxes = new FilteredElementCollector(document, new3dview.Id).OfCategory(BuiltInCategory.OST_SectionBox).ToList();
+                Element sectionBox = null;
+                foreach (var ele in sectionBoxes)
                 {
                     if (ele.CanBeHidden(new3dview))
                     {
-                        eaveele = ele;
+                        sectionBox = ele;
                     }
                 }
                 List<ElementId> eids = new List<ElementId>();
-                eids.Add(eaveele.Id);
-                if (!eaveele.IsHidden(new3dview))
+                eids.Add(sectionBox.Id);
+                if (!sectionBox.IsHidden(new3dview))
                 {
                     new3dview.HideElements(eids);
                 }
@@ -1344,8 +1326,7 @@ namespace UniversalTools.LevelExport.cmd
             List<Autodesk.Revit.DB.Level> levels = new List<Autodesk.Revit.DB.Level>();
             // The items source must be the NativeDataInfo list set by LoadLevel. Levels are
             // matched by name, so a name not found is skipped.
-            var selecteditems = (IEnumerable<NativeDataInfo>)formLevel.comboxcontrol.ItemsSource;
-            var items = selecteditems.Where(x => x.IsSelect).ToList().ConvertAll(x => x.Name);
+            var items = formLevel.comboxcontrol.ItemsSource.Where(x => x.IsSelect).ToList().ConvertAll(x => x.Name);
             if (items.Count > 0)
             {
                 List<Autodesk.Revit.DB.Level> level_list = new FilteredElementCollector(Doc).OfCategory(BuiltInCategory.OST_Levels).OfClass(typeof(Autodesk.Revit.DB.Level)).ToList().ConvertAll(x => x as Autodesk.Revit.DB.Level);
@@ -1436,7 +1417,7 @@ namespace UniversalTools.LevelExport.cmd
                 {
                     eids.Add(reference.ElementId);
                 }
-                List<ElementId> copyetids = Export_Element(Doc, document, eids);
+                Export_Element(Doc, document, eids);
                 // The copies are saved into the new file, which is then closed.
                 document.Close(true);
             }
@@ -1457,7 +1438,7 @@ namespace UniversalTools.LevelExport.cmd
             List<ElementId> copiedElementIds = new List<ElementId>();
             //这是你拷贝元素出来的视图
             Autodesk.Revit.DB.View view = Doc.GetElement(new ElementId(3269718)) as Autodesk.Revit.DB.View;
-            Autodesk.Revit.DB.View view_2 = newDoc.GetElement(new ElementId(3269718)) as Autodesk.Revit.DB.View;
+            Autodesk.Revit.DB.View newView = newDoc.GetElement(new ElementId(3269718)) as Autodesk.Revit.DB.View;
             //获取/创建坐标系，坐标系要求与目标文件的坐标系一至，这个坐标系是从另一个文件拷贝过来的3Dview，原点位置是一至的
             Element coordinateElement = thiDoc.GetElement(new ElementId(3518490));
             TaskDialog.Show("x", coordinateElement.Name ?? "");
@@ -1478,14 +1459,14 @@ namespace UniversalTools.LevelExport.cmd
                 JtTransaction.HandleError(transaction);
                 #endregion
                 //拷贝图元
-                foreach (var valelementsToCopy in elementsToCopy)
+                foreach (var elementId in elementsToCopy)
                 {
 
                     // Each element is copied in its own call, so one element that fails to copy
                     // does not stop the rest.
                     try
                     {
-                        copiedElementIds.AddRange(ElementTransformUtils.CopyElements(view, new List<ElementId>() { valelementsToCopy }, view_2, tempTransform, null));
+                        copiedElementIds.AddRange(ElementTransformUtils.CopyElements(view, new List<ElementId>() { elementId }, newView, tempTransform, null));
                     }
                     catch (Exception)
                     {
@@ -1513,8 +1494,8 @@ namespace UniversalTools.LevelExport.cmd
             Autodesk.Revit.DB.Transform tempTransform = null;
             foreach (var item in tempgele)
             {
-                var temp1 = item as GeometryInstance;
-                tempTransform = temp1.Transform;
+                var geometryInstance = item as GeometryInstance;
+                tempTransform = geometryInstance.Transform;
             }
             using (Transaction transaction = new Transaction(Doc, "复制新元素"))
             {
